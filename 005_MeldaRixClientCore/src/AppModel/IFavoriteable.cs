@@ -1,0 +1,10 @@
+namespace MeldaRix.Client.Core.AppModel
+{
+    /// <summary>
+    /// Implemented by items that can be marked as favorites.
+    /// </summary>
+    public interface IFavoriteable
+    {
+        bool IsFavorite { get; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace MeldaRix.Client.Core.Messages
+{
+    /// <summary>
+    /// Outcome of supplying credentials.
+    /// </summary>
+    public enum CredentialStatus
+    {
+        Successful,
+        Added,
+        Failed
+    }
+}

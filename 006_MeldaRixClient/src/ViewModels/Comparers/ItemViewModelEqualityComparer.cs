@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+using MeldaRix.Client.Core.AppModel;
+using MeldaRix.Client.ViewModels.AppModel;
+
+namespace MeldaRix.Client.ViewModels.Comparers
+{
+	/// <summary>
+	/// Equality follows the wrapped items, not the view-model instances.
+	/// </summary>
+	public class ItemViewModelEqualityComparer : IEqualityComparer<ItemViewModel>
+	{
+		public static readonly IEqualityComparer<ItemViewModel> Default = new ItemViewModelEqualityComparer();
+
+		public bool Equals(ItemViewModel x, ItemViewModel y)
+		{
+			return ItemEqualityComparer.Default.Equals(x.Item, y.Item);
+		}
+
+		/// <summary>
+		/// The hash comes from the view model itself, not from its item.
+		/// </summary>
+		public int GetHashCode(ItemViewModel obj)
+		{
+			return obj.GetHashCode();
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace MeldaRix.Client.Windows.Umt.Core.Messages
+{
+    /// <summary>
+    /// A message type with no payload.
+    /// </summary>
+    public class APIConflictExceptionMessage
+    {
+        public APIConflictExceptionMessage()
+        {
+
+        }
+    }
+}

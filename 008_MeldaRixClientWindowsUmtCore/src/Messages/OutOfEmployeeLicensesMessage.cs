@@ -1,0 +1,17 @@
+using MeldaRix.Client.Windows.AD;
+
+namespace MeldaRix.Client.Windows.Umt.Core.Messages
+{
+    /// <summary>
+    /// MessageText is not set by the constructor and stays null until it is assigned.
+    /// </summary>
+    public class OutOfEmployeeLicensesMessage
+    {
+        public OutOfEmployeeLicensesMessage()
+        {
+            
+        }
+
+        public string MessageText { get; set; }
+    }
+}

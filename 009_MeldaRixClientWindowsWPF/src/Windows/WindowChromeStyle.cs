@@ -1,0 +1,9 @@
+namespace MeldaRix.Client.Windows.WPF.Windows
+{
+    public enum WindowChromeStyle
+    {
+        None,
+        Normal,
+        Tool
+    }
+}

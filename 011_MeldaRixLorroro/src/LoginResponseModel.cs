@@ -1,0 +1,33 @@
+namespace MeldaRix.Lorroro
+{
+    public class User
+    {
+        public bool AccountEmployee { get; set; }
+        public bool AdminSso { get; set; }
+        public bool CanSelectZone { get; set; }
+    }
+
+    public class Session
+    {
+        public string AuthId { get; set; }
+    }
+
+    public class AccountInfo
+    {
+        public string Plan { get; set; }
+        public string PlanTrack { get; set; }
+    }
+
+    /// <summary>
+    /// Shape of a login response, with nested user, session and account plan details.
+    /// </summary>
+    public class LoginResponseModel
+    {
+        public User User { get; set; }
+
+        public Session Session { get; set; }
+
+        public AccountInfo AccountInfo { get; set; }
+    }
+
+}

@@ -1,0 +1,12 @@
+namespace MeldaRix.Lorroro.Controls
+{
+    /// <summary>
+    /// Chooses whether the rules list is organised by user or by group.
+    /// </summary>
+    public enum RulesDisplayMode
+    {
+        User,
+        Group
+    }
+    
+}

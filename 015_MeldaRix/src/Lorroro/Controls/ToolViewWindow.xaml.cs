@@ -1,0 +1,29 @@
+using System;
+using System.Windows;
+
+namespace MeldaRix.Lorroro.Controls
+{
+    /// <summary>
+    /// Interaction logic for ToolViewWindow.xaml
+    /// </summary>
+    public partial class ToolViewWindow : Window
+    {
+        public ToolViewWindow(UmtViewModelBase vm)
+        {
+            InitializeComponent();
+
+            // With a null view model there is no DataContext and no close hook.
+            if (vm != null)
+            {
+                vm.CloseRequested += delegate { Close(); };
+                this.DataContext = vm;
+            }
+        }
+
+        private void ToolViewWindow_OnLoaded(object sender, EventArgs e)
+        {
+            // By Loaded the window has its native handle.
+            NativeMethods.RemoveSystemMenu(this);
+        }
+    }
+}
