@@ -112,6 +112,11 @@ namespace JalvaRa.Analytics
         public string UserLanguage { get; set; }
 
         /// <summary>
+        ///     Response timeout in milliseconds for Send; 0 keeps the WebRequest default
+        /// </summary>
+        public int SendTimeout { get; set; }
+
+        /// <summary>
         ///     Constructor for a google analytics client representing a particular app installation
         /// </summary>
         /// <param name="trackingId">
@@ -271,6 +276,8 @@ namespace JalvaRa.Analytics
                 if (req != null)
                 {
                     this.WriteToRequest(req, hit, includeOptional);
+                    if (SendTimeout > 0)
+                        req.Timeout = SendTimeout;
                     // GetResponse may throw on its own for error statuses before IsResponseError
                     // runs; either way the exception propagates to the caller.
                     resp = req.GetResponse();
@@ -286,6 +293,11 @@ namespace JalvaRa.Analytics
                 if (resp != null)
                     resp.Close();
             }
+        }
+
+        public virtual System.Threading.Tasks.Task SendAsync(HitBase hit, OptionalHitParameters includeOptional = OptionalHitParameters.None)
+        {
+            return System.Threading.Tasks.Task.Run(() => Send(hit, includeOptional));
         }
 
         /// <summary>

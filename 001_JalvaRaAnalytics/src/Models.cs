@@ -162,5 +162,8 @@ namespace JalvaRa.Analytics
         ScreenResolution = 0x1,
         WindowSize = 0x2,
         UserLanguage = 0x4,
+        SessionControl = 0x8,
+        DeviceId = 0x10,
+        All = 0x1F,
     }
 }

@@ -44,7 +44,7 @@ namespace MeldaRix.Lorroro {
 							foreach (var entry in de) {
 								// Attributes are not loaded here, keeping the async load to one
 								// directory bind per member.
-								var user = new User(entry, _CredProvider, Profiler, loadAttributes: false);
+								var user = new User(entry, _CredProvider, Profiler, loadDetails: false);
 								_users.Add(user);
 								if (progress != null) progress.Report(user);
 							}
@@ -88,7 +88,7 @@ namespace MeldaRix.Lorroro {
 					var de = LoadGroupMembersByDe(gde, ReferralChasing, MemberLoadRangeSize, _CredProvider, cancellationToken, out internalError, Profiler);
 					HasInternalUserLoadError = internalError;
 					foreach (var entry in de) {
-						var user = new User(entry, _CredProvider, Profiler, loadAttributes: loadUserDetails);
+						var user = new User(entry, _CredProvider, Profiler, loadDetails: loadUserDetails);
 						_users.Add(user);
 					}
 					de.Clear();

@@ -7,6 +7,9 @@ namespace MeldaRix.Lorroro
         None,
         Registry,
         Paths,
+        Reg = Registry,
+        MissingRegistryKey = Registry,
+        FileSystem = Paths,
     }
 
     public class CorruptedInstallationException : Exception

@@ -33,6 +33,10 @@ using System.Threading.Tasks;
         Task LoadUsersAsync(CancellationToken cancellationToken, IProgress<IUser> progress);
     }
 
+    public interface IGroup : IADObject, ICanHaveUsers
+    {
+    }
+
     /// <summary>
     /// A directory user; Load fills details, and LastError holds the last failure.
     /// </summary>

@@ -1,6 +1,6 @@
 namespace MeldaRix.Lorroro
 {
-    public class User
+    public class LoginUser
     {
         public bool AccountEmployee { get; set; }
         public bool AdminSso { get; set; }
@@ -23,7 +23,7 @@ namespace MeldaRix.Lorroro
     /// </summary>
     public class LoginResponseModel
     {
-        public User User { get; set; }
+        public LoginUser User { get; set; }
 
         public Session Session { get; set; }
 
