@@ -757,6 +757,57 @@ namespace MeldaRix.Lorroro
             }
         }
 
+        public async Task SearchOrganizationalUnitsAsync(CancellationToken cancellation, IProgress<OrganizationalUnit> progress,
+            string filterText = null, SearchComparisonMethod option = SearchComparisonMethod.Contains)
+        {
+            if (_hasProfiler) Profiler.AddEvent("DomainWrapper.SearchOrganizationalUnitsAsync__Begin:  {0}", DisplayName);
+            cancellation.ThrowIfCancellationRequested();
+            try
+            {
+                await Task.Run(() =>
+                {
+                    var filter = ActiveDirectoryConstants.OUCategoryFilter;
+                    if (!string.IsNullOrEmpty(filterText))
+                    {
+                        var name = option == SearchComparisonMethod.StartsWith ? $"{EscapeLdapValue(filterText)}*" : $"*{EscapeLdapValue(filterText)}*";
+                        filter = ActiveDirectoryConstants.BuildInclusiveFilter(new List<Tuple<string, string>>
+                        {
+                            new Tuple<string, string>(ActiveDirectoryConstants.CategoryProperty, ActiveDirectoryConstants.OuCategoryName),
+                            new Tuple<string, string>(ActiveDirectoryConstants.NameProperty, name)
+                        });
+                    }
+                    using (var de = _domain.GetDirectoryEntry())
+                    using (var ds = new DirectorySearcher(de, filter))
+                    {
+                        ds.Configure(SearchScope.Subtree, ActiveDirectoryConstants.LdapPageSize, ActiveDirectoryConstants.ClientSearchTimeOut,
+                            isAsync: true, properties: ActiveDirectoryConstants.NodePropertiesToLoad);
+                        ds.ReferralChasing = ReferralChasingOption.All;
+                        using (var results = ds.FindAll())
+                        {
+                            foreach (SearchResult sr in results)
+                            {
+                                cancellation.ThrowIfCancellationRequested();
+                                try
+                                {
+                                    var ou = new OrganizationalUnit(sr.GetGuid(), sr.GetName(), sr.Path, sr.Path.GetDnFromLdapPath().GetParentDnFromDn(), _credProvider, Profiler);
+                                    if (_hasProfiler) Profiler.AddEvent("  {0}", ou.DN);
+                                    progress?.Report(ou);
+                                }
+                                catch (Exception ex)
+                                {
+                                    _ErrorHandler(new Exception($"Error Processing Result: {sr.Path}", ex));
+                                }
+                            }
+                        }
+                    }
+                }, cancellation);
+            }
+            finally
+            {
+                if (_hasProfiler) Profiler.AddEvent("DomainWrapper.SearchOrganizationalUnitsAsync__End");
+            }
+        }
+
         /// <summary>
         /// Escapes the RFC 4515 filter specials as hex, for example "a*b" becomes "a\2ab". The
         /// backslash is handled too, so text that is already escaped gets escaped again.

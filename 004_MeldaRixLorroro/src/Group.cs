@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.DirectoryServices;
 using System.Threading;
 using System.Threading.Tasks;
-using MeldaRix.Lorroro.Models;
 
 
 namespace MeldaRix.Lorroro {

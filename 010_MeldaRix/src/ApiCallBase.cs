@@ -24,6 +24,11 @@ namespace MeldaRix
     /// </summary>
     protected Dictionary<string, IApiParameter> querystringParams = new Dictionary<string, IApiParameter>();
     
+    protected ApiCallBase()
+      : this(null)
+      {
+      }
+
     protected ApiCallBase(IMeldaRixApiWrapper apiWrapper)
       {
       // Op and ExpectedDataFormat are abstract and are read here before the derived constructor
@@ -141,6 +146,26 @@ namespace MeldaRix
       SetParamValue(paramname, value.ToString("N0"), false);
       }
 
+    protected void _SetParamValue(string paramname, string value, bool isHeaderParam = true)
+      {
+      SetParamValue(paramname, value, isHeaderParam);
+      }
+
+    protected void _SetParamValue(string paramname, SecureString value, bool isHeaderParam = true)
+      {
+      SetParamValue(paramname, value, isHeaderParam);
+      }
+
+    protected void _SetParamValue(string paramname, bool value)
+      {
+      SetParamValue(paramname, value);
+      }
+
+    protected void _SetParamValue(string paramname, int value, bool isHeaderParam = false)
+      {
+      SetParamValue(paramname, value.ToString("N0"), isHeaderParam);
+      }
+
     protected void SetParamValue(string paramname, SecureString value, bool isHeaderParam = true)
       {
       if (paramname == null)
@@ -198,7 +223,18 @@ namespace MeldaRix
         }
       }
 
-    public abstract bool Send();
+    public virtual bool Send()
+      {
+      return Send(ApiWrapper.SendApiCall);
+      }
+
+    /// <summary>
+    /// Older calls override this; calls built with an ApiWrapper override Send() instead.
+    /// </summary>
+    public virtual bool Send(Func<ApiCallBase, HttpWebResponse> apiCaller)
+      {
+      throw new NotSupportedException(SafeDesc + ": use Send()");
+      }
 
     public virtual Exception Error { get; protected set; }
 

@@ -14,6 +14,11 @@ namespace MeldaRix
     public const int DefaultHttpTimeoutMs = 15000;
 
     /// <summary>
+    /// Proxy given to every request made by GetWebRequest; null keeps the system default.
+    /// </summary>
+    public static IWebProxy Proxy { get; set; }
+
+    /// <summary>
     /// The timeout is in milliseconds and defaults to 15000. Any non-null streamData makes the
     /// request a POST, even an empty string.
     /// </summary>
@@ -68,10 +73,19 @@ namespace MeldaRix
       return GetWebRequest(new Uri(address));
       }
 
+    public static WebRequest GetWebRequestWithProxy(string address)
+      {
+      return GetWebRequest(address);
+      }
+
     public static HttpWebRequest GetWebRequest(Uri uri, int? timeout = null)
       {
       var retVal = WebRequest.CreateHttp(uri);
       retVal.Timeout = timeout ?? DefaultHttpTimeoutMs;
+      if (Proxy != null)
+        {
+        retVal.Proxy = Proxy;
+        }
 
       return retVal;
       }

@@ -197,7 +197,7 @@ namespace MeldaRixServer
                     {
                         var email = (string)b["Email"];
                         if (string.IsNullOrWhiteSpace(email)) { throw Fault(400, "BadRequest", "Email is required."); }
-                        if (State.UserByEmail(email) != null) { throw Fault(409, "Conflict", "A user with email " + email + " already exists."); }
+                        if (State.UserByEmail(email) != null) { throw Fault(409, "AlreadyExists", "A user with email " + email + " already exists."); }
                         var u = new UserRecord { Id = ServiceState.NewId("u"), Email = email, FirstName = (string)b["FirstName"], LastName = (string)b["LastName"], Company = (string)b["Company"], IsEmployee = true, ZoneId = State.Account.DefaultZoneId };
                         u.IsDisabled = (bool?)b["Security"]?["IsDisabled"] ?? false;
                         u.Roles.Add("Employee");
@@ -212,7 +212,7 @@ namespace MeldaRixServer
                         if (email != null)
                         {
                             var other = State.UserByEmail(email);
-                            if (other != null && other != u) { throw Fault(409, "Conflict", "A user with email " + email + " already exists."); }
+                            if (other != null && other != u) { throw Fault(409, "AlreadyExists", "A user with email " + email + " already exists."); }
                             u.Email = email;
                         }
                         u.FirstName = (string)b["FirstName"] ?? u.FirstName;

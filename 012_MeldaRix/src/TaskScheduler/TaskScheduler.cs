@@ -14,6 +14,8 @@ namespace TaskScheduler
     [ComImport]
     public interface IActionCollection : IEnumerable
     {
+        void _VtblGap1_5();
+
         /// <summary>
         /// Dispatch ID 3 identifies Create on the COM side; changing it routes the call to a
         /// different member.
@@ -31,6 +33,8 @@ namespace TaskScheduler
     [ComImport]
     public interface IDailyTrigger : ITrigger
     {
+        void _VtblGap1_3();
+
         /// <summary>
         /// Repetition is returned as a live COM object, so setting Interval on it changes this
         /// trigger directly.
@@ -46,6 +50,8 @@ namespace TaskScheduler
             set;
         }
 
+        void _VtblGap2_2();
+
         /// <summary>
         /// Takes a string rather than a DateTime; callers pass the text built by
         /// ToTaskSchedulerDateTimeString.
@@ -60,6 +66,8 @@ namespace TaskScheduler
             [param: In, MarshalAs(UnmanagedType.BStr)]
             set;
         }
+
+        void _VtblGap3_2();
 
         /// <summary>
         /// The helpers always set this to true after the other fields.
@@ -81,6 +89,8 @@ namespace TaskScheduler
     [TypeIdentifier, Guid("4C3D624D-FD6B-49A3-B9B7-09CB3CD3F047"), ComImport]
     public interface IExecAction : IAction
     {
+        void _VtblGap1_3();
+
         [DispId(10)]
         string Path
         {
@@ -127,6 +137,8 @@ namespace TaskScheduler
             get;
         }
 
+        void _VtblGap1_1();
+
         [DispId(3)]
         bool Enabled
         {
@@ -135,6 +147,8 @@ namespace TaskScheduler
             [DispId(3), MethodImpl(MethodImplOptions.InternalCall)]
             set;
         }
+
+        void _VtblGap2_3();
 
         /// <summary>
         /// The runtime converts the COM date value into a DateTime.
@@ -145,6 +159,8 @@ namespace TaskScheduler
             [DispId(8), MethodImpl(MethodImplOptions.InternalCall)]
             get;
         }
+
+        void _VtblGap3_2();
 
         [DispId(12)]
         DateTime NextRunTime
@@ -177,6 +193,8 @@ namespace TaskScheduler
             [DispId(0x60020000), MethodImpl(MethodImplOptions.InternalCall)]
             get;
         }
+
+        void _VtblGap1_1();
 
         /// <summary>
         /// The custom marshaler wraps the COM enumerator as an IEnumerator, so foreach works on the
