@@ -41,7 +41,7 @@ namespace MeldaRix.Client.Core
     /// A bare id counts as a connector group when it starts with "c-"; a link counts only when its
     /// provider is "sf" and the id inside Items(...) starts with "c-".
     /// </summary>
-    public static bool IsConnectorGroup([CheckNullAttribute] string id)
+    public static bool IsConnectorGroup([CheckNullAttribute] this string id)
     {
       if (id == null) throw new ArgumentNullException("id", "[NullGuardEx] id is null.");
 
@@ -66,7 +66,7 @@ namespace MeldaRix.Client.Core
     /// For a symbolic link the id comes from its link target, not from the link item's own Id, so a
     /// link without Items(...) yields null.
     /// </summary>
-    public static string ParseIdFromItem([CheckNullAttribute] Item item)
+    public static string ParseIdFromItem([CheckNullAttribute] this Item item)
     {
       if (item == null) throw new ArgumentNullException("item", "[NullGuardEx] item is null.");
 
@@ -100,7 +100,7 @@ namespace MeldaRix.Client.Core
     /// For a symbolic link folder the path is "folderId/targetId", e.g. "fo1/abc", unless the
     /// target id equals the child's id.
     /// </summary>
-    internal static string GetPathOfItem(Folder folder, Item child = null)
+    internal static string GetPathOfItem(this Folder folder, Item child = null)
     {
       var sl = folder as SymbolicLink;
       if (sl != null)
@@ -123,7 +123,7 @@ namespace MeldaRix.Client.Core
     /// children uses the redirect, a symbolic link uses its link, everything else uses its own
     /// object uri.
     /// </summary>
-    public static Uri GetEndpointUri(ODataObject item)
+    public static Uri GetEndpointUri(this ODataObject item)
     {
       if (item == null) return null;
 
@@ -154,7 +154,7 @@ namespace MeldaRix.Client.Core
     /// </summary>
     /// <param name="item"></param>
     /// <returns></returns>
-    public static bool IsConnectorItem(Item item)
+    public static bool IsConnectorItem(this Item item)
     {
       var endpointUri = GetEndpointUri(item);
       if (endpointUri == null) return false;
@@ -167,7 +167,7 @@ namespace MeldaRix.Client.Core
     /// </summary>
     /// <param name="uri"></param>
     /// <returns></returns>
-    public static bool IsConnectorItem([CheckNullAttribute] Uri uri)
+    public static bool IsConnectorItem([CheckNullAttribute] this Uri uri)
     {
       if (uri == null) throw new ArgumentNullException("uri", "[NullGuardEx] uri is null.");
       // Relative uris carry no provider, so they are never connector items.
@@ -193,7 +193,7 @@ namespace MeldaRix.Client.Core
       return !IsConnectorItem(uri) && !IsConnectorGroup(uri.ToString());
     }
 
-    public static bool SupportsFolderSync([CheckNullAttribute] Folder folder)
+    public static bool SupportsFolderSync([CheckNullAttribute] this Folder folder)
     {
       if (folder == null) throw new ArgumentNullException("folder", "[NullGuardEx] folder is null.");
 
@@ -230,7 +230,7 @@ namespace MeldaRix.Client.Core
         return provider != null && provider.Equals("sf", StringComparison.OrdinalIgnoreCase);
     }
 
-    public static bool IsMeldaRixProvider(Uri uri)
+    public static bool IsMeldaRixProvider(this Uri uri)
     {
         if (uri == null) return false;
         if (!uri.IsAbsoluteUri) return false;
@@ -240,7 +240,7 @@ namespace MeldaRix.Client.Core
         return provider.Equals("sf", StringComparison.OrdinalIgnoreCase);
     }
 
-    public static string GetProvider(ODataObject item)
+    public static string GetProvider(this ODataObject item)
     {
       var endpointUri = GetEndpointUri(item);
       if (endpointUri == null) return null;
@@ -435,7 +435,7 @@ namespace MeldaRix.Client.Core
     #endregion
 
     #region Misc
-    public static CredentialStatusMessage CreateCredentialStatusMessage(IMeldaRixClient client, User user, [CheckNullAttribute] Uri resourceUri, CredentialStatus status, Exception ex, string itemId)
+    public static CredentialStatusMessage CreateCredentialStatusMessage(IMeldaRixClient client, User user, [CheckNullAttribute] Uri resourceUri, CredentialStatus status, Exception ex, string itemId = null)
     {
       if (resourceUri == null) throw new ArgumentNullException("resourceUri", "[NullGuardEx] resourceUri is null.");
 

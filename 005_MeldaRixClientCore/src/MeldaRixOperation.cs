@@ -33,5 +33,7 @@ namespace MeldaRix.Client.Core
         Refresh,
 
         Copy,
+
+        SyncRemove,
     }
 }

@@ -30,7 +30,7 @@ namespace MeldaRix.Client.Core
         /// <summary>
         /// Returns true if the given provider is one of the "Personal Cloud" connector providers.
         /// </summary>
-        public static bool IsPersonalCloudConnector(string provider) =>
+        public static bool IsPersonalCloudConnector(this string provider) =>
             string.Equals(Dropbox, provider, StringComparison.OrdinalIgnoreCase) ||
             string.Equals(Box, provider, StringComparison.OrdinalIgnoreCase) ||
             string.Equals(OneDrive, provider, StringComparison.OrdinalIgnoreCase) ||
@@ -39,7 +39,7 @@ namespace MeldaRix.Client.Core
         /// <summary>
         /// Returns true if the given provider is one of the "Office 365" connector providers.
         /// </summary>
-        public static bool IsOffice365Connector(string provider) =>
+        public static bool IsOffice365Connector(this string provider) =>
             string.Equals(SharePoint365, provider, StringComparison.OrdinalIgnoreCase) ||
             string.Equals(OneDriveBusiness365, provider, StringComparison.OrdinalIgnoreCase);
 

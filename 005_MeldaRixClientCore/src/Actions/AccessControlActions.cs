@@ -138,7 +138,7 @@ namespace MeldaRix.Client.Core.Actions
             // If any folder failed, the whole call fails with an AggregateException holding every
             // failure, and the results of folders that succeeded are discarded; the grants on
             // those folders are not undone.
-            return returnList.Any(x => x.Success == false) ? ActionResult.Create(new AggregateException(returnList.Where(x =>x.Success == false).Select(x => x.Exception))) : ActionResult.Create(returnList.Select(i => i.Result).ToList());
+            return returnList.Any(x => x.Success == false) ? ActionResult.Create<List<AccessControl>>(new AggregateException(returnList.Where(x =>x.Success == false).Select(x => x.Exception))) : ActionResult.Create(returnList.Select(i => i.Result).ToList());
         }
 
         /// <summary>

@@ -121,8 +121,8 @@ namespace MeldaRix.Client.Core.Actions
             // The Url is null on failure or when the link is blank. The Message is null when there
             // is no exception, not the empty default.
             return ActionResult.Create(new BelbeTixResponse(result.Success
-                                                                      ? BelbeTixStatus.Successful
-                                                                      : BelbeTixStatus.InvocationFailed,
+                                                                      ? BelbeTixStatus.DocumentsSentForSignature
+                                                                      : BelbeTixStatus.SendForSignatureFailed,
                                                                   !result.Success || string.IsNullOrWhiteSpace(link?.Link)
                                                                       ? null
                                                                       : new Uri(link.Link),

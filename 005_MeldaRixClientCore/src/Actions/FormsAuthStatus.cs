@@ -24,5 +24,7 @@ namespace MeldaRix.Client.Core.Actions
         /// The OAuth token exchange failed
         /// </summary>
         TokenExchangeFailed,
+
+        UnknownError,
     }
 }

@@ -342,7 +342,7 @@ namespace MeldaRix.Client.Core.Actions
                 // Small maps to 75 and every other size maps to 600. The query passes
                 // redirect=false so the service returns the image location as a Redirection
                 // instead of the image itself.
-                int selectedSize = size == ThumbnailSize.Small ? 75 : 600;
+                int selectedSize = size == ThumbnailSize.Small_75 ? 75 : 600;
                 var redirection = await new Query<Redirection>(AppService.MeldaRixClient)
                     .Uri(item.GetObjectUri())
                     .Action("Thumbnail")

@@ -38,5 +38,19 @@ namespace MeldaRix.Client.Core.Actions
         IsConnector = 1 << 11,
 
         IsCheckedOut = 1 << 12,
+
+        Missing = 1 << 13,
+
+        Parameters = 1 << 14,
+
+        DenyItem = 1 << 15,
+
+        DenyLocal = 1 << 16,
+
+        DenyType = 1 << 17,
+
+        Favorite = 1 << 18,
+
+        CarefullyConsider = 1 << 19,
     }
 }

@@ -102,7 +102,7 @@ namespace MeldaRix.Client.Core.Actions
             var client = AppService.MeldaRixClient as IInternalMeldaRixClient;
             switch (dashboardView)
             {
-                case DashboardView.SentByMe:
+                case DashboardView.Initiated:
                     return await new SafeAction<ODataFeed<Workflow>>(async delegate
                     {
                         return await client.Workflows.GetInitiated().Expand("Participants").Skip(skip).OrderBy(orderBy).ExecuteAsync().ConfigureAwait(AppConfig.ContinueOnCapturedContext);

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using MeldaRix.Api.Client.Converters;
 using MeldaRix.Api.Client.Extensions;
 using MeldaRix.Client.Core.Extensions;
-using Models = MeldaRix.Api.Client.Models;
 
 namespace MeldaRix.Client.Core.AppModel
 {
+    using Models = MeldaRix.Api.Client.Models;
     /// <summary>
     /// This class defines an application model against the Infrastructure OData interface.
     /// </summary>

@@ -6,7 +6,6 @@ using System.Net.Http;
 using MeldaRix.Api.Client;
 using MeldaRix.Api.Client.Client;
 using MeldaRix.Api.Client.Converters;
-using Models = MeldaRix.Api.Client.Models;
 using MeldaRix.Api.Client.Services;
 using Linq = System.Linq;
 using MeldaRix.Api.Client.Exceptions;
@@ -16,6 +15,7 @@ using NullGuardEx;
 
 namespace MeldaRix.Client.Core.Extensions
 {
+    using Models = MeldaRix.Api.Client.Models;
     /// <summary>
     /// A collection of helpful extension methods for MeldaRix OData objects.
     /// </summary>

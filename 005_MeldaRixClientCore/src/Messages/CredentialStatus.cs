@@ -7,6 +7,13 @@ namespace MeldaRix.Client.Core.Messages
     {
         Successful,
         Added,
-        Failed
+        Failed,
+        Unknown,
+        Available,
+        Unavailable,
+        Unchanged,
+        Canceled,
+        Authentication,
+        ReAuthenticate
     }
 }

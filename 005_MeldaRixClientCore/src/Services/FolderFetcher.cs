@@ -19,8 +19,6 @@ using MeldaRix.Client.Core.Services.Analytics;
 using MeldaRix.Api.Client.Converters;
 using MeldaRix.Client.Core.AppModel;
 using System.Linq.Expressions;
-using MeldaRix.Client.Core.Data.Preview;
-using MeldaRix.Client.Core.Data.Primitives;
 using System.Security;
 using NullGuardEx;
 

@@ -20,13 +20,4 @@ namespace MeldaRix.Client.Messages
             get { return this.offlineMessageType; }
         }
     }
-
-    /// <summary>
-    /// RequiredToBeOnline is the default type.
-    /// </summary>
-    public enum OfflineMessageType
-    {
-        RequiredToBeOnline,
-        ReadOnlyFile,
-    }
 }

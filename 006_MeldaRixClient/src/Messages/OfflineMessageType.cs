@@ -20,6 +20,8 @@ namespace MeldaRix.Client.Messages
 		/// <summary>
 		/// Notifies the user just to let them know the application has lost connection to the server.
 		/// </summary>
-		NotifyUser
+		NotifyUser,
+
+		ReadOnlyFile
 	}
 }

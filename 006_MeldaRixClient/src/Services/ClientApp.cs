@@ -75,7 +75,7 @@ namespace MeldaRix.Client.Services
             // instance's life.
             AppReactivated = true;
 
-            AppService.ConnectionService.EvaluateConnectionStateAsync().Forget();
+            AppService.ConnectionService.EvaluateConnectionState();
 
             AppService.ReportingService.SendEvent(EventAction.GetEnterForeground());
             // Dispatch right away, since the app may be suspended or killed soon after a state

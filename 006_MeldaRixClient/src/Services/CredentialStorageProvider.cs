@@ -6,12 +6,11 @@ using MeldaRix.Api.Client.Models;
 using MeldaRix.Api.Client.Security.Authentication;
 using MeldaRix.Api.Client.Security.Authentication.OAuth2;
 using MeldaRix.Client.Core.Diagnostics;
-using MeldaRix.Client.Core.Providers;
+using static MeldaRix.Client.Core.Providers;
 using MeldaRix.Client.Core.Services;
 using Newtonsoft.Json;
 using MeldaRix.Client.Core.Services.Connection;
 using MeldaRix.Client.Sync.Services;
-using MeldaRix.Client.Sync.Utils;
 using MeldaRix.Client.ViewModels;
 
 namespace MeldaRix.Client.Services

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using MeldaRix.Client.Core.Diagnostics;
-using MeldaRix.Client.Core.Providers;
+using static MeldaRix.Client.Core.Providers;
 using Newtonsoft.Json;
 using MeldaRix.Client.Sync.Services;
 using MeldaRix.Client.ViewModels;

@@ -6,6 +6,7 @@ namespace MeldaRix.Client.Services
     using PCLStorage;
 
     using MeldaRix.Api.Client.Models;
+    using File = MeldaRix.Api.Client.Models.File;
 
     /// <summary>
     /// Manages files in the local filesystem.

@@ -14,16 +14,12 @@ using MeldaRix.Client.Core.Actions;
 using MeldaRix.Client.Core;
 using MeldaRix.Client.Core.Exceptions;
 using MeldaRix.Client.Core.Extensions;
-using MeldaRix.Client.Core.Logging;
 using MeldaRix.Client.Core.Messages;
 using MeldaRix.Client.Core.Models;
-using MeldaRix.Client.Core.Resources;
 using MeldaRix.Client.Core.Services.Connection;
-using MeldaRix.Client.Core.Services.Settings;
 using MeldaRix.Client.Extensions;
 using MeldaRix.Client.Sync.AppModel;
 using MeldaRix.Client.Sync.Services;
-using MeldaRix.Client.Sync.Services.Settings;
 using MeldaRix.Client.ViewModels;
 using Configuration = MeldaRix.Api.Client.Configuration;
 

@@ -8,7 +8,6 @@ using MeldaRix.Api.Client.Core;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Client.Core;
 using MeldaRix.Client.Core.Diagnostics;
-using MeldaRix.Client.Core.Resources;
 using MeldaRix.Client.Extensions;
 using MeldaRix.Client.Sync.AppModel;
 using MeldaRix.Client.Sync.Extensions;

@@ -10,19 +10,13 @@ using MeldaRix.Api.Client.Extensions;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Api.Client.Requests;
 
-using MeldaRix.Client.Core.Infrastructure;
 using MeldaRix.Client.Core.Messages;
 using MeldaRix.Client.Core.Services;
-using MeldaRix.Client.PlatformSpecific;
 using MeldaRix.Client.Sync.AppModel;
-using MeldaRix.Client.Sync.AppModel.Stores;
-using MeldaRix.Client.Sync.AppModel.ChangeSet;
-using MeldaRix.Client.Sync.Services.SyncOperation;
 using MeldaRix.Client.Services;
 using MeldaRix.Client.Core.Services.Analytics;
 using MeldaRix.Client.Sync.Services;
 
-using IAnalyticsHelper = MeldaRix.Client.Core.Services.Analytics.IAnalyticsHelper;
 
 namespace MeldaRix.Client.Sync
 {

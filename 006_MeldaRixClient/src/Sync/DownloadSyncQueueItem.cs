@@ -1,7 +1,6 @@
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Api.Client.Extensions;
 using MeldaRix.Client.Core;
-using MeldaRix.Client.Core.Infrastructure;
 using MeldaRix.Client.Sync.AppModel;
 
 namespace MeldaRix.Client.Sync

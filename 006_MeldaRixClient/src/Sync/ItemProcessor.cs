@@ -314,7 +314,7 @@ namespace MeldaRix.Client.Sync
                 await client.EntityQueryProvider.ItemsService.UpdateAsync(item.Id, item).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
             }
 
-            return isChildChanged ? SyncAction.SyncChildren : SyncAction.None;
+            return isChildChanged ? SyncAction.CheckChildren : SyncAction.None;
         }
 
         [Interceptor]

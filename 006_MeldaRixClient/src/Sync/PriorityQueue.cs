@@ -140,12 +140,12 @@ namespace MeldaRix.Client.Sync
             }
         }
 
-        public IEnumerator GetEnumerator()
+        IEnumerator IEnumerable.GetEnumerator()
         {
             return list.Select(i => i.Item).GetEnumerator();
         }
 
-        IEnumerator<T> IEnumerable<T>.GetEnumerator()
+        public IEnumerator<T> GetEnumerator()
         {
             return list.Select(i => i.Item).GetEnumerator();
         }

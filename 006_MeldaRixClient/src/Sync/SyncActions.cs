@@ -48,7 +48,7 @@ namespace MeldaRix.Client.Sync
                 // the whole selection.
                 if (!parent.Info.CanDownload.GetValueOrDefault(true))
                 {
-                    return Reason.DenyPermissions;
+                    return Reason.NoPermission;
                 }
             }
 
@@ -77,7 +77,7 @@ namespace MeldaRix.Client.Sync
                 }
             }
 
-            return Reason.Ok;
+            return Reason.Allowed;
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace MeldaRix.Client.Sync
             // A null setting counts as disabled, because only an explicit true passes.
             if (user.EnableOfflineCache != true)
             {
-                return Reason.DenyPermissions;
+                return Reason.NoPermission;
             }
 
             // This runs before the destination and type checks, so a selection containing any
@@ -124,10 +124,10 @@ namespace MeldaRix.Client.Sync
             // Folder-download failures are returned as they are, so the caller sees their specific
             // reason. Only after that is every item's type checked, and a single unsupported type
             // turns the Ok result into a denial.
-            ActionCheck localStoragePermission = !destinationCanDownload.IsOk() ? destinationCanDownload : (destinationCanDownload & sourceItems.All(x => CanSyncType(x.GetType(), parent)));
+            ActionCheck localStoragePermission = !destinationCanDownload.IsAllowed ? destinationCanDownload : (destinationCanDownload & sourceItems.All(x => CanSyncType(x.GetType(), parent)));
             // Items must be local items that have no local data yet. A plain Item that is not an
             // ILocalItem fails this check, so only cacheable, not-yet-downloaded items pass.
-            return !localStoragePermission.IsOk() ? localStoragePermission : localStoragePermission & sourceItems.All(x => x is ILocalItem && !((ILocalItem)x).HasLocalData);
+            return !localStoragePermission.IsAllowed ? localStoragePermission : localStoragePermission & sourceItems.All(x => x is ILocalItem && !((ILocalItem)x).HasLocalData);
         }
 
         /// <summary>

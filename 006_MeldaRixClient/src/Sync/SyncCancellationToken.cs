@@ -4,12 +4,8 @@ using MeldaRix.Api.Client.Exceptions;
 using MeldaRix.Api.Client.Extensions;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Api.Client.Transfers;
-using MeldaRix.Client.Core.Infrastructure;
 using MeldaRix.Client.Core.Messages;
 using MeldaRix.Client.Sync.AppModel;
-using MeldaRix.Client.Sync.AppModel.Stores;
-using MeldaRix.Client.Sync.Services.SyncOperation;
-using MeldaRix.Client.Sync.Utilities;
 using MeldaRix.Client.Core.Services.Analytics;
 
 namespace MeldaRix.Client.Sync

@@ -4,9 +4,9 @@ using System.IO;
 using NullGuardEx;
 using PCLStorage;
 using MeldaRix.Api.Client.Models;
+using File = MeldaRix.Api.Client.Models.File;
 using MeldaRix.Api.Client.Transfers;
 using MeldaRix.Client.Core;
-using MeldaRix.Client.Core.Infrastructure;
 using MeldaRix.Client.Core.Services.Analytics;
 using MeldaRix.Client.Sync.AppModel;
 using MeldaRix.Client.Sync.Services;
@@ -38,6 +38,11 @@ namespace MeldaRix.Client.Sync
 		public abstract string GroupId { get; set; }
 		public abstract bool Equals(SyncQueueItem other);
 		internal virtual string GetLogId() => $"{Type} Id \"{Id}\"";
+
+		protected SyncQueueItem(string id)
+		{
+			Id = id;
+		}
 
 		[NotNull]
 		public static DownloadSyncQueueItem CreateDownload(

@@ -18,9 +18,9 @@ namespace MeldaRix.Client.Sync
     using MeldaRix.Client.Core.Services;
     using MeldaRix.Client.Core.Services.Analytics;
     using MeldaRix.Client.Services;
-    using MeldaRix.Client.Sync.Errors;
     using MeldaRix.Client.Sync.Messages;
     using MeldaRix.Client.Sync.Services;
+    using NullGuardEx;
 
     public class SyncService : BaseSyncService
     {

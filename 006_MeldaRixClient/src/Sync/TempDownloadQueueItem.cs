@@ -1,5 +1,4 @@
 using MeldaRix.Client.Core;
-using MeldaRix.Client.Core.Infrastructure;
 using MeldaRix.Api.Client.Extensions;
 
 namespace MeldaRix.Client.Sync

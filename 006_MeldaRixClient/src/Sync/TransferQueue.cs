@@ -1,6 +1,7 @@
 namespace MeldaRix.Client.Sync
 {
     using System;
+    using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
@@ -14,11 +15,9 @@ namespace MeldaRix.Client.Sync
     using MeldaRix.Client.Core.Services.Connection;
     using MeldaRix.Client.Services;
     using MeldaRix.Client.Sync.AppModel;
-    using MeldaRix.Client.Sync.Exceptions;
     using MeldaRix.Client.Sync.Extensions;
     using MeldaRix.Client.Sync.Messages;
     using MeldaRix.Client.Sync.Services;
-    using MeldaRix.Client.Sync.UploadState;
 
     public class TransferQueue : ITransferQueue
     {
@@ -845,10 +844,10 @@ namespace MeldaRix.Client.Sync
                     if (downloadSyncQueueItem.Type.IsSyncDownload() && transferStatus == TransferStatus.FatalFailure)
                     {
                         LogMessage(downloadSyncQueueItem.GetLogId() + " could not be synced. Removing...");
-                        await syncService.RemoveAsync(downloadSyncQueueItem.RemoteFile).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
+                        await syncService.RemoveAsync((ILocalItem)downloadSyncQueueItem.RemoteFile).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
                     }
                 }
-                else if (syncQueueItem is UploadSyncQueueItem && AppService.ConnectionService.UserAllowsForConnectionCapability(ConnectionCapability.Upload, syncQueueItem.User))
+                else if (syncQueueItem is UploadSyncQueueItem && AppService.ConnectionService.UserAllowsForConnectionCapability(ConnectionCapability.FileUploadRequests, syncQueueItem.User))
                 {
                     var uploadSyncQueueItem = (UploadSyncQueueItem)syncQueueItem;
 

@@ -17,6 +17,12 @@ namespace MeldaRix.Client.Sync
 
         FatalFailure,
 
-        Removed
+        Removed,
+
+        Pending,
+
+        TransferStarted,
+
+        Cancelled
     }
 }

@@ -17,6 +17,8 @@ namespace MeldaRix.Client.Sync
 
         ExternalUpload,
 
-        ExternalUploadSync
+        ExternalUploadSync,
+
+        None
     }
 }

@@ -942,7 +942,7 @@ namespace MeldaRix.Client.Sync
                 var localFile = syncQueueItem.RemoteFile as LocalFile;
                 User user = syncQueueItem.User as User;
 
-                Stream stream = await this.AppService.LocalStorageService.OpenOrCreateFileStreamForWriteAsync(localFile, user, overwrite: true, useTemporarySandbox: useTemporarySandbox).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
+                Stream stream = await this.AppService.LocalStorageService.OpenOrCreateFileStreamForWriteAsync(localFile, user, useTemporarySandbox: useTemporarySandbox).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
 
                 // A stream at position 0, a stream that cannot seek, and a stream already at or
                 // past the expected size are all used as they are. With an unknown size, the
@@ -958,7 +958,7 @@ namespace MeldaRix.Client.Sync
                 // A stream opened partway into a file that is smaller than expected is deleted and
                 // recreated, so writing starts from position 0.
                 await this.AppService.LocalStorageService.DeleteFileAsync(localFile, user).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
-                stream = await this.AppService.LocalStorageService.OpenOrCreateFileStreamForWriteAsync(localFile, user, overwrite: true, useTemporarySandbox: useTemporarySandbox).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
+                stream = await this.AppService.LocalStorageService.OpenOrCreateFileStreamForWriteAsync(localFile, user, useTemporarySandbox: useTemporarySandbox).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
 
                 return stream;
             }

@@ -5,7 +5,6 @@ using PCLStorage;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Api.Client.Transfers;
 using MeldaRix.Client.Core;
-using MeldaRix.Client.Core.Infrastructure;
 using MeldaRix.Client.Sync.AppModel;
 using MeldaRix.Client.Services;
 using MeldaRix.Client.Core.Services.Analytics;

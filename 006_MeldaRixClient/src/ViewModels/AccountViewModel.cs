@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using MeldaRix.Api.Client.Models;
-using MeldaRix.Client.AppInfo;
 using MeldaRix.Client.Commands;
 using MeldaRix.Client.Core;
 using MeldaRix.Client.Services;
@@ -156,10 +155,10 @@ namespace MeldaRix.Client.ViewModels
             // The active account is removed through the current-user path, which also cancels the
             // web sign-in; any other account is removed by its own record.
             if (this.IsActive)
-                await loginService.DeleteCurrentUserAsync(cancelWebAuth: true, deleteSyncData: true)
+                await loginService.DeleteCurrentUserAsync()
                                   .ConfigureAwait(AppConfig.ContinueOnCapturedContext);
             else
-                await loginService.DeleteUserAsync((User)this.User, deleteSyncData: true)
+                await loginService.DeleteUserAsync((User)this.User)
                                   .ConfigureAwait(AppConfig.ContinueOnCapturedContext);
             this.IsBusy = false;
         }

@@ -224,8 +224,8 @@ namespace MeldaRix.Client.ViewModels
             if (success)
             {
                 AppService.ReportingService.SendEvent(Core.Services.Analytics.EventAction.GetAddUserRecipients(ContactsToAdd.Count));
-                AppService.ReportingService.StopAndSendTiming(Core.Services.Analytics.EventTiming.GetAddUserTiming(Core.Services.Analytics.EventResult.Success));
-                AppService.ReportingService.SendEvent(Core.Services.Analytics.EventAction.GetAddUserFinish(Core.Services.Analytics.EventResult.Success));
+                AppService.ReportingService.StopAndSendTiming(Core.Services.Analytics.EventTiming.GetAddUserTiming(Core.Services.Analytics.EventResult.Done));
+                AppService.ReportingService.SendEvent(Core.Services.Analytics.EventAction.GetAddUserFinish(Core.Services.Analytics.EventResult.Done));
             }
 
             IsBusy = false;

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using MeldaRix.Api.Client.Models;
 using System.Collections.ObjectModel;
-using MeldaRix.MvvmLight;
 using MeldaRix.Client.Core;
 using MeldaRix.Client.Core.Diagnostics;
 using MeldaRix.Client.Core.Extensions;
@@ -131,15 +130,15 @@ namespace MeldaRix.Client.ViewModels
 			this.IsBusy = true;
 			// The start and stop calls each build the timing key from the current
 			// AnalyticsCategory. Changing the category during a load makes the two keys differ.
-			this.AppService.ReportingService.StartTiming(EventTiming.GetAddressBookEnumTiming(this.AnalyticsCategory, AddressBook.PersonalContacts));
+			this.AppService.ReportingService.StartTiming(EventTiming.GetAddressBookEnumTiming(this.AnalyticsCategory, AddressBook.Personal));
 			var viewModels = await GetMeldaRixContacts(AddressListType.PersonalContacts, cancellationToken).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
 			this.PersonalContacts.SyncWith(viewModels);
 			// Stop is sent before IsBusy is cleared and before AddressBookLoaded is raised, so
 			// listeners never see the list loaded with its timing still open.
-			this.AppService.ReportingService.StopAndSendTiming(EventTiming.GetAddressBookEnumTiming(this.AnalyticsCategory, AddressBook.PersonalContacts));
+			this.AppService.ReportingService.StopAndSendTiming(EventTiming.GetAddressBookEnumTiming(this.AnalyticsCategory, AddressBook.Personal));
 			this.IsBusy = false;
 
-			this.OnAddressBookLoaded(AddressBook.PersonalContacts);
+			this.OnAddressBookLoaded(AddressBook.Personal);
 		}
 
 		private RelayCommand _loadSharedContactsCommand;
@@ -168,13 +167,13 @@ namespace MeldaRix.Client.ViewModels
 		public virtual async Task ExecuteLoadSharedContactsAsync(CancellationToken cancellationToken = new CancellationToken())
 		{
 			this.IsBusy = true;
-			this.AppService.ReportingService.StartTiming(EventTiming.GetAddressBookEnumTiming(this.AnalyticsCategory, AddressBook.SharedContacts));
+			this.AppService.ReportingService.StartTiming(EventTiming.GetAddressBookEnumTiming(this.AnalyticsCategory, AddressBook.Shared));
 			var viewModels = await this.GetMeldaRixContacts(AddressListType.SharedContacts, cancellationToken).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
 			this.SharedContacts.SyncWith(viewModels);
-			this.AppService.ReportingService.StopAndSendTiming(EventTiming.GetAddressBookEnumTiming(this.AnalyticsCategory, AddressBook.SharedContacts));
+			this.AppService.ReportingService.StopAndSendTiming(EventTiming.GetAddressBookEnumTiming(this.AnalyticsCategory, AddressBook.Shared));
 			this.IsBusy = false;
 
-			this.OnAddressBookLoaded(AddressBook.SharedContacts);
+			this.OnAddressBookLoaded(AddressBook.Shared);
 		}
 
 		private RelayCommand _loadDistributionGroupsCommand;
@@ -203,13 +202,13 @@ namespace MeldaRix.Client.ViewModels
 		public virtual async Task ExecuteLoadDistributionGroupsAsync(CancellationToken cancellationToken = new CancellationToken())
 		{
 			this.IsBusy = true;
-			this.AppService.ReportingService.StartTiming(EventTiming.GetAddressBookEnumTiming(this.AnalyticsCategory, AddressBook.DistributionGroups));
+			this.AppService.ReportingService.StartTiming(EventTiming.GetAddressBookEnumTiming(this.AnalyticsCategory, AddressBook.DistributionGroup));
 			var viewModels = await this.GetMeldaRixContacts(AddressListType.DistributionGroup, cancellationToken).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
 			this.DistributionGroups.SyncWith(viewModels);
-			this.AppService.ReportingService.StopAndSendTiming(EventTiming.GetAddressBookEnumTiming(this.AnalyticsCategory, AddressBook.DistributionGroups));
+			this.AppService.ReportingService.StopAndSendTiming(EventTiming.GetAddressBookEnumTiming(this.AnalyticsCategory, AddressBook.DistributionGroup));
 			this.IsBusy = false;
 
-			this.OnAddressBookLoaded(AddressBook.DistributionGroups);
+			this.OnAddressBookLoaded(AddressBook.DistributionGroup);
 		}
 
 		private RelayCommand _loadDeviceContactsCommand;
@@ -239,7 +238,7 @@ namespace MeldaRix.Client.ViewModels
 		public virtual async Task ExecuteLoadDeviceContactsAsync(string filter = "", CancellationToken cancellationToken = new CancellationToken())
 		{
 			this.IsBusy = true;
-			this.AppService.ReportingService.StartTiming(EventTiming.GetAddressBookEnumTiming(this.AnalyticsCategory, AddressBook.DeviceContacts));
+			this.AppService.ReportingService.StartTiming(EventTiming.GetAddressBookEnumTiming(this.AnalyticsCategory, AddressBook.Device));
 
 			var deviceContacts = this.DeviceContacts;
 			var viewModels = await this.GetDeviceContactsAsync(filter, cancellationToken).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
@@ -247,10 +246,10 @@ namespace MeldaRix.Client.ViewModels
 			// list that existed when the load started.
 			deviceContacts.SyncWith(viewModels);
 
-			this.AppService.ReportingService.StopAndSendTiming(EventTiming.GetAddressBookEnumTiming(this.AnalyticsCategory, AddressBook.DeviceContacts));
+			this.AppService.ReportingService.StopAndSendTiming(EventTiming.GetAddressBookEnumTiming(this.AnalyticsCategory, AddressBook.Device));
 			this.IsBusy = false;
 
-			this.OnAddressBookLoaded(AddressBook.DeviceContacts);
+			this.OnAddressBookLoaded(AddressBook.Device);
 		}
 
 		[Interceptor]

@@ -6,6 +6,7 @@ namespace MeldaRix.Client.ViewModels
     using MeldaRix.Api.Client.Models;
     using MeldaRix.Client.Commands;
     using MeldaRix.Client.Core;
+    using MeldaRix.Client.Core.Models;
     using MeldaRix.Client.Core.Models.Helpers;
     using MeldaRix.Client.Services;
     using MeldaRix.Client.ViewModels.Messages;

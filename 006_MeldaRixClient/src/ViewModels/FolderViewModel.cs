@@ -817,7 +817,7 @@ namespace MeldaRix.Client.ViewModels
                 if( reevaluateConnectionState )
                 {
                     IsBusy = true;
-                    await AppService.ConnectionService.EvaluateConnectionStateAsync().ConfigureAwait( AppConfig.ContinueOnCapturedContext );
+                    AppService.ConnectionService.EvaluateConnectionState();
                     IsBusy = false;
                 }
 
@@ -1600,9 +1600,9 @@ namespace MeldaRix.Client.ViewModels
             CredentialsAdded = false;
 
             // The cancel event is sent only if a link timing was running and could be stopped.
-            if( AppService.ReportingService.StopAndSendTiming( EventTiming.GetConnectorAccountLinkTiming( EventResult.Cancel ) ) != null )
+            if( AppService.ReportingService.StopAndSendTiming( EventTiming.GetConnectorAccountLinkTiming( EventResult.Aborted ) ) != null )
             {
-                AppService.ReportingService.SendEvent( EventAction.GetConnectorAccountLinkFinish( EventResult.Cancel ) );
+                AppService.ReportingService.SendEvent( EventAction.GetConnectorAccountLinkFinish( EventResult.Aborted ) );
             }
         }
 
@@ -1616,14 +1616,14 @@ namespace MeldaRix.Client.ViewModels
             {
                 if( Folder.Info.IsMyHomeFolder.GetValueOrDefault() )
                 {
-                    ReportingService.SendEvent( EventAction.GetTopFolderEvent( TopFolderType.MyFolders ) );
+                    ReportingService.SendEvent( EventAction.GetTopFolderEvent( TopFolderType.MyFiles ) );
                     return;
                 }
             }
 
             if( "allshared".Equals( Folder.Id, StringComparison.OrdinalIgnoreCase ) )
             {
-                ReportingService.SendEvent( EventAction.GetTopFolderEvent( TopFolderType.Shared ) );
+                ReportingService.SendEvent( EventAction.GetTopFolderEvent( TopFolderType.AllShared ) );
                 return;
             }
 

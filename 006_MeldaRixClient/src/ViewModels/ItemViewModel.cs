@@ -19,7 +19,6 @@ using MeldaRix.Api.Client.Transfers;
 using MeldaRix.Client.Commands;
 using MeldaRix.Client.Core;
 using MeldaRix.Client.Core.Actions;
-using MeldaRix.Client.Core.Actions.CheckIn;
 using MeldaRix.Client.Core.Diagnostics;
 using MeldaRix.Client.Core.Exceptions;
 using MeldaRix.Client.Core.Extensions;
@@ -208,7 +207,7 @@ namespace MeldaRix.Client.ViewModels
         [Interceptor]
         protected override bool CanExecuteUploadCommand()
         {
-            return GetParentItemInfo().CanUpload.GetValueOrDefault(false) && AppService.ConnectionService.ConnectionCapabilities.HasFlag(ConnectionCapability.Write);
+            return GetParentItemInfo().CanUpload.GetValueOrDefault(false) && AppService.ConnectionService.ConnectionCapabilities.HasFlag(ConnectionCapability.ExecuteModifyRequests);
         }
 
         [Interceptor]
@@ -267,6 +266,14 @@ namespace MeldaRix.Client.ViewModels
             }
 
             return DownloadCommand.CanExecute();
+        }
+
+        public RelayCommand DownloadCommand
+        {
+            get
+            {
+                return downloadCommand ?? (downloadCommand = new RelayCommand(ExecuteDownloadCommand, CanExecuteDownloadCommand));
+            }
         }
 
         [Interceptor]
@@ -350,7 +357,7 @@ namespace MeldaRix.Client.ViewModels
             // earlier listeners.
             DownloadComplete = null;
             Description = null;
-            SupportedCheckInMode = CheckInMode.None;
+            SupportedCheckInMode = CheckInMode.NotSupported;
             AccessControls?.Clear();
         }
 
@@ -486,6 +493,14 @@ namespace MeldaRix.Client.ViewModels
         protected virtual bool CanExecuteEditDescriptionCommand()
         {
             return !IsBusy && ActionService.ItemActions.CanEditNotes(Capabilities, Item);
+        }
+
+        public AsyncRelayCommand EditDescriptionCommand
+        {
+            get
+            {
+                return editDescriptionCommand ?? (editDescriptionCommand = new AsyncRelayCommand(ExecuteEditDescriptionCommand, CanExecuteEditDescriptionCommand));
+            }
         }
 
         [AutoNotifierChanged("OnDescriptionChanged")]
@@ -958,7 +973,7 @@ namespace MeldaRix.Client.ViewModels
             AppService.ReportingService.SendEvent(EventAction.GetCheckOutStart());
 
             var result = await ExecuteActionAsync(
-                ActionService.CheckInActions.CheckOutAsync(Item as File, SupportedCheckInMode, CheckInActionOptions.Overwrite),
+                ActionService.CheckInActions.CheckOutAsync(Item as File, SupportedCheckInMode),
                 ItemBreadcrumb.CheckOut).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
 
             AppService.ReportingService.SendEvent(EventAction.GetCheckOutFinish(result.EventResult));

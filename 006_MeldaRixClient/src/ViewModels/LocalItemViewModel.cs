@@ -4,7 +4,6 @@ using PCLStorage;
 using MeldaRix.Api.Client.Exceptions;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Client.Commands;
-using MeldaRix.Client.Common;
 using MeldaRix.Client.Core;
 using MeldaRix.Client.Core.Actions;
 using MeldaRix.Client.Core.Diagnostics;

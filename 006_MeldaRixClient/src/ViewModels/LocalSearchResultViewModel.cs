@@ -9,7 +9,7 @@ namespace MeldaRix.Client.ViewModels
     /// </summary>
     public class LocalSearchResultViewModel : SearchResultViewModel
     {
-        public LocalSearchResultViewModel(Services.IAppService appService) : base(appService)
+        public LocalSearchResultViewModel(MeldaRix.Client.Services.IAppService appService) : base(appService)
         {
 
         }
@@ -23,7 +23,7 @@ namespace MeldaRix.Client.ViewModels
             var localSearchResult = Item as ILocalItem;
             if (localSearchResult != null)
             {
-                var localItem = await this.AppService.ItemService.GetLocalAsync(localSearchResult.Id).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
+                var localItem = await this.AppService.ItemService.GetLocalAsync(Item.Id).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
                
 
                 if (localItem != null)

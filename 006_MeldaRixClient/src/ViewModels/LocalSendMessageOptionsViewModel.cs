@@ -8,7 +8,7 @@ namespace MeldaRix.Client.ViewModels
 {
     public class LocalSendMessageOptionsViewModel : SendMessageOptionsViewModel
     {   
-        public LocalSendMessageOptionsViewModel(Services.IAppService appService)
+        public LocalSendMessageOptionsViewModel(MeldaRix.Client.Services.IAppService appService)
             : base(appService)
         {
         }

@@ -1,5 +1,4 @@
 using MeldaRix.Api.Client.Enums;
-using MeldaRix.Client.Models;
 using MeldaRix.Client.Services;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -18,7 +17,7 @@ namespace MeldaRix.Client.ViewModels
     {
         readonly ObservableCollection<MenuOption> menuOptions = new ObservableCollection<MenuOption>();
 
-        public MenuViewModel(Services.IAppService appService)
+        public MenuViewModel(MeldaRix.Client.Services.IAppService appService)
             : base(appService)
         {
             this.NavigateToFolderCommand = new RelayCommand<Api.Client.Models.Item>(this.ExecuteNavigateToFolderCommand);

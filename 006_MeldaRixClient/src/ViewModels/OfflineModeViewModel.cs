@@ -11,7 +11,7 @@ namespace MeldaRix.Client.ViewModels
     /// </summary>
     public class OfflineModeViewModel : SFViewModelBase
     {
-        public OfflineModeViewModel(Services.IAppService appService)
+        public OfflineModeViewModel(MeldaRix.Client.Services.IAppService appService)
             : base(appService)
         {
             this.Settings = ServiceLocator.Current.GetInstance<ISettingsProvider>();

@@ -7,11 +7,13 @@ using MeldaRix.Api.Client.Extensions;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Client.Commands;
 using MeldaRix.Client.Core;
+using MeldaRix.Client.Core.Models;
 using MeldaRix.Client.Core.Actions;
 using MeldaRix.Client.Core.Diagnostics;
 using MeldaRix.Client.Core.Messages;
 using MeldaRix.Client.Core.Models.Helpers;
 using MeldaRix.Client.Core.Services.Analytics;
+using MeldaRix.Client.Services;
 
 namespace MeldaRix.Client.ViewModels
 {
@@ -205,8 +207,8 @@ namespace MeldaRix.Client.ViewModels
 
                 // The analytics events are sent only after a successful request.
                 AppService.ReportingService.SendEvent(EventAction.GetRequestRecipients(shareRequestParams.Emails.Count()));
-                AppService.ReportingService.StopAndSendTiming(EventTiming.GetRequestTiming(EventResult.Success));
-                AppService.ReportingService.SendEvent(EventAction.GetRequestFinish(EventResult.Success));
+                AppService.ReportingService.StopAndSendTiming(EventTiming.GetRequestTiming(EventResult.Done));
+                AppService.ReportingService.SendEvent(EventAction.GetRequestFinish(EventResult.Done));
 
                 MessengerInstance.Send(new RequestFileCompleteMessage(Parent, true));
             }, RequestItemsBreadcrumb.ViaMeldaRix).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
@@ -271,7 +273,7 @@ namespace MeldaRix.Client.ViewModels
             var isPartiallyValid = !HasErrors;
             // Link generation needs no recipients or subject, only the folder rights for
             // ShareMode.Link.
-            var isFullyValid = isPartiallyValid && ActionService.FolderActions.CanRequestFiles(Capabilities, Parent, ShareMode.Link, AppService.CurrentUser.Account.Preferences);
+            var isFullyValid = isPartiallyValid && ActionService.FolderActions.CanRequestFiles(Capabilities, Parent, ShareMode.GetRequestLink, AppService.CurrentUser.Account.Preferences);
 
             return isFullyValid;
         }

@@ -12,7 +12,6 @@ using MeldaRix.Client.Core.Services.Connection;
 using MeldaRix.Client.Core.Actions;
 using System.Net.Http;
 using MeldaRix.Api.Client.Logging;
-using MeldaRix.Client.Core.Exceptions.Logging;
 using MeldaRix.Client.Core.Extensions;
 
 using System.Diagnostics.CodeAnalysis;
@@ -81,7 +80,7 @@ namespace MeldaRix.Client.ViewModels
 			get { return ServiceLocator.Current.GetInstance<INavigationService>(); }
 		}
 
-		protected override IMessenger MessengerInstance
+		protected new IMessenger MessengerInstance
 		{
 			get
 			{
@@ -410,7 +409,7 @@ namespace MeldaRix.Client.ViewModels
 			return AppService.DispatcherService;
 		}
 
-		protected override void RaisePropertyChanged([CallerMemberName]string propertyName = null)
+		public override void RaisePropertyChanged([CallerMemberName]string propertyName = null)
 		{
 			// OnIsLoadedChanged runs synchronously on the calling thread, even when the
 			// notification itself is marshalled to the UI thread.
@@ -447,6 +446,11 @@ namespace MeldaRix.Client.ViewModels
 		public void OnPropertyChanged([CallerMemberName]string name = null)
 		{
 			RaisePropertyChanged(name);
+		}
+
+		public void OnPropertyChanged<T>(Expression<Func<T>> propertyExpression)
+		{
+			RaisePropertyChanged(GetPropertyName(propertyExpression));
 		}
 	}
 }

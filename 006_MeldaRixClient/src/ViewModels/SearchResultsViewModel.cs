@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Microsoft.Practices.ServiceLocation;
 using MeldaRix.Api.Client;
 using MeldaRix.Api.Client.Extensions;
 using MeldaRix.Api.Client.Models;

@@ -11,6 +11,7 @@ namespace MeldaRix.Client.ViewModels
         Move,
         Upload,
         RequestFiles,
-        Copy
+        Copy,
+        CheckWriteAccess
     }
 }

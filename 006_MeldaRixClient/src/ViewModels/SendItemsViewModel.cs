@@ -7,6 +7,7 @@ using MeldaRix.Api.Client.Models;
 using MeldaRix.Api.Client.Requests;
 using MeldaRix.Client.Commands;
 using MeldaRix.Client.Core;
+using MeldaRix.Client.Core.Models;
 using MeldaRix.Client.Core.Actions;
 using MeldaRix.Client.Core.Diagnostics;
 using MeldaRix.Client.Core.Extensions;
@@ -281,8 +282,8 @@ namespace MeldaRix.Client.ViewModels
 				if (MeldaRixAnalyticsService.UseDefaultTimings)
 				{
 					AppService.ReportingService.SendEvent(EventAction.GetShareRecipients(shareSendParams.Emails.Count()));
-					AppService.ReportingService.StopAndSendTiming(EventTiming.GetShareByMeldaRixTiming(EventResult.Success));
-					AppService.ReportingService.SendEvent(EventAction.GetShareByMeldaRixFinish(EventResult.Success));
+					AppService.ReportingService.StopAndSendTiming(EventTiming.GetShareByMeldaRixTiming(EventResult.Done));
+					AppService.ReportingService.SendEvent(EventAction.GetShareByMeldaRixFinish(EventResult.Done));
 				}
 				
 				MessengerInstance.Send(new SendItemsCompleteMessage(Items.Snapshot(), true));
@@ -295,9 +296,9 @@ namespace MeldaRix.Client.ViewModels
 					// The fail event is sent only when a timing was actually stopped, so a failure
 					// after the success timing was already sent does not report both success and
 					// failure.
-					if (ReportingService.StopAndSendTiming(EventTiming.GetShareByMeldaRixTiming(EventResult.Fail)).HasValue)
+					if (ReportingService.StopAndSendTiming(EventTiming.GetShareByMeldaRixTiming(EventResult.Error)).HasValue)
 					{
-						ReportingService.SendEvent(EventAction.GetShareByMeldaRixFinish(EventResult.Fail));
+						ReportingService.SendEvent(EventAction.GetShareByMeldaRixFinish(EventResult.Error));
 					}
 				}
 			}
@@ -432,7 +433,7 @@ namespace MeldaRix.Client.ViewModels
 		/// </summary>
 		public bool CanExecuteGenerateLinkCommand()
 		{
-			return !HasErrors && ActionService.FolderActions.CanShare(Capabilities, Parent, Items, ShareMode.Secure);
+			return !HasErrors && ActionService.FolderActions.CanShare(Capabilities, Parent, Items, ShareMode.GetSendLink);
 		}
 
 		public bool CreateEncryptedEmailCommandFailed
@@ -500,8 +501,8 @@ namespace MeldaRix.Client.ViewModels
 				if (MeldaRixAnalyticsService.UseDefaultTimings)
 				{
 					AppService.ReportingService.SendEvent(EventAction.GetShareRecipients(createParams.ToRecipients.Count()));
-					AppService.ReportingService.StopAndSendTiming(EventTiming.GetCreateEncryptedEmailTiming(EventResult.Success));
-					AppService.ReportingService.SendEvent(EventAction.GetCreateEncryptedEmailFinish(EventResult.Success));
+					AppService.ReportingService.StopAndSendTiming(EventTiming.GetCreateEncryptedEmailTiming(EventResult.Done));
+					AppService.ReportingService.SendEvent(EventAction.GetCreateEncryptedEmailFinish(EventResult.Done));
 				}
 				// This message carries the created email so the next step can attach the message
 				// item and send.
@@ -512,9 +513,9 @@ namespace MeldaRix.Client.ViewModels
 			{
 				if (MeldaRixAnalyticsService.UseDefaultTimings)
 				{
-					if (AppService.ReportingService.StopAndSendTiming(EventTiming.GetCreateEncryptedEmailTiming(EventResult.Fail)).HasValue)
+					if (AppService.ReportingService.StopAndSendTiming(EventTiming.GetCreateEncryptedEmailTiming(EventResult.Error)).HasValue)
 					{
-						AppService.ReportingService.SendEvent(EventAction.GetCreateEncryptedEmailFinish(EventResult.Fail));
+						AppService.ReportingService.SendEvent(EventAction.GetCreateEncryptedEmailFinish(EventResult.Error));
 					}
 				}
 			}
@@ -592,8 +593,8 @@ namespace MeldaRix.Client.ViewModels
 				SendEncryptedEmailCommandFailed = false;
 				if (MeldaRixAnalyticsService.UseDefaultTimings)
 				{
-					AppService.ReportingService.StopAndSendTiming(EventTiming.GetShareByEncryptedEmailTiming(EventResult.Success));
-					AppService.ReportingService.SendEvent(EventAction.GetShareByEncryptedEmailFinish(EventResult.Success));
+					AppService.ReportingService.StopAndSendTiming(EventTiming.GetShareByEncryptedEmailTiming(EventResult.Done));
+					AppService.ReportingService.SendEvent(EventAction.GetShareByEncryptedEmailFinish(EventResult.Done));
 				}
 				MessengerInstance.Send(new SendEncryptedEmailCompleteMessage());
 			}, SendItemsBreadcrumb.EncryptedEmail).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
@@ -602,9 +603,9 @@ namespace MeldaRix.Client.ViewModels
 			{
 				if (MeldaRixAnalyticsService.UseDefaultTimings)
 				{
-					if (ReportingService.StopAndSendTiming(EventTiming.GetShareByEncryptedEmailTiming(EventResult.Fail)).HasValue)
+					if (ReportingService.StopAndSendTiming(EventTiming.GetShareByEncryptedEmailTiming(EventResult.Error)).HasValue)
 					{
-						ReportingService.SendEvent(EventAction.GetShareByEncryptedEmailFinish(EventResult.Fail));
+						ReportingService.SendEvent(EventAction.GetShareByEncryptedEmailFinish(EventResult.Error));
 					}
 				}
 			}

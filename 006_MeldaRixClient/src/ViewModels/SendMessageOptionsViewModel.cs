@@ -34,7 +34,7 @@ namespace MeldaRix.Client.ViewModels
 
 		private IAppService mobileAppService;
 		private User user;
-		private SendType sendType = SendType.SendFiles;
+		private SendType sendType = SendType.SendFile;
 		private bool sendMeACopy = DefaultSendMeACopy;
 		private bool notifyMe = DefaultNotifyMe;
 		private bool sendAnonymous = DefaultSendAnonymous;
@@ -376,7 +376,7 @@ namespace MeldaRix.Client.ViewModels
 				// View-only applies only when the account enables it and files are being sent
 				// (SendFiles or SendMixed).
 				if (!EnableViewOnly
-					|| !(SendType == SendType.SendFiles || SendType == SendType.SendMixed))
+					|| !(SendType == SendType.SendFile || SendType == SendType.SendMixed))
 				{
 					return false;
 				}
@@ -444,7 +444,7 @@ namespace MeldaRix.Client.ViewModels
 		/// A picker makes sense only with at least two choices, so a single right hides it. The
 		/// count change is raised from the CollectionChanged handler.
 		/// </summary>
-		public bool SupportsAccessRights => SendType == SendType.SendFiles && AccessRights.Count > 1;
+		public bool SupportsAccessRights => SendType == SendType.SendFile && AccessRights.Count > 1;
 
 		public ShareAccessRight SelectedAccessRight
 		{
@@ -483,7 +483,7 @@ namespace MeldaRix.Client.ViewModels
 			get
 			{
 				return SupportsFileVersioning
-					&& (SendType == SendType.SendMixed || SendType == SendType.SendFiles)
+					&& (SendType == SendType.SendMixed || SendType == SendType.SendFile)
 					&& User?.Account?.Preferences?.IsFINRA != true;
 			}
 		}

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using AutoNotifier;
 using BCrypt.Net;
-using Guardian;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Client.Commands;
 using MeldaRix.Client.Core;
@@ -282,7 +281,7 @@ namespace MeldaRix.Client.ViewModels
         {
             get
             {
-                return this.PinLockRequired || (this.PinLockType.HasValue && this.PinLockType != PinLockType.Off);
+                return this.PinLockRequired || (this.PinLockType.HasValue && this.PinLockType != Api.Client.Models.PinLockType.Off);
             }
 
             set
@@ -295,7 +294,7 @@ namespace MeldaRix.Client.ViewModels
                 if (value != this.EnablePasscode)
                 {
                     if(!value)
-                        this.PinLockType = PinLockType.Off;
+                        this.PinLockType = Api.Client.Models.PinLockType.Off;
                     this.RaisePropertyChanged("EnablePasscode");
                 }
             }
@@ -477,10 +476,10 @@ namespace MeldaRix.Client.ViewModels
             this.EnableOfflineCache = this.LocalUser.EffectiveEnableOfflineCache();
             this.CanCacheCredentials = this.LocalUser.EffectiveCanCacheCredentials();
             this.PinLockType = this.LocalUser.PinLockType;
-            var pinLockTypeAdmin = this.LocalUser.AdminPinLockType ?? PinLockType.Off;
+            var pinLockTypeAdmin = this.LocalUser.AdminPinLockType ?? Api.Client.Models.PinLockType.Off;
             // The user is only forced to use a passcode when the admin value is set to something
             // other than Off. A missing admin value counts as Off.
-            this.PinLockRequired = pinLockTypeAdmin != default(PinLockType) && pinLockTypeAdmin != PinLockType.Off;
+            this.PinLockRequired = pinLockTypeAdmin != default(PinLockType) && pinLockTypeAdmin != Api.Client.Models.PinLockType.Off;
             this.CellularDataTransferEnabled = this.LocalUser.CelluarDataTransferEnabled;
             this.Alias = this.LocalUser.Alias;
             this.AdminCanCacheCredentials = this.LocalUser.AdminCanCacheCredentials;
@@ -536,7 +535,7 @@ namespace MeldaRix.Client.ViewModels
 
             // The stored PIN is wiped only when the passcode is explicitly Off and the admin does
             // not require one.
-            if (this.PinLockType == PinLockType.Off && !this.PinLockRequired)
+            if (this.PinLockType == Api.Client.Models.PinLockType.Off && !this.PinLockRequired)
             {
                 this.LocalUser.PinLockType = this.PinLockType;
                 this.LocalUser.Pin = null;
@@ -608,13 +607,13 @@ namespace MeldaRix.Client.ViewModels
             {
                 // A null admin lock type is not equal to Off, so when the admin value is missing
                 // the admin variant of the event is sent.
-                if (this.LocalUser.AdminPinLockType != PinLockType.Off)
+                if (this.LocalUser.AdminPinLockType != Api.Client.Models.PinLockType.Off)
                 {
-                    AppService.ReportingService.SendEvent(EventAction.GetPasscodeEnabledAdmin(this.PinLockType == PinLockType.IncreasingRetry));
+                    AppService.ReportingService.SendEvent(EventAction.GetPasscodeEnabledAdmin(this.PinLockType == Api.Client.Models.PinLockType.IncreasingRetry));
                 }
                 else
                 {
-                    AppService.ReportingService.SendEvent(EventAction.GetPasscodeEnabledUser(this.PinLockType == PinLockType.IncreasingRetry));
+                    AppService.ReportingService.SendEvent(EventAction.GetPasscodeEnabledUser(this.PinLockType == Api.Client.Models.PinLockType.IncreasingRetry));
                 }
             }
         }

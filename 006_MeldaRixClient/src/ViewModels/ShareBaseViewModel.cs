@@ -13,16 +13,11 @@ using MeldaRix.Api.Client.Models;
 using MeldaRix.Client.Core;
 using MeldaRix.Client.Core.Diagnostics;
 using MeldaRix.Client.Core.Extensions;
-using MeldaRix.Client.Core.Http;
 using MeldaRix.Client.Core.Models;
 using MeldaRix.Client.Core.Services;
 using MeldaRix.Client.Services;
 using MeldaRix.Client.ViewModels.Messages;
-using MeldaRix.Client.ViewModels.Security;
 using MeldaRix.Client.ViewModels.Services;
-using AutoNotify;
-using MeldaRix.MvvmLight;
-using MeldaRix.MvvmLight.Command;
 
 #endregion
 

@@ -474,7 +474,7 @@ namespace MeldaRix.Client.ViewModels
         public bool Retry()
         {
             var syncItem = SyncQueueItem;
-            if (syncItem == null || syncItem.Status != SyncStatus.Pending || !HasFailedItem)
+            if (syncItem == null || syncItem.Status != TransferStatus.Added || !HasFailedItem)
             {
                 return false;
             }

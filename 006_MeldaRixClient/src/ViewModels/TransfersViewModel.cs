@@ -8,7 +8,6 @@ using MeldaRix.Client.Commands;
 using MeldaRix.Client.Core.Diagnostics;
 using MeldaRix.Client.Core.Services.Analytics;
 using MeldaRix.Client.Core.Services.Connection;
-using MeldaRix.Client.Core.Services.Dispatcher;
 using MeldaRix.Client.Services;
 using MeldaRix.Client.Sync;
 using MeldaRix.Client.Sync.Messages;
@@ -18,7 +17,6 @@ using MeldaRix.Client.ViewModels.Models;
 using Item = MeldaRix.Api.Client.Models.Item;
 using Folder = MeldaRix.Api.Client.Models.Folder;
 
-using IDispatcher=MeldaRix.Client.Core.Services.Dispatcher.IDispatcher;
 using MeldaRix.Api.Client;
 
 namespace MeldaRix.Client.ViewModels
@@ -75,7 +73,7 @@ namespace MeldaRix.Client.ViewModels
             {
                 foreach (TransferViewModel item in e.OldItems.Cast<TransferViewModel>())
                 {
-                    this.ServiceLocator.Current.Unregister<TransferViewModel>(item.Key);
+                    ServiceLocator.Current.Unregister<TransferViewModel>(item.Key);
                 }
             }
         }
@@ -92,7 +90,7 @@ namespace MeldaRix.Client.ViewModels
 
                 foreach (var item in items)
                 {
-                    this.ServiceLocator.Current.Unregister<TransferViewModel>(item.Key);
+                    ServiceLocator.Current.Unregister<TransferViewModel>(item.Key);
                 }
 
                 this.PendingTransfers.Clear();
@@ -216,7 +214,7 @@ namespace MeldaRix.Client.ViewModels
             {
                 foreach (var item in this.CompleteTransfers)
                 {
-                    this.ServiceLocator.Current.Unregister<TransferViewModel>(item.Key);
+                    ServiceLocator.Current.Unregister<TransferViewModel>(item.Key);
                 }
 
                 this.CompleteTransfers.Clear();
@@ -436,7 +434,7 @@ namespace MeldaRix.Client.ViewModels
 
                         // send complete message
                         sendMessage = new QueueItemCompleteMessage(model.GetChildren(), TransferStatus.Removed);
-                        this.ServiceLocator.Current.Unregister<TransferViewModel>(model.Key);
+                        ServiceLocator.Current.Unregister<TransferViewModel>(model.Key);
 
                     } else {
                         model = this.FindCompletedModelForId(msg.SyncQueueItem.GroupId);
@@ -446,7 +444,7 @@ namespace MeldaRix.Client.ViewModels
                             lock (this.CompleteTransfers) {
                                 this.CompleteTransfers.Remove(model);
                             }
-                            this.ServiceLocator.Current.Unregister<TransferViewModel>(model.Key);
+                            ServiceLocator.Current.Unregister<TransferViewModel>(model.Key);
                         }
                     }
 
@@ -484,7 +482,7 @@ namespace MeldaRix.Client.ViewModels
 
             // The locator registration is dropped last, after the notice is sent, so receivers of
             // the notice run while the model is still registered.
-            this.ServiceLocator.Current.Unregister<TransferViewModel>(transfer.Key);
+            ServiceLocator.Current.Unregister<TransferViewModel>(transfer.Key);
         }
 
         #endregion

@@ -10,6 +10,7 @@ using MeldaRix.Api.Client.Exceptions;
 using MeldaRix.Api.Client.Extensions;
 using MeldaRix.Api.Client.Logging;
 using MeldaRix.Api.Client.Models;
+using File = MeldaRix.Api.Client.Models.File;
 using MeldaRix.Api.Client.Requests.Filters;
 using MeldaRix.Api.Client.Transfers;
 using MeldaRix.Client.Commands;
@@ -230,7 +231,7 @@ namespace MeldaRix.Client.ViewModels
                         // This is reached only when no block was found or the server listing was
                         // unavailable.
                         canContinue = true;
-                    }).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
+                    }, FolderBreadcrumb.Upload).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
 
                     IsBusy = false;
 

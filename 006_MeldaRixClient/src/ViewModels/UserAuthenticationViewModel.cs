@@ -411,8 +411,8 @@ namespace MeldaRix.Client.ViewModels
 
         public void Cancel()
         {
-            if (ReportingService.StopAndSendTiming(EventTiming.GetConnectorAccountLinkTiming(EventResult.Cancel)) != null)
-                ReportingService.SendEvent(EventAction.GetConnectorAccountLinkFinish(EventResult.Cancel));
+            if (ReportingService.StopAndSendTiming(EventTiming.GetConnectorAccountLinkTiming(EventResult.Aborted)) != null)
+                ReportingService.SendEvent(EventAction.GetConnectorAccountLinkFinish(EventResult.Aborted));
         }
     }
 

@@ -8,7 +8,7 @@ namespace MeldaRix.Client.ViewModels
 {
     public static class Utils
     {
-        public static void SendInvalidNameMessage(IMessenger messengerInstance, [NullGuardEx.CheckNull] Uri url, bool isFolder)
+        public static void SendInvalidNameMessage(IMessenger messengerInstance, [NullGuardEx.CheckNull] Uri url, bool isFolder = false)
         {
             // Explicit check mirrors the CheckNull attribute, so a null url throws before
             // GetProvider runs.

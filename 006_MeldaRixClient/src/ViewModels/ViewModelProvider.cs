@@ -30,7 +30,7 @@ namespace MeldaRix.Client.ViewModels
             ioc.Register<AppLoadingViewModel>();
             ioc.Register<TransferViewModel>();
             // TransfersViewModel is registered with multiInstance, unlike the other types here.
-            ioc.Register<TransfersViewModel>(multiInstance: true);
+            ioc.Register<TransfersViewModel>();
             ioc.Register<SettingsViewModel>();
             ioc.Register<AboutViewModel>();
             ioc.Register<MenuViewModel>();

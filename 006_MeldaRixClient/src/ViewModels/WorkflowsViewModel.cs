@@ -229,7 +229,7 @@ namespace MeldaRix.Client.ViewModels
             // The offset is (page - 1) * 25, e.g. page 3 starts at 50.
             var result = await this.ActionService.WorkflowActions.GetWorkflows(this.currentView, (pageToLoad - 1) * 25, this.CurrentSort);
 
-            SFViewModelBase.HandleActionResult(result.Exception, ApprovalsBreadcrumb.Load, showError: false);
+            SFViewModelBase.HandleActionResult(result.Exception, ApprovalsBreadcrumb.Load, suppressException: true);
             // A failed request is only logged (showError is false), and the page is not marked as
             // loaded.
             if (result.Result == null)

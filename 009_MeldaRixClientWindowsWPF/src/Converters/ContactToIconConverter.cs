@@ -17,7 +17,7 @@ namespace MeldaRix.Client.Windows.WPF.Converters
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var contact = value as ViewModels.ContactViewModel;
+            var contact = value as Client.ViewModels.ContactViewModel;
             // With no contact or no underlying contact, the converter returns null, so the binding
             // shows nothing.
             if(contact?.Contact == null)

@@ -10,7 +10,6 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Security.Permissions;
 using System.Text;
 using GalaSoft.MvvmLight.Threading;
-using Api = MeldaRix.Api.Client;
 using MeldaRix.Api.Client.Extensions;
 using MeldaRix.Client.Core;
 using MeldaRix.Client.Core.Actions;
@@ -31,6 +30,7 @@ using NullGuardEx;
 
 namespace MeldaRix.Client.Windows.WPF.DragDrop
 {
+	using Api = MeldaRix.Api.Client;
 	// https://msdn.microsoft.com/en-us/library/windows/desktop/cc838098.aspx#Asynchronous_Data_Transfers
 	// https://msdn.microsoft.com/en-us/library/windows/desktop/cc819812.aspx
 	// https://msdn.microsoft.com/en-us/library/windows/desktop/cc819808.aspx#clipboardformats
@@ -462,7 +462,7 @@ namespace MeldaRix.Client.Windows.WPF.DragDrop
 
 			switch (e.Status)
 			{
-				case TransferStatus.InProgress:
+				case TransferStatus.TransferStarted:
 					// GetDataStarted fires only on the first InProgress report for this data
 					// object.
 					if (!this.getDataStarted)
@@ -471,7 +471,7 @@ namespace MeldaRix.Client.Windows.WPF.DragDrop
 						this.GetDataStarted?.Invoke(this, EventArgs.Empty);
 					}
 					break;
-				case TransferStatus.Completed:
+				case TransferStatus.Complete:
 					this.transferService.CompleteDownload(e.Item);
 					return;
 				default:

@@ -231,17 +231,17 @@ namespace MeldaRix.Client.Windows.WPF.DragDrop
         #region Events
         protected void OnDownloadStarted()
         {
-            DownloadStatusChanged?.Invoke(this, new ExternalDownloadStatusEventArgs(File, TransferStatus.Starting, 0));
+            DownloadStatusChanged?.Invoke(this, new ExternalDownloadStatusEventArgs(File, TransferStatus.TransferStarted, 0));
         }
 
         protected void OnDownloadProgress()
         {
-            DownloadStatusChanged?.Invoke(this, new ExternalDownloadStatusEventArgs(File, TransferStatus.Downloading, TotalBytesRead));
+            DownloadStatusChanged?.Invoke(this, new ExternalDownloadStatusEventArgs(File, TransferStatus.Active, TotalBytesRead));
         }
 
         protected void OnDownloadComplete()
         {
-            DownloadStatusChanged?.Invoke(this, new ExternalDownloadStatusEventArgs(File, TransferStatus.Finished, TotalBytesRead));
+            DownloadStatusChanged?.Invoke(this, new ExternalDownloadStatusEventArgs(File, TransferStatus.Complete, TotalBytesRead));
         }
 
         protected void OnDownloadFailed(Exception ex)

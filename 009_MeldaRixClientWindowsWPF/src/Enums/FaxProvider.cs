@@ -1,12 +1,10 @@
 using System.Windows;
 using AutoNotifier;
-using MeldaRix.Client.Providers;
 using MeldaRix.Client.Services;
 using MeldaRix.Client.Windows.WPF.Dialogs;
 using MeldaRix.Client.Windows.WPF.Enums;
 using MeldaRix.Client.Windows.WPF.Helpers;
 using MeldaRix.Client.Windows.WPF.ViewModels;
-using Serilog;
 
 namespace MeldaRix.Client.Windows.WPF.Enums
 {

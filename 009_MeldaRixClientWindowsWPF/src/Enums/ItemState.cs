@@ -5,7 +5,6 @@ using MeldaRix.Api.Client.Models;
 using MeldaRix.Client.Windows.WPF.Controls;
 using MeldaRix.Client.Windows.WPF.Dialogs;
 using MeldaRix.Client.Windows.WPF.Helpers;
-using MeldaRix.Core;
 
 namespace MeldaRix.Client.Windows.WPF.Enums
 {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using MeldaRix.Api.Client.Models;
-using MeldaRix.Client.Exceptions;
-using Serilog;
 
 namespace MeldaRix.Client.Windows.WPF.Services
 {

@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
+using ActivationException = CommonServiceLocator.ActivationException;
 using GalaSoft.MvvmLight.Ioc;
 using MeldaRix.Api.Client.Logging;
 using MeldaRix.Api.Client.Models;

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using MeldaRix.Api.Client.Logging;
+using Stopwatch = System.Diagnostics.Stopwatch;
 
 namespace MeldaRix.Client.Windows.WPF.Services
 {

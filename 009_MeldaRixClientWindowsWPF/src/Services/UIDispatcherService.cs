@@ -16,7 +16,7 @@ namespace MeldaRix.Client.Windows.WPF.Services
 
 		public void CheckBeginInvokeOnUI(System.Action action, UiDispatcherPriority priority)
 		{
-			DispatcherHelper.CheckBeginInvokeOnUI(action, ToThreadPriority(priority));
+			if (DispatcherHelper.UIDispatcher.CheckAccess()) action(); else DispatcherHelper.UIDispatcher.BeginInvoke(action, (System.Windows.Threading.DispatcherPriority)ToThreadPriority(priority));
 		}
 
 		public Task<bool> RunAsync(System.Action action)

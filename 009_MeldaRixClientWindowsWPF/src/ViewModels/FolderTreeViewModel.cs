@@ -234,7 +234,7 @@ namespace MeldaRix.Client.Windows.WPF.ViewModels
 
         private bool CanExecuteCreateFolderCommand()
         {
-            if (!AppService.ConnectionService.ConnectionCapabilities.HasFlag(ConnectionCapability.UploadFile))
+            if (!AppService.ConnectionService.ConnectionCapabilities.HasFlag(ConnectionCapability.FileUploadRequests))
             {
                 return false;
             }

@@ -2,9 +2,7 @@ using Newtonsoft.Json;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Client.Commands;
 using MeldaRix.Client.Windows.WPF.Enums;
-using MeldaRix.Core;
 using System.Net.Http;
-using Serilog;
 
 namespace MeldaRix.Client.Windows.WPF.ViewModels
 {

@@ -53,6 +53,8 @@ namespace MeldaRix.Client.Core.Services.Analytics
         /// The member order sets the values, so add new pages at the end if values are stored.
         /// </summary>
         CopyLink,
-        NotifyUsers
+        NotifyUsers,
+        GenericMessageModal,
+        PasswordLoginWindow
     }
 }

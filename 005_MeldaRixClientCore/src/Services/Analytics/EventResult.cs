@@ -12,6 +12,8 @@ namespace MeldaRix.Client.Core.Services.Analytics
         Aborted,
 
         [Name("error")]
-        Error
+        Error,
+
+        Unknown
     }
 }

@@ -12,6 +12,9 @@ namespace MeldaRix.Client.Core.Services.Connection
         ExecuteReadRequests = (1 << 1),
         ExecuteModifyRequests = (1 << 2),
         FileDownloadRequests = (1 << 3),
-        FileUploadRequests = (1 << 4)
+        FileUploadRequests = (1 << 4),
+        Transfers = (1 << 5),
+        Offline = (1 << 6),
+        SendEncryptedEmail = (1 << 7)
     }
 }

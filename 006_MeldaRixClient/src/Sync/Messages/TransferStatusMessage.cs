@@ -37,7 +37,11 @@ namespace MeldaRix.Client.Sync.Messages
 
         public string ErrorMessage => SyncQueueItem.ErrorMessage;
 
-        public TransferStatusMessage([CheckNull] SyncQueueItem item, TransferStatus status, TransferProgress? progress)
+        public TransferStatusMessage(SyncQueueItem item) : this(item, item.Status, item.LastProgress)
+        {
+        }
+
+        public TransferStatusMessage([CheckNull] SyncQueueItem item, TransferStatus status, TransferProgress? progress = null)
         {
             if (item == null)
             {

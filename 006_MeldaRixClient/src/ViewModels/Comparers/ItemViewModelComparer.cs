@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using MeldaRix.Client.Core.AppModel;
 using MeldaRix.Client.Core.Enums;
-using MeldaRix.Client.ViewModels.AppModel;
 
 namespace MeldaRix.Client.ViewModels.Comparers
 {

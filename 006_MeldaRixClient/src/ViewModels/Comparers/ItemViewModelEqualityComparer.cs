@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MeldaRix.Client.Core.AppModel;
-using MeldaRix.Client.ViewModels.AppModel;
 
 namespace MeldaRix.Client.ViewModels.Comparers
 {

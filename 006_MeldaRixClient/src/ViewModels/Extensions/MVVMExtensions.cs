@@ -11,7 +11,7 @@ namespace MeldaRix.Client.ViewModels.Extensions
 		/// </summary>
 		public static void TryRegister<TInterface, TClass>( this SimpleIoc ioc, bool createImmediately = false)
 			where TInterface : class
-			where TClass : class
+			where TClass : class, TInterface
 		{
 			if (ioc.IsRegistered<TInterface>())
 				ioc.Unregister<TInterface>();

@@ -16,6 +16,6 @@ namespace MeldaRix.Client.ViewModels.Messages
             this.File = file;
         }
 
-        public MeldaRixOperation Operation => MeldaRixOperation.CheckInComplete;
+        public MeldaRixOperation Operation => MeldaRixOperation.CheckIn;
     }
 }

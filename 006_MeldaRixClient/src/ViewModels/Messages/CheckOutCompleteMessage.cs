@@ -17,6 +17,6 @@ namespace MeldaRix.Client.ViewModels.Messages
         }
 
         public File File => this.file;
-        public MeldaRixOperation Operation => MeldaRixOperation.CheckOutComplete;
+        public MeldaRixOperation Operation => MeldaRixOperation.CheckOut;
     }
 }

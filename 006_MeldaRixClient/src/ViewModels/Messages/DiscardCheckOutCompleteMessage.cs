@@ -15,6 +15,6 @@ namespace MeldaRix.Client.ViewModels.Messages
             this.File = file;
         }
 
-        public MeldaRixOperation Operation => MeldaRixOperation.DiscardCheckoutComplete;
+        public MeldaRixOperation Operation => MeldaRixOperation.DiscardCheckOut;
     }
 }

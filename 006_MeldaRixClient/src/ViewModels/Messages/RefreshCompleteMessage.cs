@@ -8,6 +8,6 @@ namespace MeldaRix.Client.ViewModels.Messages
     /// </summary>
     public class RefreshCompleteMessage : IOperationMessage
     {
-        public MeldaRixOperation Operation => MeldaRixOperation.RefreshComplete;
+        public MeldaRixOperation Operation => MeldaRixOperation.Refresh;
     }
 }

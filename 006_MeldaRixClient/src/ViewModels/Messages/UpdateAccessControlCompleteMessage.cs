@@ -22,7 +22,7 @@ namespace MeldaRix.Client.ViewModels.Messages
 
         public ActionResult<AccessControl> Result { get; }
 
-        public MeldaRixOperation Operation => MeldaRixOperation.UpdateAccessControlComplete;
+        public MeldaRixOperation Operation => MeldaRixOperation.UpdateAccessControl;
     }
 
     /// <summary>

@@ -5,6 +5,7 @@ using MeldaRix.Client.Core.Actions;
 using System;using MeldaRix.Client.ViewModels.Extensions;
 using MeldaRix.Client.ViewModels.Services;using MeldaRix.Client.Core.Services;
 using MeldaRix.Client.Services;
+using MeldaRix.Client.Sync.Services;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Client.ViewModels;
 using Stopwatch=MeldaRix.Api.Client.Logging.Stopwatch;
@@ -73,6 +74,10 @@ namespace MeldaRix.Client.ViewModels.Services
             RegisterErrorReportingService(ioc);
             RegisterReportingService(ioc);
             RegisterContactService(ioc);            
+            ioc.TryRegister<IItemService, ItemService>();
+            ioc.TryRegister<ITransferQueueService, TransferQueueService>();
+            ioc.TryRegister<IUserLogService, UserLogService>();
+            ioc.TryRegister<ILocalUserService, LocalUserService>();
 
             RegisterCoreAppService(ioc);
 

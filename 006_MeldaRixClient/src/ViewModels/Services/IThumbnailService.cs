@@ -4,6 +4,7 @@ namespace MeldaRix.Client.ViewModels.Services
 	using System.Threading.Tasks;
 
 	using MeldaRix.Api.Client.Models;
+	using File = MeldaRix.Api.Client.Models.File;
 
 	/// <summary>
 	/// width defaults to 0; null is also allowed.

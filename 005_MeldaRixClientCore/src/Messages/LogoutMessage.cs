@@ -1,0 +1,6 @@
+namespace MeldaRix.Client.Core.Messages
+{
+    public class LogoutMessage
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace MeldaRix.Client.Services
+{
+    public interface IMobileAppEventNotifier : IAppEventNotifier
+    {
+    }
+}

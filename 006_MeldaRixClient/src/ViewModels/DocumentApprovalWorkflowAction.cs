@@ -1,0 +1,8 @@
+namespace MeldaRix.Client.ViewModels
+{
+    public enum DocumentApprovalWorkflowAction
+    {
+        OpenViewForBundle,
+        OpenDownloadForBundle
+    }
+}

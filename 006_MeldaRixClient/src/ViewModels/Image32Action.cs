@@ -1,0 +1,7 @@
+namespace MeldaRix.Client.ViewModels
+{
+    public enum Image32Action
+    {
+        OpenWithPlugin
+    }
+}
