@@ -9,7 +9,8 @@ using MeldaRix.Client.Windows.Umt.Core.Services;
 using MeldaRix.Client.Windows.Umt.Core.Services.Logging;
 using NullGuardEx;
 using System.Diagnostics;
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
+using IMeldaRixDataProvider = MeldaRix.Client.Windows.Umt.Core.Services.IMeldaRixDataProvider;
 using Serilog.Events;
 
 namespace MeldaRix.Client.Windows.Umt.Core

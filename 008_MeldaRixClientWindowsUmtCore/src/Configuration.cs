@@ -64,7 +64,7 @@ namespace MeldaRix.Client.Windows.Umt.Core
 	    /// Comes from the entry assembly, so it points at the host executable's folder and not at
 	    /// this library's folder.
 	    /// </summary>
-	    public static readonly string AppExeDir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+	    public static readonly string AppExeDir = Path.GetDirectoryName((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location);
         public static readonly string JobProcessorAppPath = Path.Combine(AppExeDir, JobProcessorAppName);
 
 	    public static readonly string LogsPath = Path.Combine(AppDataDirectory, "Logs");
@@ -286,10 +286,7 @@ namespace MeldaRix.Client.Windows.Umt.Core
 
         public static void SaveProductCodeInReg(string productId)
         {
-            if (!string.IsNullOrWhiteSpace(productId))
-            {
-                RegistryHelpers.SetRegValue(UmtRegKey, ProductCodeRegValue, productId, RegistryValueKind.String);
-            }
+            RegistryHelpers.SetRegValue(UmtRegKey, ProductCodeRegValue, productId ?? string.Empty, RegistryValueKind.String);
         }
 
 
@@ -351,6 +348,52 @@ namespace MeldaRix.Client.Windows.Umt.Core
 
 
         #region Logging 
+
+        public static string GetLogTimeStamp()
+        {
+            // The "G" format follows the current culture, so log timestamps differ from one
+            // machine locale to another.
+            return DateTime.Now.ToString(@"G");
+        }
+
+        /// <summary>
+        /// async void: callers cannot await or observe failures, and entries from separate calls
+        /// may be written out of order.
+        /// </summary>
+        public static async void LogErrorAsync(string errMsg,
+            string memberName = null, string assemblyName = null, string sourceFile = null, int sourceLine = 0,
+            string errorDetail = null)
+        {
+            await Task.Run(() =>
+            {
+                System.Diagnostics.Trace.WriteLine(
+                    string.Format("{0} ERROR:  {1}", GetLogTimeStamp(), errMsg));
+                System.Diagnostics.Trace.WriteLine(
+                    string.Format("{0}       MEMBER: {1}", GetLogTimeStamp(), memberName));
+                System.Diagnostics.Trace.WriteLine(
+                    string.Format("{0}     ASSEMBLY: {1}", GetLogTimeStamp(), assemblyName));
+                System.Diagnostics.Trace.WriteLine(
+                    string.Format("{0}  SOURCE FILE: {1}", GetLogTimeStamp(), sourceFile));
+                System.Diagnostics.Trace.WriteLine(
+                    string.Format("{0}       LINE #: {1}", GetLogTimeStamp(), sourceLine));
+                if (!string.IsNullOrWhiteSpace(errorDetail))
+                {
+                    System.Diagnostics.Trace.WriteLine(
+                        string.Format("{0}       DETAIL:", GetLogTimeStamp()));
+                    System.Diagnostics.Trace.WriteLine(errorDetail);
+                }
+            });
+        }
+
+        public static async void LogInformationAsync(string msg)
+        {
+            await Task.Run(() =>
+            {
+                // Blank messages write an empty line with no timestamp.
+                System.Diagnostics.Trace.WriteLine(
+                    string.IsNullOrWhiteSpace(msg) ? string.Empty : string.Format("{0}:  {1}", GetLogTimeStamp(), msg));
+            });
+        }
 
         public static void LogAccountInfo()
         {
@@ -474,7 +517,7 @@ namespace MeldaRix.Client.Windows.Umt.Core
         /// Fire-and-forget. If this runs before InitAnalytics has set the connector, the null
         /// dereference is caught and treated as a send error.
         /// </summary>
-        public static async void SendLoginEventAsync(Sfadi.MeldaRixRestApiWrapper api = null)
+        public static async void SendLoginEventAsync(Lorroro.MeldaRixRestApiWrapper api = null)
         {
             await Task.Run(async () =>
             {
@@ -491,7 +534,7 @@ namespace MeldaRix.Client.Windows.Umt.Core
             });
         }
 
-        public static async void SendReAuthEventAsync(Sfadi.MeldaRixRestApiWrapper api = null)
+        public static async void SendReAuthEventAsync(Lorroro.MeldaRixRestApiWrapper api = null)
         {
             await Task.Run(async () =>
             {

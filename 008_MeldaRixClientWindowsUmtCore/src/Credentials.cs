@@ -1,6 +1,6 @@
 using System;
 using MeldaRix.Api.Client.Security.Authentication.OAuth2;
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
 using MeldaRix.Client.Windows.Umt.Core.Helpers;
 using System.Security;
 using MeldaRix.Lorroro;

@@ -3,7 +3,7 @@ using System.Security;
 using Newtonsoft.Json.Bson;
 using MeldaRix.Api.Client.Logging;
 using MeldaRix.Api.Client.Security.Authentication.OAuth2;
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
 using MeldaRix.Client.Windows.Umt.Core.Helpers;
 using Newtonsoft.Json;
 

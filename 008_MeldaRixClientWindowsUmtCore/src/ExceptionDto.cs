@@ -3,7 +3,7 @@ namespace MeldaRix.Client.Windows.Umt.Core
 	using System;
 	using System.Web;
 
-	using Sfadi;
+	using Lorroro;
 
 	[Serializable]
 	public sealed class ExceptionDto

@@ -4,7 +4,7 @@ namespace MeldaRix.Client.Windows.Umt.Core
 	using System.DirectoryServices.AccountManagement;
 	using System.Threading.Tasks;
 
-	using AD;
+	using Lorroro;
 
 	using Api.Client.Models;
 

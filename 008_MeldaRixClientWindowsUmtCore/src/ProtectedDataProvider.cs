@@ -1,6 +1,6 @@
 namespace MeldaRix.Client.Windows.Umt.Core
 {
-	using Sfadi;
+	using Lorroro;
 
 	using System;
 	using System.Security;

@@ -1,5 +1,6 @@
 using NullGuardEx;
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
+using IMeldaRixDataProvider = MeldaRix.Client.Windows.Umt.Core.Services.IMeldaRixDataProvider;
 using MeldaRix.Client.Windows.Umt.Core.Extensions;
 using MeldaRix.Client.Windows.Umt.Core.Interfaces;
 using MeldaRix.Client.Windows.Umt.Core.Models;

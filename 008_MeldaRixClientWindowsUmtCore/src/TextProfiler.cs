@@ -5,7 +5,7 @@ namespace MeldaRix.Client.Windows.Umt.Core
 	using System.Diagnostics;
 	using System.IO;
 
-	using AD;
+	using Lorroro;
 
 	/// <summary>
 	/// Buffers timing events between BeginTransaction and EndTransaction and appends them as one

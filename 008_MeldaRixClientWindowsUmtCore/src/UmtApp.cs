@@ -7,7 +7,7 @@ using MeldaRix.Client.Sync;
 using MeldaRix.Client.Sync.AppModel;
 using MeldaRix.Client.Sync.Services;
 using MeldaRix.Client.ViewModels;
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
 using MeldaRix.Client.Windows.WPF;
 using MeldaRix.Client.Windows.WPF.Helpers;
 using System;
@@ -17,7 +17,7 @@ namespace MeldaRix.Client.Windows.Umt.Core
 {
     public class UmtApp : WindowsApp
     {
-        public UmtApp(Services.IAppService appService, IMobileAppEventNotifer notifier, WPFAppConfig appConfig) : base(appService, notifier, appConfig) { }
+        public UmtApp(Client.Services.IAppService appService, IMobileAppEventNotifer notifier, WPFAppConfig appConfig) : base(appService, notifier, appConfig) { }
 
         public AdLinkResetMode LocalAdLinkResetMode { get; set; }
 

@@ -20,7 +20,7 @@ namespace MeldaRix.Lorroro
         readonly List<string> _errors = new List<string>();
         readonly StringBuilder _log = new StringBuilder();
 
-        public LorroroSyncAction(string targetID, LorroroUserDelta changes = null)
+        public LorroroSyncAction(string targetID, SfadiUserDelta changes = null)
         {
             this.TargetID = targetID;
             this.Changes = changes;
@@ -30,13 +30,13 @@ namespace MeldaRix.Lorroro
         }
 
         public string TargetID { get; private set; }
-        public LorroroUserDelta Changes { get; private set; }
+        public SfadiUserDelta Changes { get; private set; }
         public bool HasZoneChange { get; private set; }
 
         public bool IsAllowed { get; set; }
         public bool HasBeenCommitted { get; set; }
 
-        public LorroroSyncActionType Type { get; set; }
+        public SfadiSyncActionType Type { get; set; }
 
         /// <summary>
         /// Depends on Type, which can be set at any time, so this is only meaningful after Type is
@@ -47,11 +47,11 @@ namespace MeldaRix.Lorroro
             get
             {
                 return (
-                    LorroroSyncActionType.InviteUser == this.Type ||
-                    LorroroSyncActionType.DeleteUser == this.Type ||
-                    LorroroSyncActionType.DisableUser == this.Type ||
-                    LorroroSyncActionType.EnableUser == this.Type ||
-                    LorroroSyncActionType.UpdateUser == this.Type
+                    SfadiSyncActionType.InviteUser == this.Type ||
+                    SfadiSyncActionType.DeleteUser == this.Type ||
+                    SfadiSyncActionType.DisableUser == this.Type ||
+                    SfadiSyncActionType.EnableUser == this.Type ||
+                    SfadiSyncActionType.UpdateUser == this.Type
                 );
             }
         }
@@ -60,11 +60,11 @@ namespace MeldaRix.Lorroro
             get
             {
                 return (
-                    LorroroSyncActionType.AddUsersToGroup == this.Type ||
-                    LorroroSyncActionType.CreateGroup == this.Type ||
-                    LorroroSyncActionType.DeleteGroup == this.Type ||
-                    LorroroSyncActionType.RemoveUsersFromGroup == this.Type ||
-                    LorroroSyncActionType.UpdateGroup == this.Type
+                    SfadiSyncActionType.AddUsersToGroup == this.Type ||
+                    SfadiSyncActionType.CreateGroup == this.Type ||
+                    SfadiSyncActionType.DeleteGroup == this.Type ||
+                    SfadiSyncActionType.RemoveUsersFromGroup == this.Type ||
+                    SfadiSyncActionType.UpdateGroup == this.Type
                 );
             }
         }

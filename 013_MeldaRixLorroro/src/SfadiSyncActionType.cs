@@ -16,6 +16,7 @@ namespace MeldaRix.Lorroro
         RemoveUsersFromGroup = 8,
         DeleteGroup = 9,
         ResetUserLink = 10,
-        ResetGroupLink = 11
+        ResetGroupLink = 11,
+        InviteUser = 12
     }
 }

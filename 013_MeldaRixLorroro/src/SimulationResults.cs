@@ -204,7 +204,7 @@ namespace MeldaRix.Lorroro
     {
         public readonly string Action, TargetName;
 
-        public SimulatedActionEntry(SfadiSyncAction action)
+        public SimulatedActionEntry(LorroroSyncAction action)
         {
             if (action != null)
             {

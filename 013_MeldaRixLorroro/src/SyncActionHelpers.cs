@@ -21,11 +21,11 @@ namespace MeldaRix.Lorroro
         public const int GroupContactListSingleCallLimit = 250;
         public const string GroupContactListSingleCallLimitExceededOnCreateMessage = "Since you are trying to add 250+ users to the group that was just created in MeldaRix, you will need to refresh and commit the UMT rules a second time.";
 
-        public static LorroroSyncAction GetDisableUserAction(this LorroroUser user)
+        public static LorroroSyncAction GetDisableUserAction(this SfadiUser user)
         {
             var rtn = new LorroroSyncAction(user.ADGuid)
             {
-                Type = LorroroSyncActionType.DisableUser,
+                Type = SfadiSyncActionType.DisableUser,
                 SafeName = user.SafeDesc,
                 SafeDesc = $"Disable User [ {user.SafeDesc} ]",
             };
@@ -42,11 +42,11 @@ namespace MeldaRix.Lorroro
             return rtn;
         }
 
-        public static LorroroSyncAction GetEnableUserAction(this LorroroUser user)
+        public static LorroroSyncAction GetEnableUserAction(this SfadiUser user)
         {
             var rtn = new LorroroSyncAction(user.ADGuid)
             {
-                Type = LorroroSyncActionType.EnableUser,
+                Type = SfadiSyncActionType.EnableUser,
                 SafeName = user.SafeDesc,
                 SafeDesc = $"Enable User [ {user.SafeDesc}] ",
             };
@@ -64,11 +64,11 @@ namespace MeldaRix.Lorroro
             return rtn;
         }
 
-        public static LorroroSyncAction GetCreateUserAction(this LorroroUser user, bool canOperatorSetZone)
+        public static LorroroSyncAction GetCreateUserAction(this SfadiUser user, bool canOperatorSetZone)
         {
             var rtn = new LorroroSyncAction(user.ADGuid)
             {
-                Type = LorroroSyncActionType.CreateUser,
+                Type = SfadiSyncActionType.CreateUser,
                 SafeName = user.SafeDesc,
                 SafeDesc = $"Create User [ {user.SafeDesc} ]"
             };
@@ -110,7 +110,7 @@ namespace MeldaRix.Lorroro
                 // Braced GUID form, e.g. "{abc...}", used as the fallback for a missing UPN or SAM
                 // account name and as the final argument.
                 var adGuidString = $"{'{'}{user.ADGuid}{'}'}";
-                var setUserApiCall = new SetUserLorroroApiCall(
+                var setUserApiCall = new SetUserSfadiApiCall(
                     user.PrimaryEmail,
                     user.ADGuid,
                     string.IsNullOrWhiteSpace(user.UPN) ? adGuidString : user.UPN,
@@ -128,11 +128,11 @@ namespace MeldaRix.Lorroro
             return rtn;
         }
 
-        public static LorroroSyncAction GetUpdateUserAction(this LorroroUser desired, LorroroUserDelta changes)
+        public static LorroroSyncAction GetUpdateUserAction(this SfadiUser desired, SfadiUserDelta changes)
         {
             var rtn = new LorroroSyncAction(desired.ADGuid, changes)
             {
-                Type = LorroroSyncActionType.UpdateUser,
+                Type = SfadiSyncActionType.UpdateUser,
                 SafeName = desired.SafeDesc,
                 SafeDesc = $"Update User [ {desired.SafeDesc} ]",
             };
@@ -223,7 +223,7 @@ namespace MeldaRix.Lorroro
             return rtn;
         }
 
-        public static LorroroSyncAction GetResetUserLinkAction(this LorroroUser meldaRixUser, string newAdGuid)
+        public static LorroroSyncAction GetResetUserLinkAction(this SfadiUser meldaRixUser, string newAdGuid)
         {
             // Whitespace-only GUIDs are rejected too, reported as ArgumentNullException.
             if (string.IsNullOrWhiteSpace(newAdGuid))
@@ -233,7 +233,7 @@ namespace MeldaRix.Lorroro
 
             var rtn = new LorroroSyncAction(newAdGuid)
             {
-                Type = LorroroSyncActionType.ResetUserLink,
+                Type = SfadiSyncActionType.ResetUserLink,
                 SafeName = meldaRixUser.SafeDesc,
                 SafeDesc = "Reset User Link [ " + meldaRixUser.SafeDesc + " ]"
             };
@@ -252,7 +252,7 @@ namespace MeldaRix.Lorroro
             return rtn;
         }
 
-        public static LorroroSyncAction GetCreateGroupAction(this LorroroGroup desired, int contactListSingleCallLimit = GroupContactListSingleCallLimit)
+        public static LorroroSyncAction GetCreateGroupAction(this SfadiGroup desired, int contactListSingleCallLimit = GroupContactListSingleCallLimit)
         {
             if (desired == null)
             {
@@ -261,7 +261,7 @@ namespace MeldaRix.Lorroro
 
             var rtn = new LorroroSyncAction(desired.ADGuid)
             {
-                Type = LorroroSyncActionType.CreateGroup,
+                Type = SfadiSyncActionType.CreateGroup,
                 SafeName = desired.SafeDesc,
                 SafeDesc = $"Create Group [ {desired.SafeDesc} ]"
             };
@@ -317,11 +317,11 @@ namespace MeldaRix.Lorroro
             return rtn;
         }
 
-        public static LorroroSyncAction GetUpdateGroupAction(this LorroroGroup desired, LorroroGroupDelta changes, int contactListSingleCallLimit = GroupContactListSingleCallLimit)
+        public static LorroroSyncAction GetUpdateGroupAction(this SfadiGroup desired, SfadiGroupDelta changes, int contactListSingleCallLimit = GroupContactListSingleCallLimit)
         {
             var rtn = new LorroroSyncAction(desired.ADGuid)
             {
-                Type = LorroroSyncActionType.UpdateGroup,
+                Type = SfadiSyncActionType.UpdateGroup,
                 SafeName = desired.SafeDesc,
                 SafeDesc = $"Update Group [ {desired.SafeDesc} ]",
             };
@@ -421,12 +421,12 @@ namespace MeldaRix.Lorroro
             return rtn;
         }
 
-        public static LorroroSyncAction GetResetGroupLinkAction(this LorroroGroup meldaRixUser, string newAdGuid)
+        public static LorroroSyncAction GetResetGroupLinkAction(this SfadiGroup meldaRixUser, string newAdGuid)
         {
             // Reuses the UpdateGroup action type; no separate group reset type is used here.
             var rtn = new LorroroSyncAction(newAdGuid)
             {
-                Type = LorroroSyncActionType.UpdateGroup,
+                Type = SfadiSyncActionType.UpdateGroup,
                 SafeName = meldaRixUser.SafeDesc,
                 SafeDesc = "Reset Group Link [ " + meldaRixUser.SafeDesc + " ]"
             };

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using MeldaRix.Lorroro.ActiveDirectory;
 
 namespace MeldaRix.Lorroro
 {
@@ -102,7 +101,7 @@ namespace MeldaRix.Lorroro
         /// <param name="ad"></param>
         /// <param name="profiler"></param>
         /// <returns></returns>
-        public static IRule Rehydrate(this RuleDto dto, DomainWrapper ad, Sfadi.Diagnostics.IDiagnosticProfiler profiler = null)
+        public static IRule Rehydrate(this RuleDto dto, DomainWrapper ad, IDiagnosticProfiler profiler = null)
         {
             bool doProfiling = (profiler != null);
             if (doProfiling) profiler.BeginTransaction("IRule.Rehydrate");

@@ -28,6 +28,7 @@ namespace MeldaRix.Lorroro
                 Trace.IndentSize = 3;
                 Trace.IndentLevel = 0;
                 Trace.Listeners.Add(new ConsoleTraceListener(false){TraceOutputOptions = TraceOptions.None});
+                Directory.CreateDirectory(Configuration.LogsPath);
                 Trace.Listeners.Add(new TextWriterTraceListener(Configuration.SetupLogFilePath, "SetupHelperLog"){TraceOutputOptions = TraceOptions.None});
 
                 Trace.WriteLine(DateTime.Now.ToString("G"));

@@ -6,7 +6,7 @@ namespace MeldaRix.Client.Windows.Umt.Core.Extensions
     using System.Runtime.CompilerServices;
     using System.Threading;
     using MeldaRix.Api.Client.Models;
-    using MeldaRix.Client.Windows.AD;
+    using MeldaRix.Lorroro;
     using MeldaRix.Client.Windows.Umt.Core.Interfaces;
     using MeldaRix.Client.Windows.Umt.Core.Models;
     using NullGuardEx;

@@ -62,6 +62,10 @@ namespace MeldaRix.Client.Windows.Umt.Core.Extensions
             jw.WriteValue(rule.CanCreate);
             jw.WritePropertyName("CanUpdate");
             jw.WriteValue(rule.CanUpdate);
+            jw.WritePropertyName("IsActive");
+            jw.WriteValue(rule.IsActive);
+            jw.WritePropertyName("HasBeenScheduled");
+            jw.WriteValue(rule.HasBeenScheduled);
             jw.WritePropertyName("UserOptions");
             if (rule.UserOptions == null) jw.WriteNull();
             else jw.Write(rule.UserOptions);
@@ -108,6 +112,10 @@ namespace MeldaRix.Client.Windows.Umt.Core.Extensions
             bw.WriteValue(rule.CanCreate);
             bw.WritePropertyName("CanUpdate");
             bw.WriteValue(rule.CanUpdate);
+            bw.WritePropertyName("IsActive");
+            bw.WriteValue(rule.IsActive);
+            bw.WritePropertyName("HasBeenScheduled");
+            bw.WriteValue(rule.HasBeenScheduled);
             bw.WritePropertyName("UserOptions");
             if (rule.UserOptions == null) bw.WriteNull();
             else bw.Write(rule.UserOptions);

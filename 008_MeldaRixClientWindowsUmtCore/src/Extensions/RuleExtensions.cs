@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
 using MeldaRix.Client.Windows.Umt.Core.Rules;
 
 namespace MeldaRix.Client.Windows.Umt.Core.Extensions
@@ -51,10 +51,12 @@ namespace MeldaRix.Client.Windows.Umt.Core.Extensions
             if (dto.IsGroupRule())
             {
                 // Group rules keep no ProcessingOrder or UserOptions from the dto.
-                rule = new GroupRule<MeldaRix.Client.Windows.AD.Group>(dto.RuleID, dto.AccountId, dto.Name)
+                rule = new GroupRule<MeldaRix.Lorroro.Group>(dto.RuleID, dto.AccountId, dto.Name)
                 {
                     CanCreate = dto.CanCreate,
-                    CanUpdate = dto.CanUpdate
+                    CanUpdate = dto.CanUpdate,
+                    IsActive = dto.IsActive,
+                    HasBeenScheduled = dto.HasBeenScheduled
                 };
 
                 if (profiler != null)
@@ -78,7 +80,7 @@ namespace MeldaRix.Client.Windows.Umt.Core.Extensions
                     {
                         try
                         {
-                            MeldaRix.Client.Windows.AD.Group group = ad.FindGroupByID(dto.SourceObjectId);
+                            MeldaRix.Lorroro.Group group = ad.FindGroupByID(dto.SourceObjectId);
                             if (group == null)
                             {
                                 rule.SourceObjectState = RuleSourceObjectState.NotFound;
@@ -115,11 +117,13 @@ namespace MeldaRix.Client.Windows.Umt.Core.Extensions
             {
                 if (dto.SourceObjectType.Equals("group", StringComparison.OrdinalIgnoreCase))
                 {
-                    rule = new UsersRule<MeldaRix.Client.Windows.AD.Group>(dto.RuleID, dto.AccountId, dto.Name)
+                    rule = new UsersRule<MeldaRix.Lorroro.Group>(dto.RuleID, dto.AccountId, dto.Name)
                     {
                         ProcessingOrder = dto.ProcessingOrder,
                         CanCreate = dto.CanCreate,
                         CanUpdate = dto.CanUpdate,
+                        IsActive = dto.IsActive,
+                        HasBeenScheduled = dto.HasBeenScheduled,
                         UserOptions = dto.UserOptions
                     };
 
@@ -140,7 +144,7 @@ namespace MeldaRix.Client.Windows.Umt.Core.Extensions
                     {
                         try
                         {
-                            MeldaRix.Client.Windows.AD.Group group = ad.FindGroupByID(dto.SourceObjectId);
+                            MeldaRix.Lorroro.Group group = ad.FindGroupByID(dto.SourceObjectId);
                             if (group == null)
                             {
                                 if (profiler != null)
@@ -174,6 +178,8 @@ namespace MeldaRix.Client.Windows.Umt.Core.Extensions
                         ProcessingOrder = dto.ProcessingOrder,
                         CanCreate = dto.CanCreate,
                         CanUpdate = dto.CanUpdate,
+                        IsActive = dto.IsActive,
+                        HasBeenScheduled = dto.HasBeenScheduled,
                         UserOptions = dto.UserOptions
                     };
 

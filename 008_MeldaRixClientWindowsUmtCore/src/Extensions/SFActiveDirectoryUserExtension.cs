@@ -1,4 +1,4 @@
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
 using MeldaRix.Client.Windows.Umt.Core.Interfaces;
 
 namespace MeldaRix.Client.Windows.Umt.Core.Extensions

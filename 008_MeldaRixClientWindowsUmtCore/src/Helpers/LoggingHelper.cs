@@ -1,7 +1,7 @@
 using NullGuardEx;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Client.ViewModels;
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
 using MeldaRix.Client.Windows.Umt.Core.Services;
 using System.Collections.Generic;
 using System.Linq;

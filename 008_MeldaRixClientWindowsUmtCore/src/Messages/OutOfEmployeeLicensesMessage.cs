@@ -1,4 +1,4 @@
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
 
 namespace MeldaRix.Client.Windows.Umt.Core.Messages
 {

@@ -1,4 +1,4 @@
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
 using MeldaRix.Client.Windows.Umt.Core.Extensions;
 using MeldaRix.Client.Windows.Umt.Core.Helpers;
 using MeldaRix.Client.Windows.Umt.Core.Interfaces;
@@ -81,6 +81,8 @@ namespace MeldaRix.Client.Windows.Umt.Core.Rules
                 Name = Name,
                 CanCreate = CanCreate,
                 CanUpdate = CanUpdate,
+                IsActive = IsActive,
+                HasBeenScheduled = HasBeenScheduled,
                 SourceObjectId = SourceObject?.ID,
                 SourceObjectType = "group",
                 UserOptions = null

@@ -1,4 +1,4 @@
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
 using System.Threading.Tasks;
 
 namespace MeldaRix.Client.Windows.Umt.Core.Rules

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
 
 namespace MeldaRix.Client.Windows.Umt.Core.Rules
 {
@@ -15,6 +15,12 @@ namespace MeldaRix.Client.Windows.Umt.Core.Rules
 		bool CanCreate { get; set; }
 
 		bool CanUpdate { get; set; }
+
+		bool IsActive { get; set; }
+
+		bool HasBeenScheduled { get; set; }
+
+		bool HasConflicts { get; set; }
 
 		/// <summary>
 		/// Reports whether the rule can be used; InvalidFields lists the fields that make it fail.

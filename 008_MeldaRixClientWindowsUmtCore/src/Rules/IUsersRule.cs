@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
 
 namespace MeldaRix.Client.Windows.Umt.Core.Rules
 {

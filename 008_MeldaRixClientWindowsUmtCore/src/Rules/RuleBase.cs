@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
 
 namespace MeldaRix.Client.Windows.Umt.Core.Rules {
 	public abstract class RuleBase<T> : IRule where T : class, IADObject {
@@ -87,6 +87,30 @@ namespace MeldaRix.Client.Windows.Umt.Core.Rules {
 			set {
 				canUpdate = value;
 				OnChanged("CanUpdate");
+			}
+		}
+		private bool isActive;
+		public bool IsActive {
+			get { return isActive; }
+			set {
+				isActive = value;
+				OnChanged("IsActive");
+			}
+		}
+		private bool hasBeenScheduled;
+		public bool HasBeenScheduled {
+			get { return hasBeenScheduled; }
+			set {
+				hasBeenScheduled = value;
+				OnChanged("HasBeenScheduled");
+			}
+		}
+		private bool hasConflicts;
+		public bool HasConflicts {
+			get { return hasConflicts; }
+			set {
+				hasConflicts = value;
+				OnChanged("HasConflicts");
 			}
 		}
 		public IADObject SourceObject {

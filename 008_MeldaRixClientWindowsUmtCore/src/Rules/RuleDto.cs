@@ -24,6 +24,8 @@ namespace MeldaRix.Client.Windows.Umt.Core.Rules
         /// Either "group" or "ou".
         /// </summary>
         public string SourceObjectType { get; set; }
+        public bool IsActive { get; set; }
+        public bool HasBeenScheduled { get; set; }
         public bool CanCreate { get; set; }
         public bool CanUpdate { get; set; }
         /// <summary>

@@ -1,4 +1,5 @@
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
+using IMeldaRixDataProvider = MeldaRix.Client.Windows.Umt.Core.Services.IMeldaRixDataProvider;
 using MeldaRix.Client.Windows.Umt.Core.Helpers;
 using MeldaRix.Client.Windows.Umt.Core.Services;
 

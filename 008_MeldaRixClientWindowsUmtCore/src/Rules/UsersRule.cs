@@ -1,5 +1,5 @@
 using NullGuardEx;
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
 using MeldaRix.Client.Windows.Umt.Core.Extensions;
 using MeldaRix.Client.Windows.Umt.Core.Helpers;
 using MeldaRix.Client.Windows.Umt.Core.Interfaces;
@@ -162,6 +162,8 @@ namespace MeldaRix.Client.Windows.Umt.Core.Rules
                 Name = Name,
                 CanCreate = CanCreate,
                 CanUpdate = CanUpdate,
+                IsActive = IsActive,
+                HasBeenScheduled = HasBeenScheduled,
                 SourceObjectId = SourceObject?.ID,
                 SourceObjectType = typeof (T).GetInterfaces().Contains(typeof (IGroup)) ? "group" : "ou",
                 UserOptions = UserOptions,

@@ -1,7 +1,7 @@
 using NullGuardEx;
 using MeldaRix.Client.Core;
 using MeldaRix.Client.ViewModels;
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
 using MeldaRix.Client.Windows.Umt.Core.Analytics;
 using MeldaRix.Client.Windows.Umt.Core.Interfaces;
 using MeldaRix.Client.Windows.Umt.Core.Services.Logging;

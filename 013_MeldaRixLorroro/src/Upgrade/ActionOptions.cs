@@ -20,7 +20,7 @@ namespace MeldaRix.Lorroro.Upgrade
 		/// <summary>
 		/// Maps each action type to one of the five flags; a null action is never allowed.
 		/// </summary>
-		public bool IsAllowed(SfadiSyncAction a)
+		public bool IsAllowed(LorroroSyncAction a)
 		{
 			if (a == null)
 				return false;
