@@ -12,6 +12,8 @@ using MeldaRixBaseObject = MeldaRix.Client.Windows.Umt.Core.Models.MeldaRixBaseO
 using MeldaRix.Client.Windows.Umt.Core.Extensions;
 using MeldaRix.Client.Windows.Umt.Core.Interfaces;
 using MeldaRix.Client.Windows.Umt.Core.Models;
+using SfadiADGroupEqualityComparer = MeldaRix.Client.Windows.Umt.Core.Models.SfadiADGroupEqualityComparer;
+using SfadiADUserIDEqualityComparer = MeldaRix.Client.Windows.Umt.Core.Models.SfadiADUserIDEqualityComparer;
 using MeldaRix.Client.Windows.Umt.Core.Resources;
 using MeldaRix.Client.Windows.Umt.Core.Rules;
 using MeldaRix.Client.Windows.Umt.Core.Services;
@@ -395,7 +397,7 @@ namespace MeldaRix.Client.Windows.Umt.Core
             var adGroup = await rule.GetSourceObjectAsync();
             // A missing or invalid AD group yields no desired group. The rule then queues nothing
             // and reports no progress.
-            var desiredGroup = adGroup != null && Validation.IsValidForMeldaRix(adGroup) ? adGroup.ToSfadiGroup(rule.AccountId) : null;
+            var desiredGroup = adGroup != null && Validation.IsValidForMeldaRix(adGroup) ? Extensions.GroupExtensions.ToSfadiGroup(adGroup, rule.AccountId) : null;
 
             cancellationToken.ThrowIfCancellationRequested();
 

@@ -4,6 +4,7 @@ using IMeldaRixDataProvider = MeldaRix.Client.Windows.Umt.Core.Services.IMeldaRi
 using MeldaRix.Client.Windows.Umt.Core.Extensions;
 using MeldaRix.Client.Windows.Umt.Core.Interfaces;
 using MeldaRix.Client.Windows.Umt.Core.Models;
+using SfadiGroup = MeldaRix.Client.Windows.Umt.Core.Models.SfadiGroup;
 using MeldaRix.Client.Windows.Umt.Core.Rules;
 using MeldaRix.Client.Windows.Umt.Core.Services;
 using MeldaRix.Client.Windows.Umt.Core.Services.Logging;
@@ -212,7 +213,7 @@ namespace MeldaRix.Client.Windows.Umt.Core
 
             // Only user actions propagate failure; group actions are not linked to one another
             // through the user maps.
-            if (action.Type != ObjectType.MeldaRixActiveDirectoryUser)
+            if (!action.IsUserAction)
             {
                 //Groups can have multiple actions, but actions are not between the group contact list objects   
                 return;

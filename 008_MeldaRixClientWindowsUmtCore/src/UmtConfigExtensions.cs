@@ -26,7 +26,7 @@ namespace MeldaRix.Client.Windows.Umt.Core
             jw.WritePropertyName("Domains"); jw.WriteStartArray();
             if (cfg.Domains != null)
                 foreach (var dom in cfg.Domains)
-                    dom.Write(jw);
+                    jw.Write(dom);
             jw.WriteEndArray();
             jw.WriteEndObject();
         }

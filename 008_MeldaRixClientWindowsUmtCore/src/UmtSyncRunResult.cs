@@ -290,9 +290,7 @@ namespace MeldaRix.Client.Windows.Umt.Core
 			jw.WritePropertyName("MeldaRixSubdomain");
 			jw.WriteValue(this.MeldaRixSubdomain ?? string.Empty);
 
-			// The property is written as "ShareUserName", which does not match the
-			// MeldaRixUserName property, so LoadJson leaves that value unset.
-			jw.WritePropertyName("ShareUserName");
+			jw.WritePropertyName("MeldaRixUserName");
 			jw.WriteValue(this.MeldaRixUserName ?? string.Empty);
 
 			jw.WritePropertyName("StartTime");

@@ -28,7 +28,8 @@ namespace MeldaRix.Client.Windows.Umt.Core
         {
             try
             {
-                return new Size(SystemParameters.PrimaryScreenWidth, SystemParameters.PrimaryScreenHeight);
+                // Through a lambda, so a missing WPF assembly (Mono) is caught here.
+                return new Func<Size>(() => new Size(SystemParameters.PrimaryScreenWidth, SystemParameters.PrimaryScreenHeight))();
             }
             catch
             {

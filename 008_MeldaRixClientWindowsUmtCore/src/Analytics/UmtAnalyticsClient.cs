@@ -25,7 +25,7 @@ namespace MeldaRix.Client.Windows.Umt.Core.Analytics
         /// display are not reflected in hits.
         /// </summary>
         public UmtAnalyticsClient(string appname, string appver, string clientid)
-            : base("UA-00000000-0", appname, appver, clientid, MeldaRix.WebHelpers.GetWebRequest, null)
+            : base("UA-00000000-0", appname, appver, clientid, MeldaRix.WebHelpers.GetWebRequest, Environment.GetEnvironmentVariable("UMT_ANALYTICS_ENDPOINT"))
         {
             /* "&ul" */
             this.UserLanguage = CultureInfo.CurrentCulture.Name;

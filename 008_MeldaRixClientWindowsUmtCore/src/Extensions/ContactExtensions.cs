@@ -16,7 +16,7 @@ namespace MeldaRix.Client.Windows.Umt.Core.Extensions
             {
                 throw new System.ArgumentNullException("contact", "[NullGuardEx] contact is null.");
             }
-            var retval = new SfadiUser(contact.Email)
+            var retval = new SfadiUser(new[] { contact.Email })
             {
                 UserId = contact.Id,
                 LastName = contact.LastName,

@@ -9,6 +9,8 @@ namespace MeldaRix.Client.Windows.Umt.Core.Extensions
     using MeldaRix.Lorroro;
     using MeldaRix.Client.Windows.Umt.Core.Interfaces;
     using MeldaRix.Client.Windows.Umt.Core.Models;
+    using SfadiGroup = MeldaRix.Client.Windows.Umt.Core.Models.SfadiGroup;
+    using SfadiUser = MeldaRix.Client.Windows.Umt.Core.Models.SfadiUser;
     using NullGuardEx;
 
     public static class GroupExtensions
@@ -34,8 +36,7 @@ namespace MeldaRix.Client.Windows.Umt.Core.Extensions
                 Name = group.Group.Name,
             };
 
-            // Member ids are filled from contact emails, not contact ids.
-            var memberInfo = group.Group.Contacts.Select(c => c.Email).ToList();
+            var memberInfo = group.Group.Contacts.Select(c => c.Id).ToList();
             retval.MeldaRixMemberIds.AddRange(memberInfo);
 
             return retval;
@@ -59,7 +60,7 @@ namespace MeldaRix.Client.Windows.Umt.Core.Extensions
             };
 
             // Disabled users are left out of the member list.
-            group.LoadUsers(CancellationToken.None, includeDisabledUsers: false);
+            group.LoadUsers(CancellationToken.None, loadUserDetails: false);
             retval.ADMemberIds.AddRange(group.Users.Select(u => u.ID));
 
             return retval;

@@ -59,7 +59,7 @@ namespace MeldaRix.Client.Windows.Umt.Core.Extensions
 
             if (!string.IsNullOrEmpty(options.FileAndFolderPolicy))
             {
-                dict.Add(PolicyCategory.FileandFolder, new UserPolicy
+                dict.Add(PolicyCategory.FileAndFolder, new UserPolicy
                 {
                     Id = options.FileAndFolderPolicy,
                     Active = true,

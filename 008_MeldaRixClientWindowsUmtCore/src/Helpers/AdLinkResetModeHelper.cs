@@ -1,7 +1,7 @@
 using NullGuardEx;
 using MeldaRix.Client.Windows.Umt.Core.Services;
 using MeldaRix.Lorroro;
-using IMeldaRixDataProvider = MeldaRix.Lorroro.IMeldaRixDataProvider;
+using IMeldaRixDataProvider = MeldaRix.Client.Windows.Umt.Core.Services.IMeldaRixDataProvider;
 using System;
 
 namespace MeldaRix.Client.Windows.Umt.Core.Helpers

@@ -71,10 +71,10 @@ namespace MeldaRix.Client.Windows.Umt.Core.Models
 				return false;
 			}
 
-			// Without a UserId a record never matches anything, itself included.
+			// Without a UserId a record matches only itself.
 			if (UserId == null || other.UserId == null)
 			{
-				return false;
+				return ReferenceEquals(this, other);
 			}
 
 			// Use ordinal ignore because case is not significant and speed is more important here.

@@ -63,7 +63,7 @@ namespace MeldaRix.Client.Windows.Umt.Core.Rules
             // Returns null when there is no source object or when the group fails validation.
             // Callers must treat null as "nothing to create".
             if (sourceObj == null) return null;
-            return Validation.IsValidForMeldaRix(sourceObj) ? sourceObj.ToSfadiGroup(AccountId) : null;
+            return Validation.IsValidForMeldaRix(sourceObj) ? Extensions.GroupExtensions.ToSfadiGroup(sourceObj, AccountId) : null;
         }
 
         /// <summary>

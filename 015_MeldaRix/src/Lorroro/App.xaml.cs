@@ -28,7 +28,6 @@ using MeldaRix.Client.Services;
 using MeldaRix.Client.Sync;
 using MeldaRix.Client.Sync.AppModel;
 using MeldaRix.Client.Sync.Services;
-using MeldaRix.Client.Windows.AD;
 using MeldaRix.Client.Windows.Umt.Core;
 using MeldaRix.Client.Windows.Umt.Core.Helpers;
 using MeldaRix.Client.Windows.Umt.Core.Messages;
@@ -48,6 +47,10 @@ using MessageBox = System.Windows.MessageBox;
 using ErrorEventArgs = MeldaRix.Client.Windows.Umt.Core.ErrorEventArgs;
 using SettingsProvider = MeldaRix.Client.Windows.WPF.Services.SettingsProvider;
 using UiGlobals = MeldaRix.Client.Windows.Umt.Ui.Globals;
+using ExceptionEventArgs = MeldaRix.Client.Services.ExceptionEventArgs;
+using Configuration = MeldaRix.Client.Windows.Umt.Core.Configuration;
+using Utils = MeldaRix.Client.Windows.Umt.Core.Utils;
+using Globals = MeldaRix.Client.Windows.Umt.Core.Globals;
 using MeldaRix.Lorroro.Services;
 using MeldaRix.Client.Windows.Umt.Core.Analytics;
 using MeldaRix.Lorroro.Resources;
@@ -62,7 +65,7 @@ namespace MeldaRix.Lorroro
         internal static MainWindow MainWin;
 
         private ViewModelLocator viewModelLocator;
-        private static GlobalMessageListener globalMessageListener;
+        private static Services.GlobalMessageListener globalMessageListener;
         private UmtApp currentApp;
         private static IUmtLoggingProvider logger;
         private static bool enableProcessingDiagnosticLogging;
@@ -126,7 +129,7 @@ namespace MeldaRix.Lorroro
                 if (screenSize.Height < MinScreenSize.Height || screenSize.Width < MinScreenSize.Width)
                 {
                     var dims = $"{screenSize.Width}x{screenSize.Height}";
-                    Analytics.ReportAnalyticsEvent(EventCategory.UsageRequirements, EventAction.Fail_UiScreenSize, dims);
+                    Analytics.ReportAnalyticsEvent(EventCategory.Misc, EventAction.Misc_ScreenSizeBelowMin, dims);
                     var msg = string.Format(AppResources.Message_ScreenSizeTooSmallError, MinScreenSize.Width, MinScreenSize.Height);
                     MessageBox.Show(msg,
                         AppResources.Title_ScreenSizeTooSmall, MessageBoxButton.OK, MessageBoxImage.Asterisk);
@@ -331,19 +334,19 @@ namespace MeldaRix.Lorroro
                     // true. FullUX first resets that flag to false.
                     switch (adLinkReset)
                     {
-                        case AdLinkResetMode.FullUX:
+                        case AdLinkResetMode.OnLocalMaster:
                             App.HasADLinkResetBeenCompleted = false;
                             Messenger.Current.Send(new LocalADLinkResetModeChangedMessage(adLinkReset));
                             Sfprovider.UpdateLinkResetModeStatus(true);
                             break;
-                        case AdLinkResetMode.GlobalDisabled:
+                        case AdLinkResetMode.OnGlobalMaster:
                             Messenger.Current.Send(new GlobalLinkResetEnabledMessage(globalLinkResetModeResult));
                             break;
-                        case AdLinkResetMode.Cleanup:
+                        case AdLinkResetMode.OnLocalMasterWithErrorCorrection:
                             Messenger.Current.Send(new LocalADLinkResetModeChangedMessage(adLinkReset) { DisplayModal = false });
                             Sfprovider.UpdateLinkResetModeStatus(true);
                             break;
-                        case AdLinkResetMode.BakComplete:
+                        case AdLinkResetMode.Off:
                         default: break;
                     }
 
@@ -727,9 +730,9 @@ namespace MeldaRix.Lorroro
             get { return ServiceLocator.Current.GetInstance<IMeldaRixApiWrapper>(); }
         }
 
-        internal static IMeldaRixDataProvider Sfprovider
+        internal static Client.Windows.Umt.Core.Services.IMeldaRixDataProvider Sfprovider
         {
-            get { return ServiceLocator.Current.GetInstance<IMeldaRixDataProvider>(); }
+            get { return ServiceLocator.Current.GetInstance<Client.Windows.Umt.Core.Services.IMeldaRixDataProvider>(); }
         }
 
         internal static bool IsMeldaRixStateValid
@@ -828,7 +831,7 @@ namespace MeldaRix.Lorroro
 
         internal static AuthenticationResult ConnectDomain(string domainName, string username, SecureString pw)
         {
-            return ConnectDomain(new LorroroDomainCredentialProvider(domainName, username, pw));
+            return ConnectDomain(new SfadiDomainCredentialProvider(domainName, username, pw));
         }
 
 
@@ -851,7 +854,7 @@ namespace MeldaRix.Lorroro
             logger.Report("Disconnecting Current AD Domain.");
             DisconnectCurrentDomain();
 
-            logger.Report($"Connecting to AD {creds.GetDomainAndUserName()}");
+            logger.Report($"Connecting to AD {LoggingHelper.GetDomainAndUserName(creds)}");
 
             try
             {

@@ -1,6 +1,5 @@
 using MeldaRix.Client.Windows.Umt.Core;
 using MeldaRix.Client.Windows.Umt.Core.Analytics;
-using MeldaRix.Client.Windows.Umt.Core.InternalExtensions;
 using MeldaRix.Client.Windows.Umt.Ui.DisplayItems;
 using MeldaRix.Client.Windows.Umt.Ui.ViewModels;
 using MeldaRix.Lorroro.Views;

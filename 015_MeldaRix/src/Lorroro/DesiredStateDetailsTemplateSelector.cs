@@ -16,11 +16,11 @@ namespace MeldaRix.Lorroro
             // item has no template, so both give null.
             if (container is FrameworkElement element && item != null)
             {
-                if (item is DisplayLorroroUser)
+                if (item is Client.Windows.Umt.Ui.DisplayItems.DisplaySfadiUser)
                 {
                     return element.FindResource("DesiredUserDetailsTemplate") as DataTemplate;
                 }
-                else if (item is DisplayLorroroGroup)
+                else if (item is Client.Windows.Umt.Ui.DisplayItems.DisplaySfadiGroup)
                 {
                     return element.FindResource("DesiredGroupDetailsTemplate") as DataTemplate;
                 }

@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using AppResources = MeldaRix.Client.Windows.Umt.Core.Resources.AppResources;
+using AppResources = MeldaRix.Lorroro.Resources.AppResources;
 
 namespace MeldaRix.Lorroro
 {

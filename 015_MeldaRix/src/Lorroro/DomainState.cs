@@ -11,23 +11,19 @@ namespace MeldaRix.Lorroro
 
     using MeldaRix.Client;
     using MeldaRix.Client.Core;
-    using MeldaRix.Client.Windows.AD;
     using MeldaRix.Client.Windows.Umt.Core;
     using MeldaRix.Client.Windows.Umt.Core.Analytics;
-    using MeldaRix.Client.Windows.Umt.Core.DomainServices;
     using MeldaRix.Client.Windows.Umt.Core.Extensions;
     using MeldaRix.Client.Windows.Umt.Core.Rules;
     using MeldaRix.Client.Windows.Umt.Core.Services;
     using MeldaRix.Client.Windows.Umt.Core.Services.Logging;
-    using MeldaRix.Client.Windows.Umt.Core.Services.MeldaRix;
+    using MeldaRix.Client.Windows.Umt.Ui.Services.Logging;
     using MeldaRix.Client.Windows.Umt.Enums;
-    using MeldaRix.Client.Windows.Umt.MeldaRixDomainServices;
     using MeldaRix.Client.Windows.Umt.Messages;
     using MeldaRix.Client.Windows.WPF;
     using MeldaRix.Lorroro.Enums;
     using MeldaRix.Lorroro.Messages;
     using MeldaRix.Lorroro.ViewModels;
-    using MeldaRix.Lorroro.ViewModels.Rules;
 
     using MeldaRix.Client.ViewModels;
 
@@ -148,7 +144,7 @@ namespace MeldaRix.Lorroro
             }
 
             logger.Report($"Loading {ruleDtos.Length:N0} Rules ...");
-            Analytics.ReportAnalyticsEvent(EventCategory.Domain, EventAction.ViewRules, eventValue: (uint)ruleDtos.Length);
+            Analytics.ReportAnalyticsEvent(EventCategory.Account, EventAction.Account_LoadRules, value: (uint)ruleDtos.Length);
 
             Messenger.Current.Send(new LoadingStartMessage { ShowLoadingView = true, Stage = LoadingStage.Rules, TotalItems = ruleDtos.Length });
 
@@ -215,7 +211,7 @@ namespace MeldaRix.Lorroro
                 if (irule.UserOptions == null)
                 {
                     // A users rule loaded without options is given the default user options.
-                    irule.UserOptions = await MeldaRixUserOptions.DefaultUserOptions(false);
+                    irule.UserOptions = await Client.Windows.Umt.Core.MeldaRixUserOptions.DefaultUserOptions(false);
                 }
             }
             else
@@ -255,7 +251,7 @@ namespace MeldaRix.Lorroro
                     throw new Exception(string.Format(Resources.AppResources.Error_FailedToAddRuleInternal_Format, rule.Name));
                 }
 
-                Analytics.ReportAnalyticsEvent(EventCategory.Rule, rule.IsIGroupRule() ? EventAction.Create_GroupRule : EventAction.Create_UserRule);
+                Analytics.ReportAnalyticsEvent(EventCategory.Rules, rule.IsIGroupRule() ? EventAction.Rules_AddGroupsRule : EventAction.Rules_AddUsersRule);
             }
 
             SaveToConfig();
@@ -326,7 +322,7 @@ namespace MeldaRix.Lorroro
                 // HighestUserRuleOrderNum gives 0 when there are no user rules or none has an
                 // order, so the rule gets order 1.
                 targetRule.ProcessingOrder = HighestUserRuleOrderNum() + 1;
-                logger.Report(new RuleChangeLogEntry(targetRule, RuleChangeType.Updated, nameof(targetRule.ProcessingOrder), targetRule.ProcessingOrder.ToString(), startOrderNum.ToString()));
+                logger.Report(new RuleChangeLogEntry(targetRule, RuleChangeType.Update, nameof(targetRule.ProcessingOrder), targetRule.ProcessingOrder.ToString(), startOrderNum.ToString()));
 
                 return;
             }
@@ -341,10 +337,10 @@ namespace MeldaRix.Lorroro
             int belowOrderNum = ruleBelow.ProcessingOrder.GetValueOrDefault();
 
             ruleBelow.ProcessingOrder = ruleBelow.ProcessingOrder - 1;
-            logger.Report(new RuleChangeLogEntry(ruleBelow, RuleChangeType.Updated, nameof(ruleBelow.ProcessingOrder), ruleBelow.ProcessingOrder.ToString(), belowOrderNum.ToString()));
+            logger.Report(new RuleChangeLogEntry(ruleBelow, RuleChangeType.Update, nameof(ruleBelow.ProcessingOrder), ruleBelow.ProcessingOrder.ToString(), belowOrderNum.ToString()));
 
             targetRule.ProcessingOrder = targetRule.ProcessingOrder + 1;
-            logger.Report(new RuleChangeLogEntry(targetRule, RuleChangeType.Updated, nameof(targetRule.ProcessingOrder), targetRule.ProcessingOrder.ToString(), startOrderNum.ToString()));
+            logger.Report(new RuleChangeLogEntry(targetRule, RuleChangeType.Update, nameof(targetRule.ProcessingOrder), targetRule.ProcessingOrder.ToString(), startOrderNum.ToString()));
         }
 
         public void RemoveRule([CheckNull] IRule rule)
@@ -354,8 +350,8 @@ namespace MeldaRix.Lorroro
                 throw new ArgumentNullException(nameof(rule), "[NullGuardEx] rule is null.");
             }
 
-            logger.Report(new RuleChangeLogEntry(rule, RuleChangeType.Deleted));
-            Analytics.ReportAnalyticsEvent(EventCategory.Rule, EventAction.Delete);
+            logger.Report(new RuleChangeLogEntry(rule, RuleChangeType.Delete));
+            Analytics.ReportAnalyticsEvent(EventCategory.Rules, EventAction.Rules_DeleteRule);
 
             // While this flag is set, Rule_Changed does not call SaveRule, so the renumbering
             // below does not save config once per changed rule; a single save follows at the end.
@@ -404,9 +400,9 @@ namespace MeldaRix.Lorroro
 
         public void ClearRules(RulesDeleteMode mode)
         {
-            Analytics.ReportAnalyticsEvent(EventCategory.Rule, mode == RulesDeleteMode.UserShare ? EventAction.DeleteAll_UserRules : EventAction.DeleteAll_GroupRules);
+            Analytics.ReportAnalyticsEvent(EventCategory.Rules, mode == RulesDeleteMode.UserRules ? EventAction.Rules_DeleteUserRules : EventAction.Rules_DeleteGroupRules);
 
-            var deleteRules = mode == RulesDeleteMode.UserShare ? rules.Values.Where(i => i.IsIUsersRule()).ToList()
+            var deleteRules = mode == RulesDeleteMode.UserRules ? rules.Values.Where(i => i.IsIUsersRule()).ToList()
                                                                 : rules.Values.Where(i => i.IsIGroupRule()).ToList();
 
             foreach (var rule in deleteRules)

@@ -9,7 +9,7 @@ namespace MeldaRix.Lorroro
     {
         public override string Name => "Empty";
 
-        public override Screen AnalyticsScreen => Screen.CustomPage;
+        public override Screen AnalyticsScreen => Screen.Empty;
 
         public override bool IsGlobalVisible => false;
 

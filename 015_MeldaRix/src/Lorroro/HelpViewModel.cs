@@ -59,7 +59,7 @@ namespace MeldaRix.Lorroro
 
         public string LogFilePath { get; }
 
-        public SupportPhoneNumber PhoneNumber { get;  }
+        public Model.SupportPhoneNumber PhoneNumber { get;  }
 
         public string CopyrightNoticeText { get; }
 

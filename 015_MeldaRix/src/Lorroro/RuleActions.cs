@@ -6,7 +6,6 @@ using MeldaRix.Client.Windows.Umt.Core.Helpers;
 using MeldaRix.Client.Windows.Umt.Core.Interfaces;
 using MeldaRix.Client.Windows.Umt.Core.Rules;
 using MeldaRix.Client.Windows.Umt.Core.Services.Logging;
-using MeldaRix.Client.Windows.Umt.Core.UserManagementActions;
 using MeldaRix.Client.Windows.Umt.Ui.Commands;
 using MeldaRix.Client.Windows.WPF;
 using MeldaRix.Lorroro.ViewModels;
@@ -32,7 +31,7 @@ namespace MeldaRix.Lorroro
                 return false;
 
             // One invalid rule blocks scheduling, whichever rule is selected.
-            return ((UmtApp)ServiceLocator.Current.GetInstance<WindowsApp>()).LocalAdLinkResetMode.CanScheduleJobsActions() &&
+            return AdLinkResetModeHelper.CanScheduleJobsActions(((UmtApp)ServiceLocator.Current.GetInstance<WindowsApp>()).LocalAdLinkResetMode) &&
                 App.CurrentDomainState.Rules.All(r => r.IsValid);
         }
 
@@ -42,7 +41,7 @@ namespace MeldaRix.Lorroro
             {
                 var logger = ServiceLocator.Current.GetInstance<IUmtLoggingProvider>();
 
-                Analytics.ReportAnalyticsEvent(EventCategory.UI, EventAction.Schedule, targetCount: null);
+                Analytics.ReportAnalyticsEvent(EventCategory.Processing, EventAction.Processing_ScheduleButtonClick, value: null);
 
                 // Any other parameter skips the popup but still reports completion.
                 if (parameter is RulesViewModel vm)
@@ -71,7 +70,7 @@ namespace MeldaRix.Lorroro
         {
             // Import/export mode never processes. The switch below also throws for any mode other
             // than None, Secondary or Preview.
-            if (((UmtApp)ServiceLocator.Current.GetInstance<WindowsApp>()).LocalAdLinkResetMode == AdLinkResetMode.ImportExport)
+            if (((UmtApp)ServiceLocator.Current.GetInstance<WindowsApp>()).LocalAdLinkResetMode == AdLinkResetMode.OnLocalMasterWithErrorCorrection)
                 return false;
 
             var vm = parameter as RulesViewModel;
@@ -87,7 +86,7 @@ namespace MeldaRix.Lorroro
         /// </summary>
         public override async void Execute(System.Object parameter)
         {
-            Analytics.ReportAnalyticsEvent(EventCategory.UI, EventAction.Process, targetCount: null);
+            Analytics.ReportAnalyticsEvent(EventCategory.Processing, EventAction.Processing_Simulate, value: null);
 
             var useProfiler = App.EnableADDiagnostics && App.ADProfiler != null;
             var vm = parameter as RulesViewModel;
@@ -158,23 +157,23 @@ namespace MeldaRix.Lorroro
                 RuleProcessingContextBase rpc;
                 switch (adLinkResetMode)
                 {
-                    case AdLinkResetMode.None:
+                    case AdLinkResetMode.Off:
                         rpc = new RuleProcessingContext(
                             App.Sfprovider,
                             App.UserManagementActionFactory,
                             allowDisables: App.UmtConfig.AllowDisables,
-                            continueAfterProcessingFailure: App.UmtConfig.ContinueAfterProcessingFailure,
+                            continueAfterFailure: App.UmtConfig.ContinueAfterProcessingFailure,
                             logger: logger,
-                            adProfiler: useProfiler ? App.ADProfiler : null);
+                            profiler: useProfiler ? App.ADProfiler : null);
                         break;
 
-                    case AdLinkResetMode.Secondary:
-                    case AdLinkResetMode.Preview:
+                    case AdLinkResetMode.OnLocalMaster:
+                    case AdLinkResetMode.OnGlobalMaster:
                         rpc = new AdLinkResetRuleProcessingContext(
                             App.Sfprovider,
                             App.UserManagementActionFactory,
                             logger: logger,
-                            adProfiler: useProfiler ? App.ADProfiler : null);
+                            profiler: useProfiler ? App.ADProfiler : null);
                         break;
 
                     default:
@@ -184,7 +183,7 @@ namespace MeldaRix.Lorroro
                 rpc.LogProcessingDetails = App.EnableProcessingDiagnosticLogging;
                 rpc.Rules.AddRange(rules);
 
-                var runningTask = rpc.ProcessRulesAsync(cancellationToken: ct, desiredState: desiredReport);
+                var runningTask = rpc.ProcessRulesAsync(cancellationToken: ct, desiredStateProgress: desiredReport);
 
                 await runningTask;
 
@@ -201,7 +200,7 @@ namespace MeldaRix.Lorroro
                 // cancelling. It is logged without a popup.
                 if (vm.ProgressCancellationSource != null && vm.ProgressCancellationSource.IsCancellationRequested)
                 {
-                    App.ErrorHandler(ex, popup: false, retryable: false);
+                    App.ErrorHandler(ex, showToUser: false);
                     OnCompleted(true);
                 }
                 else
@@ -302,7 +301,7 @@ namespace MeldaRix.Lorroro
                 // isRunning is already set, so the command disables itself immediately.
                 RaiseCanExecuteChanged();
 
-                Analytics.ReportAnalyticsEvent(EventCategory.UI, EventAction.Commit, targetCount: (uint)vm.Actions.Count);
+                Analytics.ReportAnalyticsEvent(EventCategory.Processing, EventAction.Processing_Commit, value: (uint)vm.Actions.Count);
 
                 // The loop runs off the UI thread. Its result is assigned only when the task
                 // returns.
@@ -310,11 +309,11 @@ namespace MeldaRix.Lorroro
                 {
                     var dn = (App.CurrentDomainState.Domain == null) ? "<" + Properties.Resources.NoDomainText + ">" : App.CurrentDomainState.Domain.DisplayName;
                     var sd = CurrentUserInfo.HasCurrentUserInfo ? CurrentUserInfo.Subdomain : "<" + Properties.Resources.NoAccountInfoText + ">";
-                    var res = new UmtSyncRunResult(powerShellRunnerExecutionMode: "Commit-Now")
+                    var res = new UmtSyncRunResult(jobName: "Commit-Now")
                     {
                         ID = Guid.NewGuid().ToString(),
                         StartTime = DateTime.Now,
-                        Mode = Enum.GetName(typeof(LorroroSyncMode), LorroroSyncMode.CommitNow),
+                        Mode = Enum.GetName(typeof(SfadiSyncMode), SfadiSyncMode.Commit),
                         DomainName = dn,
                         MeldaRixSubdomain = sd,
                         MeldaRixUserName = CurrentUserInfo.UserName,
@@ -449,7 +448,7 @@ namespace MeldaRix.Lorroro
 
             return !vm.IsLocked &&
                     vm.SelectedRule != null &&
-                    ((UmtApp)ServiceLocator.Current.GetInstance<WindowsApp>()).LocalAdLinkResetMode.CanModifyRules();
+                    AdLinkResetModeHelper.CanModifyRules(((UmtApp)ServiceLocator.Current.GetInstance<WindowsApp>()).LocalAdLinkResetMode);
         }
 
         public override void Execute(System.Object parameter)

@@ -2,6 +2,7 @@ using System;
 using System.Xml.Serialization;
 using MeldaRix.Client.Windows.Umt.Core;
 using MeldaRix.Client.Windows.Umt.Core.Helpers;
+using MeldaRix.Client.Windows.Umt.Ui.Commands;
 
 namespace MeldaRix.Lorroro
 {
@@ -18,7 +19,7 @@ namespace MeldaRix.Lorroro
             RulesViewModel vm = parameter as RulesViewModel;
             return vm != null
                 && !vm.IsLocked
-                && AdLinkResetModeHelper.CanModifyRules(App.LocalAdLinkResetMode);
+                && AdLinkResetModeHelper.CanModifyRules(((UmtApp)Client.ViewModels.ServiceLocator.Current.GetInstance<Client.Windows.WPF.WindowsApp>()).LocalAdLinkResetMode);
         }
 
         public override void Execute(object parameter)
@@ -34,7 +35,7 @@ namespace MeldaRix.Lorroro
                 // still signalled either way.
                 if (vm.AllRules != null)
                 {
-                    App._CurrentDomainState.ClearRules();
+                    App.CurrentDomainState.ClearRules(vm.DisplayMode == Controls.RulesDisplayMode.Group ? Enums.RulesDeleteMode.GroupRules : Enums.RulesDeleteMode.UserRules);
                 }
 
                 // Completion is reported only after a successful clear; a null view model returns

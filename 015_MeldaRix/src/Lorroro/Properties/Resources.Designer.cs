@@ -92,5 +92,23 @@ public static string UserAccessPolicyText => ResourceManager.GetString("UserAcce
 public static string UserRulesHeaderFormat => ResourceManager.GetString("UserRulesHeaderFormat", resourceCulture);
 
 public static string WorkingText => ResourceManager.GetString("WorkingText", resourceCulture);
+
+public static string EnterADLinkResetDialogMessageLine1 => ResourceManager.GetString("EnterADLinkResetDialogMessageLine1", resourceCulture);
+
+public static string EnterADLinkResetDialogMessageLine2 => ResourceManager.GetString("EnterADLinkResetDialogMessageLine2", resourceCulture);
+
+public static string EnterADLinkResetDialogTitleText => ResourceManager.GetString("EnterADLinkResetDialogTitleText", resourceCulture);
+
+public static string ExitADLinkResetDialogMessageLine1 => ResourceManager.GetString("ExitADLinkResetDialogMessageLine1", resourceCulture);
+
+public static string ExitADLinkResetDialogMessageLine2 => ResourceManager.GetString("ExitADLinkResetDialogMessageLine2", resourceCulture);
+
+public static string ExitADLinkResetDialogTitleText => ResourceManager.GetString("ExitADLinkResetDialogTitleText", resourceCulture);
+
+public static string Message_GlobalAdLinkResetEnabled_Line1 => ResourceManager.GetString("Message_GlobalAdLinkResetEnabled_Line1", resourceCulture);
+
+public static string Message_GlobalAdLinkResetEnabled_Line2 => ResourceManager.GetString("Message_GlobalAdLinkResetEnabled_Line2", resourceCulture);
+
+public static string Title_GlobalAdLinkResetEnabled => ResourceManager.GetString("Title_GlobalAdLinkResetEnabled", resourceCulture);
 }
 }

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using MeldaRix.Lorroro.Analytics;
+using MeldaRix.Client.Windows.Umt.Core.Analytics;
 using Resources = MeldaRix.Lorroro.Properties.Resources;
 using MeldaRix.Lorroro.Views;
 
@@ -23,26 +23,26 @@ namespace MeldaRix.Lorroro.ViewModels
             {
                 case ADLinkResetModalContext.LocalEnter:
                     {
-                        DialogTitleText = Resources.EnterADLinkResetDialogTitleText;
-                        DialogMessageLine1 = Resources.EnterADLinkResetDialogMessageLine1;
-                        DialogMessageLine2 = Resources.EnterADLinkResetDialogMessageLine2;
+                        DialogTitleText = Properties.Resources.EnterADLinkResetDialogTitleText;
+                        DialogMessageLine1 = Properties.Resources.EnterADLinkResetDialogMessageLine1;
+                        DialogMessageLine2 = Properties.Resources.EnterADLinkResetDialogMessageLine2;
                         break;
                     }
 
                 case ADLinkResetModalContext.LocalExit:
                     {
-                        DialogTitleText = Resources.ExitADLinkResetDialogTitleText;
-                        DialogMessageLine1 = Resources.ExitADLinkResetDialogMessageLine1;
-                        DialogMessageLine2 = Resources.ExitADLinkResetDialogMessageLine2;
+                        DialogTitleText = Properties.Resources.ExitADLinkResetDialogTitleText;
+                        DialogMessageLine1 = Properties.Resources.ExitADLinkResetDialogMessageLine1;
+                        DialogMessageLine2 = Properties.Resources.ExitADLinkResetDialogMessageLine2;
                         break;
                     }
 
                 case ADLinkResetModalContext.GlobalEnter:
                     {
-                        DialogTitleText = Resources.Title_GlobalAdLinkResetEnabled;
+                        DialogTitleText = Properties.Resources.Title_GlobalAdLinkResetEnabled;
                         // A null status or machine name shows "Unknown" in the message.
-                        DialogMessageLine1 = string.Format(Resources.Message_GlobalAdLinkResetEnabled_Line1, globalStatus?.UpdatedFromMachineName ?? "Unknown");
-                        DialogMessageLine2 = Resources.Message_GlobalAdLinkResetEnabled_Line2;
+                        DialogMessageLine1 = string.Format(Properties.Resources.Message_GlobalAdLinkResetEnabled_Line1, globalStatus?.UpdatedFromMachineName ?? "Unknown");
+                        DialogMessageLine2 = Properties.Resources.Message_GlobalAdLinkResetEnabled_Line2;
                         break;
                     }
             }
@@ -60,7 +60,7 @@ namespace MeldaRix.Lorroro.ViewModels
         public string DialogMessageLine2 { get; }
 
         public override string Name => "AD Link Reset Mode Message";
-        public override Screen AnalyticsScreen => Screen.ADLinkResetModal;
+        public override Screen AnalyticsScreen => Screen.Warning;
 
         #endregion
 
@@ -100,7 +100,7 @@ namespace MeldaRix.Lorroro.ViewModels
         public override bool IsContentVisible => true;
         public override bool IsSecondaryContentVisible => false;
 
-        public override string NavHeaderText => string.Empty;
+        public override object NavHeaderContent => string.Empty;
         public override string ContentHeaderText => string.Empty;
         public override string ContentItemCountLabelText => string.Empty;
         public override int? ContentItemCount => null;

@@ -1,4 +1,4 @@
-using MeldaRix.Lorroro.Analytics;
+using MeldaRix.Client.Windows.Umt.Core.Analytics;
 using MeldaRix.Lorroro.Views;
 
 namespace MeldaRix.Lorroro.ViewModels
@@ -37,7 +37,7 @@ namespace MeldaRix.Lorroro.ViewModels
         }
 
         public override string Name => "Conflicts Warning";
-        public override Screen AnalyticsScreen => Screen.ConflictWarningModal;
+        public override Screen AnalyticsScreen => Screen.Warning;
         #endregion
 
         #endregion
@@ -63,7 +63,7 @@ namespace MeldaRix.Lorroro.ViewModels
         public override bool IsContentVisible => true;
         public override bool IsSecondaryContentVisible => false;
 
-        public override string NavHeaderText => string.Empty;
+        public override object NavHeaderContent => string.Empty;
         public override string ContentHeaderText => string.Empty;
         public override string ContentItemCountLabelText => string.Empty;
         public override int? ContentItemCount => null;

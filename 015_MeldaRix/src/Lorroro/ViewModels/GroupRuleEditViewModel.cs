@@ -1,6 +1,5 @@
 using MeldaRix.Client;
 using MeldaRix.Client.ViewModels;
-using MeldaRix.Client.Windows.Ui.Commands;
 using MeldaRix.Client.Windows.Umt.Core.Rules;
 using System;
 using System.ComponentModel;
@@ -212,7 +211,7 @@ namespace MeldaRix.Lorroro.ViewModels
 
         public override string Name => "Edit Groups Rule";
 
-        public override Analytics.Screen AnalyticsScreen => Analytics.Screen.EditRulePage;
+        public override Client.Windows.Umt.Core.Analytics.Screen AnalyticsScreen => Client.Windows.Umt.Core.Analytics.Screen.RuleEdit;
 
         public override bool IsGlobalVisible => false;
 

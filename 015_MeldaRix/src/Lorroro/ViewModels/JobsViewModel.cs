@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight;
 using MeldaRix.Client;
-using MeldaRix.Client.Analytics;
 using MeldaRix.Client.ViewModels;
 using MeldaRix.Client.Windows.Umt.Core;
 using MeldaRix.Client.Windows.Umt.Core.Analytics;
@@ -50,12 +49,13 @@ namespace MeldaRix.Lorroro.ViewModels
                 {
                     Rules = rules
                 };
+                OnPropertyChanged(nameof(JobSettings));
                 IsCreate = true;
                 Frequency = TriggerMode.Weekly;
                 // StartDate has no setter; this only raises PropertyChanged, and the date comes
                 // from the StartTime assignment below, which creates Trigger.Start because none
                 // exists yet.
-                StartDate = DateTime.Now;
+                OnPropertyChanged(nameof(StartDate));
                 StartTime = DateTime.Now;
                 UpdateCommandAvailability();
             }
@@ -321,7 +321,7 @@ namespace MeldaRix.Lorroro.ViewModels
         {
             get
             {
-                return global::MeldaRix.Client.Windows.Umt.Core.Analytics.Screen.SaveScheduledJob;
+                return global::MeldaRix.Client.Windows.Umt.Core.Analytics.Screen.Jobs;
             }
         }
 

@@ -5,7 +5,6 @@ using MeldaRix.Api.Client.Security.Authentication.OAuth2;
 using MeldaRix.Client;
 using MeldaRix.Client.Commands;
 using MeldaRix.Client.Services;
-using MeldaRix.Client.Ui.Converters;
 using MeldaRix.Client.ViewModels;
 using MeldaRix.Client.Windows.Umt.Core;
 using MeldaRix.Client.Windows.Umt.Core.Resources;
@@ -15,7 +14,7 @@ using MeldaRix.Client.Windows.WPF;
 using MeldaRix.Client.Windows.WPF.Dialogs;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Threading;
-using IConnectionService = MeldaRix.Client.Core.Services.IConnectionService;
+using IConnectionService = MeldaRix.Client.Core.Services.Connection.IConnectionService;
 using IReportingService = MeldaRix.Client.Core.Services.IReportingService;
 
 namespace MeldaRix.Lorroro.ViewModels
@@ -214,7 +213,7 @@ namespace MeldaRix.Lorroro.ViewModels
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
                     ModalDialog dlg = new ErrorDialog(oAuthEx.Error.ErrorDescription);
-                    dlg.Title = AppResources.Message_Header_MeldaRixLogin_Failed;
+                    dlg.Title = Resources.AppResources.Message_Header_MeldaRixLogin_Failed;
                     dlg.Show();
                 });
             }
@@ -224,7 +223,7 @@ namespace MeldaRix.Lorroro.ViewModels
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
                     ModalDialog dlg = new ErrorDialog(ex.Message);
-                    dlg.Title = AppResources.Message_Header_MeldaRixLogin_Failed;
+                    dlg.Title = Resources.AppResources.Message_Header_MeldaRixLogin_Failed;
                     dlg.Show();
                 });
 

@@ -1,3 +1,4 @@
+using MeldaRix.Client.Windows.Umt.Ui.Commands;
 namespace MeldaRix.Lorroro.ViewModels
 {
     public sealed class SaveRuleChangesCommand : UmtCommand
@@ -22,6 +23,7 @@ namespace MeldaRix.Lorroro.ViewModels
                 if (iRuleEditViewModel != null && iRuleEditViewModel.IsChanged && iRuleEditViewModel.IsValid)
                 {
                     iRuleEditViewModel.AcceptChanges();
+                    OnCompleted(null, true);
                 }
             }
             catch (System.Exception e)

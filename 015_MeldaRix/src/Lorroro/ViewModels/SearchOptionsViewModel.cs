@@ -13,7 +13,6 @@ using MeldaRix.Client.ViewModels;
 using MeldaRix.Lorroro.Views;
 using NullGuardEx;
 using MeldaRix.Client.Core;
-using MeldaRix.Client.Ui.Converters;
 
 namespace MeldaRix.Lorroro.ViewModels
 {
@@ -127,11 +126,11 @@ namespace MeldaRix.Lorroro.ViewModels
             // Report setting if changed
             if (config.PerformContainsSearch && !ContainsText)
             {
-                Analytics.ReportAnalyticsEvent(EventCategory.UiInteractions, EventAction.UiSetting, "StartsWith");
+                Analytics.ReportAnalyticsEvent(EventCategory.Search, EventAction.Search_OptionChange, "StartsWith");
             }
             else if (!config.PerformContainsSearch && ContainsText)
             {
-                Analytics.ReportAnalyticsEvent(EventCategory.UiInteractions, EventAction.UiSetting, "Contains");
+                Analytics.ReportAnalyticsEvent(EventCategory.Search, EventAction.Search_OptionChange, "Contains");
             }
 
             config.PerformContainsSearch = ContainsText;

@@ -1,3 +1,4 @@
+using MeldaRix.Client.Windows.Umt.Ui.Commands;
 using System;
 
 namespace MeldaRix.Lorroro.ViewModels

@@ -1,7 +1,6 @@
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Client;
 using MeldaRix.Client.ViewModels;
-using MeldaRix.Client.Windows.Ui.Commands;
 using MeldaRix.Client.Windows.Umt.Core.Rules;
 using MeldaRix.Lorroro.Controls;
 using System;
@@ -105,7 +104,7 @@ namespace MeldaRix.Lorroro.ViewModels
             // members without a null check.
             if (this.originalRule.UserOptions == null)
             {
-                this.originalRule.UserOptions = await MeldaRixUserOptions.DefaultUserOptions(); 
+                this.originalRule.UserOptions = await Client.Windows.Umt.Core.MeldaRixUserOptions.DefaultUserOptions(); 
             }
 
             // RejectChanges runs only after the policy lists are loaded, because it looks the
@@ -488,7 +487,7 @@ namespace MeldaRix.Lorroro.ViewModels
             }
         }
 
-        public string CreateText => Resources.CreateEmployeeText;
+        public string CreateText => Properties.Resources.CreateEmployeeText;
 
         private bool canUpdate;
         public bool CanUpdate
@@ -505,15 +504,15 @@ namespace MeldaRix.Lorroro.ViewModels
             }
         }
 
-        public string UpdateText => Resources.UpdateEmployeeText;
+        public string UpdateText => Properties.Resources.UpdateEmployeeText;
 
         #endregion
 
         #region UmtViewModelBase Members
 
-        public override string Name => Resources.EditUserRuleText;
+        public override string Name => Properties.Resources.EditUserRuleText;
 
-        public override Analytics.Screen AnalyticsScreen => Analytics.Screen.EditRulePage;
+        public override Client.Windows.Umt.Core.Analytics.Screen AnalyticsScreen => Client.Windows.Umt.Core.Analytics.Screen.RuleEdit;
 
         public override bool IsGlobalVisible => false;
 

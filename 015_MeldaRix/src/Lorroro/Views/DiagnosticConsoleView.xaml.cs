@@ -20,7 +20,6 @@ using MeldaRix.Client.Windows.Umt.Core.Extensions;
 
 using MeldaRix.Client.Windows.Umt.Core.Rules;
 
-using MeldaRix.Lorroro.Workers;
 
 namespace MeldaRix.Lorroro.Views
 {
@@ -76,7 +75,7 @@ sb.AppendLine();
 // The protected data provider is disposed once the job has been loaded and summarised.
 using (var protectedDataProvider = Configuration.GetProtectedDataProvider())
 {
-var job = LorroroSyncJob.Load(file.FullName, protectedDataProvider);
+var job = SfadiSyncJob.Load(file.FullName, protectedDataProvider);
 
 sb.AppendLine($"  SF Account = {App.MeldaRixSubdomain}");
 sb.AppendLine($"  SF User = {App.UserName}");

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using MeldaRix.Client.Core.Services;
 using MeldaRix.Client.ViewModels;
-using MeldaRix.Client.Windows.WPF.Diagnostics;
 using MeldaRix.Lorroro.Resources;
 using GalaSoft.MvvmLight.Command;
 

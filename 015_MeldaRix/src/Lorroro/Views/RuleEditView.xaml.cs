@@ -4,8 +4,6 @@ using System.Windows;
 
 using System.Windows.Controls;
 
-using MeldaRix.Client.Analytics;
-
 using MeldaRix.Client.Windows.Umt.Core.Extensions;
 
 using MeldaRix.Client.Windows.Umt.Core.Rules;

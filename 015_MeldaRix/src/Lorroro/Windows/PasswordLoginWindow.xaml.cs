@@ -15,15 +15,12 @@ using Serilog.Events;
 
 using MeldaRix.Client;
 
-using MeldaRix.Client.Analytics;
 
 using MeldaRix.Client.Core;
 
 using MeldaRix.Client.Core.Services.Analytics;
 
-using MeldaRix.Client.Core.Services.Configuration;
 
-using MeldaRix.Client.Core.Services.Logging;
 
 using MeldaRix.Client.Services;
 
@@ -33,7 +30,6 @@ using MeldaRix.Client.Windows.Umt.Core;
 
 using MeldaRix.Client.Windows.Umt.Core.Extensions;
 
-using MeldaRix.Client.Windows.Umt.Core.Localization;
 
 using MeldaRix.Client.Windows.Umt.Core.Services;
 
@@ -45,7 +41,6 @@ using MeldaRix.Client.Windows.WPF.Dialogs;
 
 using MeldaRix.Client.Windows.WPF.Windows;
 
-using MeldaRix.Lorroro.Prefs;
 
 using MeldaRix.Lorroro.ViewModels;
 
@@ -69,7 +64,7 @@ protected readonly IUmtLoggingProvider logger;
 
 private bool authSuccessful;
 
-protected override AnalyticsPage Page => AnalyticsPage.PasswordLoginWindow;
+protected override AnalyticsPage Page => AnalyticsPage.Login;
 
 protected PasswordAuthenticationViewModel ViewModel
 {
@@ -99,8 +94,6 @@ private void Init()
 CurrentApp.AppService.LoggingService.Trace("[PasswordLoginWindow->Init]:  Entered");
 
 authSuccessful = false;
-
-RegisterMessages();
 
 // Sign-in window showing counts as the end of launch, so the launch timing is stopped and sent
 // here, once per window built.

@@ -1,4 +1,3 @@
-using MeldaRix.Client.Windows.Umt.Ui.Views.Controls;
 using MeldaRix.Lorroro;
 using MeldaRix.Lorroro.ViewModels;
 using System;

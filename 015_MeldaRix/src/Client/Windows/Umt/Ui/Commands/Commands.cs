@@ -81,7 +81,7 @@ namespace MeldaRix.Client.Windows.Umt.Ui.Commands
             {
                 var drawerok = false;
 
-                var re = parameter as Sfadi.ViewModels.IRuleEditViewModel;
+                var re = parameter as Lorroro.ViewModels.IRuleEditViewModel;
                 if (re != null)
                 {
                     if (!re.IsChanged)
@@ -286,14 +286,14 @@ namespace MeldaRix.Client.Windows.Umt.Ui.Commands
                     // kind reaches the group editor as null.
                     if (ur != null)
                     {
-                        Core.Analytics.Analytics.ReportAnalyticsEvent(Core.Analytics.EventCategory.Rule, Core.Analytics.EventAction.EditUserRule);
-                        editvm = new Sfadi.ViewModels.UserRuleEditViewModel(ur);
+                        Core.Analytics.Analytics.ReportAnalyticsEvent(Core.Analytics.EventCategory.Rules, Core.Analytics.EventAction.Rules_EditUsersRule);
+                        editvm = new Lorroro.ViewModels.UserRuleEditViewModel(ur);
                         await editvm.LoadAsync();   // short ops - just do it here on the ui thread
                     }
                     else
                     {
-                        Core.Analytics.Analytics.ReportAnalyticsEvent(Core.Analytics.EventCategory.Rule, Core.Analytics.EventAction.EditGroupRule);
-                        editvm = new Sfadi.ViewModels.GroupRuleEditViewModel(rule as Core.Rules.IGroupRule);
+                        Core.Analytics.Analytics.ReportAnalyticsEvent(Core.Analytics.EventCategory.Rules, Core.Analytics.EventAction.Rules_EditGroupsRule);
+                        editvm = new Lorroro.ViewModels.GroupRuleEditViewModel(rule as Core.Rules.IGroupRule);
                     }
 
                     App.RequestPopupView(this, editvm);
@@ -330,7 +330,7 @@ namespace MeldaRix.Client.Windows.Umt.Ui.Commands
             {
                 var Log = Client.ViewModels.ServiceLocator.Current.GetInstance<IUmtLoggingProvider>();
                 Log.Report("Export Proxy Settings:", Serilog.Events.LogEventLevel.Information);
-                Core.Analytics.Analytics.ReportAnalyticsEvent(Core.Analytics.EventCategory.SyncProxy, Core.Analytics.EventAction.ExportProxy);
+                Core.Analytics.Analytics.ReportAnalyticsEvent(Core.Analytics.EventCategory.Misc, Core.Analytics.EventAction.Misc_ExportProxySettings);
 
                 // Proxy settings come from policy and are written through the proxy service with
                 // the protected data provider.
@@ -339,7 +339,7 @@ namespace MeldaRix.Client.Windows.Umt.Ui.Commands
                 pc.LoadFromPolicy();
 
                 Log.Report("  Saving Proxy settings to file ...", Serilog.Events.LogEventLevel.Information);
-                Client.ViewModels.ServiceLocator.Current.GetInstance<Core.Services.IProxyService>().ExportProxySettings(pc, protectedDataProvider: Core.Configuration.GetProtectedDataProvider());
+                Client.ViewModels.ServiceLocator.Current.GetInstance<Core.Services.IProxyService>().ExportProxySettings(pc, protector: Core.Configuration.GetProtectedDataProvider());
                 OnCompleted(null, true);
             }
             catch (Exception ex)

@@ -23,7 +23,7 @@ namespace MeldaRix.Client.Windows.Umt.Ui.Commands
                 // Logging and analytics run before the launch, so they are recorded even when the
                 // launch fails.
                 ServiceLocator.Current.GetInstance<IUmtLoggingProvider>().Report("Launching Proxy Config Tool",LogEventLevel.Information);
-                Analytics.ReportAnalyticsEvent(EventCategory.App, EventAction.LaunchProxyConfigTool);
+                Analytics.ReportAnalyticsEvent(EventCategory.Misc, EventAction.Misc_LaunchProxyConfigTool);
                 // Process.Start resolves this bare file name through the working directory and
                 // PATH, so a missing tool throws and is routed to ErrorHandler instead of
                 // reporting completion.

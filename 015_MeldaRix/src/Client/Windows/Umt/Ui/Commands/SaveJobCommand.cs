@@ -53,8 +53,8 @@ namespace MeldaRix.Client.Windows.Umt.Ui.Commands
                 if (File.Exists(jobFilePath))
                 {
 
-                    bOverwrite = (MessageBox.Show(Sfadi.Properties.Resources.Confirm_ScheduledJobOverwrite_Message,
-                        Sfadi.Properties.Resources.Confirm_ScheduledJobOverwrite_Title,
+                    bOverwrite = (MessageBox.Show(Lorroro.Properties.Resources.Confirm_ScheduledJobOverwrite_Message,
+                        Lorroro.Properties.Resources.Confirm_ScheduledJobOverwrite_Title,
                         MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes);
 
                 }
@@ -66,7 +66,7 @@ namespace MeldaRix.Client.Windows.Umt.Ui.Commands
                     if (vm.Rules == null || !vm.Rules.Any())
                     {
 
-                        OnCompleted(Sfadi.Properties.Resources.Message_NoRulesToSchedule);
+                        OnCompleted(Lorroro.Properties.Resources.Message_NoRulesToSchedule);
                     }
                     else
                     {

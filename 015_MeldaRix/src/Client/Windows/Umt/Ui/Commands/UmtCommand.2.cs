@@ -106,7 +106,7 @@ namespace MeldaRix.Client.Windows.Umt.Ui.Commands
             Completed?.Invoke(this, new CommandCompletedEventArgs(false, cancelled, null, null));
         }
 
-        protected virtual void OnCompleted(object result, bool success, Exception err = null)
+        protected virtual void OnCompleted(object result = null, bool success = false, Exception err = null)
         {
             // Cancelled is always false here. Since err defaults to null, success false can arrive
             // without any exception.

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Threading;
 using System.Threading.Tasks;
-using MeldaRix.Client.Windows.AD;
 using MeldaRix.Lorroro;
 
 namespace MeldaRix.Client.Windows.Umt.Ui.DisplayItems

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using MeldaRix.Client.Windows.AD;
 using MeldaRix.Client.Windows.Umt.Core.Analytics;
 using MeldaRix.Lorroro;
 
@@ -143,7 +142,7 @@ namespace MeldaRix.Client.Windows.Umt.Ui.DisplayItems
 
                 // The reported count is OUs plus groups after Union. For example, 3 OUs and 2
                 // groups report 5.
-                Analytics.ReportAnalyticsEvent(EventCategory.Ad, EventAction.Load, null, (uint) this.Children.Count());
+                Analytics.ReportAnalyticsEvent(EventCategory.AD, EventAction.AD_LoadOU, null, (uint) this.Children.Count());
             }
             catch (OperationCanceledException)
             {

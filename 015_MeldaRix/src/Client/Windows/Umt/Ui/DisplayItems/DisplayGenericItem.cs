@@ -1,3 +1,5 @@
+using MeldaRix.Lorroro;
+
 namespace MeldaRix.Client.Windows.Umt.Ui.DisplayItems
 {
     /// <summary>

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
-using MeldaRix.Client.Windows.AD;
 using MeldaRix.Client.Windows.Umt.Core.Analytics;
 using MeldaRix.Lorroro;
 
@@ -76,7 +75,7 @@ namespace MeldaRix.Client.Windows.Umt.Ui.DisplayItems
                 try
                 {
                     await this.obj.LoadUsersAsync(cancellation, userProgress);
-                    Analytics.ReportAnalyticsEvent(EventCategory.Ad, EventAction.Load, null, (uint)this.Users.Count());
+                    Analytics.ReportAnalyticsEvent(EventCategory.AD, EventAction.AD_LoadGroup, null, (uint)this.Users.Count());
                 }
                 catch (OperationCanceledException)
                 {

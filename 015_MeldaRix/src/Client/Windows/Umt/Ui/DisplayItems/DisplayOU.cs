@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using MeldaRix.Client.Windows.AD;
 using MeldaRix.Client.Windows.Umt.Core.Analytics;
 using MeldaRix.Lorroro;
 
@@ -169,7 +168,7 @@ namespace MeldaRix.Client.Windows.Umt.Ui.DisplayItems
                 // Counts children plus all wrapped users, including those skipped for a blank
                 // name. For example, 2 OUs, 1 group and 4 users report 7.
                 uint count = (uint) (this.Children.Count() + this.Users.Count());
-                Analytics.ReportAnalyticsEvent(EventCategory.Ad, EventAction.Load, null, count);
+                Analytics.ReportAnalyticsEvent(EventCategory.AD, EventAction.AD_LoadOU, null, count);
             }
             catch(OperationCanceledException)
             {

@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Client.Windows.Umt.Core.Interfaces;
-using MeldaRix.Lorroro.Models;
+using MeldaRix.Lorroro;
 
 namespace MeldaRix.Client.Windows.Umt.Ui.DisplayItems
 {

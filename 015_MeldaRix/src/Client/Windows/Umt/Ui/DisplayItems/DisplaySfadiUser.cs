@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MeldaRix.Api.Client.Models;
 using MeldaRix.Client.Windows.Umt.Core.Interfaces;
-using MeldaRix.Lorroro.Models;
+using MeldaRix.Lorroro;
 
 namespace MeldaRix.Client.Windows.Umt.Ui.DisplayItems
 {

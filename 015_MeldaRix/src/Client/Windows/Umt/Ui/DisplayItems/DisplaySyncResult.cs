@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MeldaRix.Client.Windows.Umt.Core;
+using MeldaRix.Lorroro;
 
 namespace MeldaRix.Client.Windows.Umt.Ui.DisplayItems
 {

@@ -1,4 +1,4 @@
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -1,4 +1,4 @@
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

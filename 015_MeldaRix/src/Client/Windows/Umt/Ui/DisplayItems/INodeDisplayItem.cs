@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using MeldaRix.Client.Windows.AD;
+using MeldaRix.Lorroro;
 using System;
 using System.ComponentModel;
 

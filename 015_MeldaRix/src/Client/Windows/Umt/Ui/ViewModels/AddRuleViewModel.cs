@@ -6,19 +6,12 @@ using GalaSoft.MvvmLight.Threading;
 using Serilog;
 using MeldaRix.Client.Commands;
 using MeldaRix.Client.Core;
-using MeldaRix.Client.Messaging;
 using MeldaRix.Client.ViewModels;
-using MeldaRix.Client.Windows.AD;
 using MeldaRix.Client.Windows.Umt.Core;
-using MeldaRix.Client.Windows.Umt.Core.AccountFieldExtraction;
 using MeldaRix.Client.Windows.Umt.Core.Rules;
-using MeldaRix.Client.Windows.Umt.Ui.AccountSelection;
 using MeldaRix.Client.Windows.Umt.Ui.AddRule;
-using MeldaRix.Client.Windows.Umt.Ui.AddRule.ContextualHelp;
-using MeldaRix.Client.Windows.Umt.Ui.AddRule.Pages;
 using MeldaRix.Client.Windows.Umt.Ui.ViewModels;
 using MeldaRix.Lorroro;
-using MeldaRix.Lorroro.Logging;
 using MeldaRix.Lorroro.Messages;
 using MeldaRix.Lorroro.ViewModels;
 using MeldaRix.Client;
@@ -265,7 +258,7 @@ namespace MeldaRix.Client.Windows.Umt.Ui.ViewModels
                 var usersRuleExists = App.CurrentDomainState.TryGetRuleForObject(SourceAdObject, out existingUserRule);
                 if (!usersRuleExists)
                 {
-                    var newOptions = await MeldaRixUserOptions.DefaultUserOptions(false);
+                    var newOptions = await Core.MeldaRixUserOptions.DefaultUserOptions(false);
 
                     // A new rule is ordered after all existing user rules. For example, if the
                     // highest order number is 4, the new rule gets 5.

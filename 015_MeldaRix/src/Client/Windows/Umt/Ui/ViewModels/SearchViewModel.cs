@@ -2,13 +2,10 @@
 
 using NullGuard;
 
-using MeldaRix.Client.Analytics;
 using MeldaRix.Client.Commands;
 using MeldaRix.Client.Core;
 using MeldaRix.Client.Services;
 using MeldaRix.Client.ViewModels;
-using MeldaRix.Client.Windows.AD;
-using MeldaRix.Client.Windows.AD.Enums;
 using MeldaRix.Client.Windows.Umt.Core.Analytics;
 using MeldaRix.Client.Windows.Umt.Core.Services.Logging;
 using MeldaRix.Client.Windows.Umt.Ui.AddRule;
@@ -103,7 +100,7 @@ namespace MeldaRix.Client.Windows.Umt.Ui.ViewModels
 
         public override string Name => AppResources.Title_Search;
 
-        public override Screen AnalyticsScreen => Screen.SearchAd;
+        public override Screen AnalyticsScreen => Screen.Search;
 
         public void Load()
         {
@@ -257,9 +254,9 @@ namespace MeldaRix.Client.Windows.Umt.Ui.ViewModels
                 }
 
                 if (ComparisonMethod == SearchComparisonMethod.Contains)
-                    Umt.Core.Analytics.Analytics.ReportAnalyticsEvent(EventCategory.Workflow, EventAction.SearchContains, null, null);
+                    Umt.Core.Analytics.Analytics.ReportAnalyticsEvent(EventCategory.Search, EventAction.Search_ContainsOption, null, null);
                 else
-                    Umt.Core.Analytics.Analytics.ReportAnalyticsEvent(EventCategory.Workflow, EventAction.SearchStartsWith, null, null);
+                    Umt.Core.Analytics.Analytics.ReportAnalyticsEvent(EventCategory.Search, EventAction.Search_StartsWithOption, null, null);
             }
             catch (OperationCanceledException)
             {
