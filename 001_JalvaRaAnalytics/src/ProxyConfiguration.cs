@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using Microsoft.Win32;
 
 namespace JalvaRa.Network
@@ -34,7 +35,7 @@ namespace JalvaRa.Network
             ICredentials creds = UseCurrentUser ? CredentialCache.DefaultCredentials : ProxyCredentials;
             IWebProxy proxy = null;
             if (UseProxyServer && !string.IsNullOrWhiteSpace(ProxyServerAddress))
-                proxy = new WebProxy(ProxyServerAddress, BypassProxyOnLocalAddresses, (BypassProxyForAddresses ?? new List<string>()).ToArray());
+                proxy = new WebProxy(ProxyServerAddress, BypassProxyOnLocalAddresses, (BypassProxyForAddresses ?? new List<string>()).Select(a => Regex.Escape(a).Replace(@"\*", ".*")).ToArray());
             else if (UseIESettings || AutoDetect || UseAutoConfigurationScript)
                 proxy = WebRequest.GetSystemWebProxy();
             if (proxy != null && creds != null)

@@ -82,7 +82,6 @@ namespace MeldaRix.Tests
             server = new MeldaRixServiceStandIn(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json"));
             server.Start();
             Environment.SetEnvironmentVariable("MELDARIX_SERVICE_URL", server.BaseUrl);
-            Environment.SetEnvironmentVariable("MELDARIX_REST_PROTOCOL", "http");
             var locator = new ViewModelLocator(new CoreTestServiceRegister());
             ViewModelLocator.SetLocatorProvider(() => locator);
         }
@@ -91,7 +90,6 @@ namespace MeldaRix.Tests
         {
             CoreTestServiceRegister.App.CurrentUser = null;
             Environment.SetEnvironmentVariable("MELDARIX_SERVICE_URL", null);
-            Environment.SetEnvironmentVariable("MELDARIX_REST_PROTOCOL", null);
             server.Dispose();
             if (Directory.Exists(CoreTestServiceRegister.LogRoot))
                 Directory.Delete(CoreTestServiceRegister.LogRoot, true);
@@ -232,7 +230,7 @@ namespace MeldaRix.Tests
         public void ProxySettingsAreExportedAndImported()
         {
             var pc = new ProxyConfiguration { UseProxyServer = true, ProxyServerAddress = "http://proxy.acme.test:8080", BypassProxyOnLocalAddresses = true,
-                BypassProxyForAddresses = { @"\.acme\.local$" }, ProxyCredentials = new NetworkCredential("px", "pw", "ACME") };
+                BypassProxyForAddresses = { "*.acme.local" }, ProxyCredentials = new NetworkCredential("px", "pw", "ACME") };
             var protector = UmtConfiguration.GetProtectedDataProvider();
             var service = Get<IProxyService>();
             var file = Path.GetTempFileName();
@@ -252,6 +250,7 @@ namespace MeldaRix.Tests
                 ProxyHelpers.ExportProxySettings(pc, null, protector);
                 var proxy = ProxyHelpers.ImportedProxy;
                 Assert.Equal(new Uri("http://proxy.acme.test:8080/"), proxy.GetProxy(new Uri("http://acme.meldarix.com/rest/")));
+                Assert.True(proxy.IsBypassed(new Uri("http://files.acme.local/")));
                 Assert.Equal("px", proxy.Credentials.GetCredential(new Uri("http://proxy.acme.test:8080/"), "Basic").UserName);
             }
             finally

@@ -109,7 +109,6 @@ namespace MeldaRix.Tests
                 var e = new Env { Server = new MeldaRixServiceStandIn(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json")) };
                 e.Server.Start();
                 Environment.SetEnvironmentVariable("MELDARIX_SERVICE_URL", e.Server.BaseUrl);
-                Environment.SetEnvironmentVariable("MELDARIX_REST_PROTOCOL", "http");
                 TestServiceRegister.Install();
                 var ioc = ServiceLocator.Current;
                 ioc.Register<ICapabilityCacheService>(() => new CapabilityCacheService(ioc.GetInstance<ISettingsProvider>()));
@@ -141,7 +140,6 @@ namespace MeldaRix.Tests
             public void Dispose()
             {
                 Environment.SetEnvironmentVariable("MELDARIX_SERVICE_URL", null);
-                Environment.SetEnvironmentVariable("MELDARIX_REST_PROTOCOL", null);
                 Server.Dispose();
                 Directory.Delete(Log.LogsRootFolderPath, true);
             }

@@ -7,7 +7,8 @@ namespace MeldaRix.Lorroro
 {
     /// <summary>
     /// Holds the REST session (account url, auth id) and sends API calls with it.
-    /// The protocol is https unless the MELDARIX_REST_PROTOCOL environment variable names another.
+    /// The MELDARIX_SERVICE_URL environment variable, where set, sends every call to that server instead
+    /// of the account url's (to point the program at a local stand-in of the service).
     /// </summary>
     public class MeldaRixRestApiWrapper : IMeldaRixApiWrapper
     {
@@ -16,8 +17,7 @@ namespace MeldaRix.Lorroro
             var name = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName();
             ToolName = name.Name;
             ToolVersion = name.Version.ToString();
-            var proto = Environment.GetEnvironmentVariable("MELDARIX_REST_PROTOCOL");
-            Protocol = string.IsNullOrWhiteSpace(proto) ? "https" : proto.Trim();
+            Protocol = "https";
         }
 
         public string Protocol { get; set; }
@@ -91,6 +91,9 @@ namespace MeldaRix.Lorroro
             call.SetToolVersion(ToolVersion);
             call.EnforceRequiredParameters();
             var uri = WebHelpers.BuildApiBaseUri(Protocol, AccountUrl).BuildApiCallUri(call.Page);
+            var service = Environment.GetEnvironmentVariable("MELDARIX_SERVICE_URL");
+            if (!string.IsNullOrWhiteSpace(service))
+                uri = new Uri(new Uri(service), uri.AbsolutePath);
             return WebHelpers.SendRequest(uri, call.QueryStringParameters, call.HeaderParameters,
                 call.IsLongCall ? LongRequestTimeout : null, call.PostData, LogApiCallDetails);
         }

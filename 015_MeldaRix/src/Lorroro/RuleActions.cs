@@ -354,6 +354,7 @@ namespace MeldaRix.Lorroro
                             if (lastAction.Failed)
                             {
                                 vm.FailedActions.Add(lastAction);
+                                vm.ProcessingContext?.HandleFailedAction(lastAction);
                                 res.Success = false;
                                 if (lastAction?.Result?.Exception != null)
                                 {

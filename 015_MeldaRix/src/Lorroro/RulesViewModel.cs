@@ -34,6 +34,7 @@ namespace MeldaRix.Lorroro
             {
                 if (e.Result is RuleProcessingContextBase rpc)
                 {
+                    ProcessingContext = rpc;
                     foreach (var a in rpc.Actions)
                         Actions.Enqueue(a);
                     HasSelectedBeenSimulated = true;
@@ -107,6 +108,9 @@ namespace MeldaRix.Lorroro
         public CancellationTokenSource ProgressCancellationSource { get; set; }
 
         public Queue<IUserManagementAction> Actions { get; }
+
+        /// <summary>The context that planned the queued actions; it flags the actions that depend on a failed one.</summary>
+        public RuleProcessingContextBase ProcessingContext { get; private set; }
 
         public List<IUserManagementAction> ActionList => Actions.ToList();
 
