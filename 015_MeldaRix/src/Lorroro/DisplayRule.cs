@@ -1,4 +1,7 @@
 using System;
+using MeldaRix.Client.Windows.Umt.Core;
+using MeldaRix.Client.Windows.Umt.Core.Extensions;
+using MeldaRix.Client.Windows.Umt.Core.Rules;
 using System.ComponentModel;
 using MeldaRix.Client.Windows.Umt.Core.Helpers;
 
@@ -23,14 +26,14 @@ namespace MeldaRix.Lorroro
             // bindings to matching properties refresh.
             _rule.Changed += _rule_Changed;
 
-            if (SyncHelper.IsIUsersRule(_rule))
+            if (RuleExtensions.IsIUsersRule(_rule))
             {
                 this.SortType = "user";
                 // For example, "Sales Group - Sync Users" gives "Sales". Null or whitespace names
                 // sort as "".
                 this.SortName = string.IsNullOrWhiteSpace(_rule.Name) ? "" : _rule.Name.Replace(" Group - Sync Users", "").Replace("  OU - Sync Users", "");
             }
-            else if (SyncHelper.IsIGroupRule(_rule))
+            else if (RuleExtensions.IsIGroupRule(_rule))
             {
                 this.SortType = "group";
                 // For example, "Admins  - Sync Group" gives "Admins".
@@ -87,7 +90,7 @@ namespace MeldaRix.Lorroro
             {
                 // When the reset mode forbids rule changes, the assignment is dropped and no
                 // change events fire.
-                if (AdLinkResetModeHelper.CanModifyRules(App.LocalAdLinkResetMode) == false)
+                if (AdLinkResetModeHelper.CanModifyRules(((UmtApp)Client.ViewModels.ServiceLocator.Current.GetInstance<Client.Windows.WPF.WindowsApp>()).LocalAdLinkResetMode) == false)
                     return;
                 _rule.IsActive = value;
                 // With no argument, this reports "IsActive".

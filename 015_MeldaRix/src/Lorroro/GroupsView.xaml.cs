@@ -1,6 +1,8 @@
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using MeldaRix.Client.Windows.Umt.Core;
+using MeldaRix.Client.Windows.Umt.Ui.DisplayItems;
 
 namespace MeldaRix.Lorroro
 {
@@ -47,7 +49,7 @@ namespace MeldaRix.Lorroro
                     App.ADProfiler.BeginTransaction("GroupsView.UsersDataGrid_LoadingRowDetails");
                     // The profiler is attached before loading so the directory calls fall inside
                     // this transaction.
-                    du._Object.Profiler = App.ADProfiler;
+                    du.Object.Profiler = App.ADProfiler;
                 }
                 // load AD details for users
                 if (!du.IsLoaded) { await du.LoadAsync(_cts.Token); }

@@ -1,4 +1,5 @@
 using System;
+using MeldaRix.Client.Windows.Umt.Ui.Commands;
 using System.Windows;
 using MeldaRix.Lorroro.ViewModels;
 
@@ -24,7 +25,7 @@ namespace MeldaRix.Lorroro
             try
             {
                 // Opens as an inline popup owned by this command, not as a main view.
-                App.RequestPopupView(this, new SearchOptionsViewModel(App._UmtConfig));
+                App.RequestPopupView(this, new SearchOptionsViewModel(App.UmtConfig));
                 OnCompleted();
 
             }

@@ -2,6 +2,8 @@ using System;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using MeldaRix.Client.Windows.Umt.Core;
+using MeldaRix.Client.Windows.Umt.Ui.DisplayItems;
 
 namespace MeldaRix.Lorroro
 {
@@ -48,7 +50,7 @@ namespace MeldaRix.Lorroro
                     App.ADProfiler.BeginTransaction("UsersView.UsersDataGrid_LoadingRowDetails");
                     // Attach the profiler before LoadAsync so its directory calls are recorded
                     // under this transaction.
-                    user._Object.Profiler = App.ADProfiler;
+                    user.Object.Profiler = App.ADProfiler;
                 }
                 // load AD details for users
                 if (!user.IsLoaded) { await user.LoadAsync(_cts.Token); }
