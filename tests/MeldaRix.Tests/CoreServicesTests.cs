@@ -74,10 +74,7 @@ namespace MeldaRix.Tests
 
         public CoreServicesTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            var port = LocalListener.FreePort();
             host = "127.0.0.1:" + port;
             server = new MeldaRixServiceStandIn(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json"));
             server.Start();

@@ -15,17 +15,23 @@ namespace MeldaRix.Tests
 
         public LocalListener()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Url = $"http://127.0.0.1:{port}/collect/";
+            Url = $"http://127.0.0.1:{FreePort()}/collect/";
             listener.Prefixes.Add(Url);
             listener.Start();
             Task.Run(Loop);
         }
 
         public string Url { get; }
+
+        /// <summary>A TCP port on 127.0.0.1 that is free at the time of the call.</summary>
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
 
         public BlockingCollection<string> Bodies { get; } = new BlockingCollection<string>();
 

@@ -102,10 +102,7 @@ namespace MeldaRix.Tests
 
             public static async Task<Env> Start()
             {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
+                var port = LocalListener.FreePort();
                 var e = new Env { Server = new MeldaRixServiceStandIn(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json")) };
                 e.Server.Start();
                 Environment.SetEnvironmentVariable("MELDARIX_SERVICE_URL", e.Server.BaseUrl);

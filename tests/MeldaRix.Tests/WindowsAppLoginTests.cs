@@ -51,21 +51,12 @@ namespace MeldaRix.Tests
             public SyncConfig SyncConfig { get; set; }
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>
         /// Starts the service stand-in, points the API client at it and signs in with a password grant.
         /// </summary>
         private static async Task Run(string password, Func<WindowsApp, TestAppService, Func<Task<bool>>, Task> check)
         {
-            using (var server = new MeldaRixServiceStandIn(FreePort(), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json")))
+            using (var server = new MeldaRixServiceStandIn(LocalListener.FreePort(), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json")))
             {
                 server.Start();
                 Environment.SetEnvironmentVariable("MELDARIX_SERVICE_URL", server.BaseUrl);
