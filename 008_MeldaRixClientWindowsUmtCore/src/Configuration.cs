@@ -356,35 +356,6 @@ namespace MeldaRix.Client.Windows.Umt.Core
             return DateTime.Now.ToString(@"G");
         }
 
-        /// <summary>
-        /// async void: callers cannot await or observe failures, and entries from separate calls
-        /// may be written out of order.
-        /// </summary>
-        public static async void LogErrorAsync(string errMsg,
-            string memberName = null, string assemblyName = null, string sourceFile = null, int sourceLine = 0,
-            string errorDetail = null)
-        {
-            await Task.Run(() =>
-            {
-                System.Diagnostics.Trace.WriteLine(
-                    string.Format("{0} ERROR:  {1}", GetLogTimeStamp(), errMsg));
-                System.Diagnostics.Trace.WriteLine(
-                    string.Format("{0}       MEMBER: {1}", GetLogTimeStamp(), memberName));
-                System.Diagnostics.Trace.WriteLine(
-                    string.Format("{0}     ASSEMBLY: {1}", GetLogTimeStamp(), assemblyName));
-                System.Diagnostics.Trace.WriteLine(
-                    string.Format("{0}  SOURCE FILE: {1}", GetLogTimeStamp(), sourceFile));
-                System.Diagnostics.Trace.WriteLine(
-                    string.Format("{0}       LINE #: {1}", GetLogTimeStamp(), sourceLine));
-                if (!string.IsNullOrWhiteSpace(errorDetail))
-                {
-                    System.Diagnostics.Trace.WriteLine(
-                        string.Format("{0}       DETAIL:", GetLogTimeStamp()));
-                    System.Diagnostics.Trace.WriteLine(errorDetail);
-                }
-            });
-        }
-
         public static async void LogInformationAsync(string msg)
         {
             await Task.Run(() =>

@@ -7,7 +7,6 @@ namespace MeldaRix.Lorroro
         None,
         Registry,
         Paths,
-        Reg = Registry,
         MissingRegistryKey = Registry,
         FileSystem = Paths,
     }

@@ -14,9 +14,6 @@ namespace MeldaRix.Api.Client.Security.Authentication.OAuth2
     public class OAuthToken : IOAuthResponse
     {
         [JsonProperty("access_token")] public string AccessToken { get; set; }
-        [JsonProperty("refresh_token")] public string RefreshToken { get; set; }
-        [JsonProperty("token_type")] public string TokenType { get; set; }
-        [JsonProperty("expires_in")] public long ExpiresIn { get; set; }
         [JsonProperty("subdomain")] public string Subdomain { get; set; }
         [JsonProperty("apicp")] public string ApiControlPlane { get; set; }
         [JsonProperty("appcp")] public string AppControlPlane { get; set; }
@@ -27,20 +24,16 @@ namespace MeldaRix.Api.Client.Security.Authentication.OAuth2
 
     public class OAuthError : IOAuthResponse
     {
-        [JsonProperty("error")] public string Error { get; set; }
         [JsonProperty("error_description")] public string ErrorDescription { get; set; }
     }
 
     public class OAuthErrorException : Exception
     {
-        public OAuthErrorException(OAuthError error) : base(error.ErrorDescription ?? error.Error) { Error = error; }
+        public OAuthErrorException(OAuthError error) : base(error.ErrorDescription) { Error = error; }
         public OAuthError Error { get; }
     }
 
-    public interface IOAuthService
-    {
-        Task<OAuthToken> PasswordGrantAsync(string username, string password, string subdomain, string applicationControlPlane);
-    }
+    public interface IOAuthService { }
 
     public class OAuthService : IOAuthService
     {
@@ -63,7 +56,7 @@ namespace MeldaRix.Api.Client.Security.Authentication.OAuth2
                 {
                     OAuthError error = null;
                     try { error = JsonConvert.DeserializeObject<OAuthError>(text); } catch (JsonException) { }
-                    throw new OAuthErrorException(error?.Error != null ? error : new OAuthError { Error = response.StatusCode.ToString(), ErrorDescription = text });
+                    throw new OAuthErrorException(error?.ErrorDescription != null ? error : new OAuthError { ErrorDescription = text });
                 }
                 return JsonConvert.DeserializeObject<OAuthToken>(text);
             }
@@ -81,7 +74,7 @@ namespace MeldaRix.Api.Client.Security.Authentication.OAuth2
             if (!navigationUri.AbsoluteUri.StartsWith(completionUri.AbsoluteUri, StringComparison.OrdinalIgnoreCase)) return false;
             var q = navigationUri.Query.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(p => p.Split(new[] { '=' }, 2)).ToDictionary(p => Uri.UnescapeDataString(p[0]), p => p.Length > 1 ? Uri.UnescapeDataString(p[1]) : "");
-            if (q.TryGetValue("error", out var e)) response = new OAuthError { Error = e, ErrorDescription = q.TryGetValue("error_description", out var d) ? d : null };
+            if (q.TryGetValue("error", out var e)) response = new OAuthError { ErrorDescription = q.TryGetValue("error_description", out var d) ? d : e };
             else if (q.TryGetValue("code", out var c)) response = new OAuthAuthorizationCode { Code = c };
             return response != null;
         }

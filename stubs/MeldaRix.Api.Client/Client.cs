@@ -146,14 +146,14 @@ namespace MeldaRix.Api.Client
                 c.credentials.TryGetValue(Key(uri, authType), out var n) ? n : c.credentials.TryGetValue(Key(uri, ""), out n) ? n : null;
         }
 
-        public static JsonSerializerSettings SerializerSettings => new JsonSerializerSettings
+        internal static JsonSerializerSettings SerializerSettings => new JsonSerializerSettings
         {
             NullValueHandling = NullValueHandling.Ignore,
             Converters = { new ODataConverter(), new StringEnumConverter() }
         };
 
         /// <summary>Redirects a request to MELDARIX_SERVICE_URL when set, keeping path and query.</summary>
-        public static Uri Redirect(Uri uri)
+        internal static Uri Redirect(Uri uri)
         {
             var over = Environment.GetEnvironmentVariable("MELDARIX_SERVICE_URL");
             if (string.IsNullOrEmpty(over)) return uri;
@@ -173,7 +173,8 @@ namespace MeldaRix.Api.Client
                 request.Content = new StringContent(JsonConvert.SerializeObject(query.Body, SerializerSettings), Encoding.UTF8, "application/json");
             var response = await http.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, token).ConfigureAwait(false);
             if ((int)response.StatusCode < 400) return response;
-            var text = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+            string text;
+            using (response) text = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.Unauthorized && response.Headers.WwwAuthenticate.Count > 0)
                 throw new WebAuthenticationException("Authentication failed: " + text,
                     response.Headers.WwwAuthenticate.Select(h => new AuthenticationHeader(h.Scheme, h.Parameter)).ToList()) { RequestUri = uri };
@@ -189,7 +190,8 @@ namespace MeldaRix.Api.Client
         {
             var response = await SendAsync((QueryBase)query, token).ConfigureAwait(false);
             if (typeof(T) == typeof(Stream)) return (T)(object)await response.Content.ReadAsStreamAsync().ConfigureAwait(false);
-            var text = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+            string text;
+            using (response) text = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
             return string.IsNullOrWhiteSpace(text) ? null : JsonConvert.DeserializeObject<T>(text, SerializerSettings);
         }
 

@@ -19,7 +19,7 @@ namespace MeldaRix.Api.Client.Models
     public enum ShareType { Send }
     public enum BundleType { ApprovalDocumentBundle, ApprovalDocumentReadOnlyBundle, DocumentBundle, ImageBundle }
     public enum IntegrationProvider { BelbeTix, Esignature, Office365Filters, Office365Validation }
-    [Flags] public enum ItemOperations { None = 0, AllowSendForBelbeTix = 1, AllowSendForESignature = 2 }
+    [Flags] public enum ItemOperations { AllowSendForBelbeTix = 1, AllowSendForESignature = 2 }
     public enum DlpStatus { Passed }
     public enum FileVirusStatus { Infected }
     public enum PreviewStatus { }
@@ -28,7 +28,7 @@ namespace MeldaRix.Api.Client.Models
     public enum ClientCapability { ReadItemCanDelete, ReadMultipleMetadata, UploadDirect }
     public enum UploadMethod { Threaded }
     public enum PolicyCategory { UserAccess, Access, Storage, FileAndFolder, ExchangeFolders }
-    public enum ExceptionReason { Unknown, NotFound, BadRequest, Unauthorized, Forbidden, Conflict, InternalServerError, AccessDenied, AlreadyExists, CannotAccessDestinationFile, CannotUploadInMergeDestinationNotAccessible, DestinationNotFound, FolderDoesNotExist, ObjectNotFound, OutOfEmployeeLicenses, PasswordExpired, UploadFolderOrItemParentDoesNotExist }
+    public enum ExceptionReason { Unknown, AccessDenied, AlreadyExists, CannotAccessDestinationFile, CannotUploadInMergeDestinationNotAccessible, DestinationNotFound, FolderDoesNotExist, ObjectNotFound, OutOfEmployeeLicenses, PasswordExpired, UploadFolderOrItemParentDoesNotExist }
 
     [JsonConverter(typeof(Converters.SafeEnumConverter))]
     public class SafeEnum<T> where T : struct

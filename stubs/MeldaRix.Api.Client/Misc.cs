@@ -10,7 +10,6 @@ namespace MeldaRix.Api.Client.Exceptions
 {
     public class ODataExceptionMessage
     {
-        public string Language { get; set; }
         public string Message { get; set; }
     }
 
@@ -31,7 +30,7 @@ namespace MeldaRix.Api.Client.Exceptions
             {
                 Code = status,
                 ExceptionReason = new SafeEnum<ExceptionReason> { Value = (string)jo?["code"] ?? status.ToString() },
-                ODataExceptionMessage = new ODataExceptionMessage { Language = (string)jo?["message"]?["lang"], Message = text },
+                ODataExceptionMessage = new ODataExceptionMessage { Message = text },
                 ErrorLog = jo?["errorLog"]?.ToObject<List<string>>() ?? new List<string>()
             };
         }
@@ -52,7 +51,7 @@ namespace MeldaRix.Api.Client.Exceptions
     }
 
     public class ZoneUnavailableException : Exception { }
-    public class UploadException : Exception { public UploadException(string message) : base(message) { } }
+    public class UploadException : Exception { }
 
     public class AsyncOperationScheduledException : Exception
     {
@@ -92,26 +91,22 @@ namespace MeldaRix.Api.Client
 
 namespace MeldaRix.Api.Client.Logging
 {
-    public enum LogLevel { Trace, Debug, Information, Warning, Error, Fatal }
+    public enum LogLevel { Debug, Information }
 
     public interface ILogger
     {
         LogLevel LogLevel { get; set; }
-        bool LogCallerMember { get; }
-        void Trace(string message); void Trace(Exception exception, string message = null);
-        void Debug(string message); void Debug(Exception exception, string message = null);
+        void Trace(string message);
+        void Debug(string message);
         void Info(string message); void Info(Exception exception, string message = null);
         void Warn(string message); void Warn(Exception exception, string message = null);
         void Error(string message); void Error(Exception exception, string message = null);
-        void Fatal(string message); void Fatal(Exception exception, string message = null);
     }
 
     public interface IStopwatch
     {
         void Start(); void Stop(); void Reset(); void Restart();
         long ElapsedMilliseconds { get; }
-        bool IsRunning { get; }
-        TimeSpan Elapsed { get; }
     }
 
     public class Stopwatch : IStopwatch
@@ -123,8 +118,6 @@ namespace MeldaRix.Api.Client.Logging
         public void Reset() => sw.Reset();
         public void Restart() => sw.Restart();
         public long ElapsedMilliseconds => sw.ElapsedMilliseconds;
-        public bool IsRunning => sw.IsRunning;
-        public TimeSpan Elapsed => sw.Elapsed;
     }
 
     public static class StopwatchFactory

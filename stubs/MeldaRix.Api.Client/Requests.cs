@@ -12,7 +12,6 @@ namespace MeldaRix.Api.Client.Requests
     public interface IQuery
     {
         Task ExecuteAsync(CancellationToken cancellationToken = default(CancellationToken));
-        void Execute();
         IQuery WithBaseUri(Uri uri);
         IQuery QueryString(string key, object value);
     }
@@ -23,7 +22,6 @@ namespace MeldaRix.Api.Client.Requests
         T Execute();
         IQuery<T> Expand(string expand);
         IQuery<T> Select(string select);
-        IQuery<T> Expand(IEnumerable<string> expand);
         IQuery<T> Select(IEnumerable<string> select);
         IQuery<T> Filter(IFilter filter);
         IQuery<T> Top(int top);
@@ -128,13 +126,11 @@ namespace MeldaRix.Api.Client.Requests
         public virtual Task<T> ExecuteAsync(CancellationToken cancellationToken = default(CancellationToken)) => Client.ExecuteAsync<T>(this, cancellationToken);
         public T Execute() => Task.Run(() => ExecuteAsync()).GetAwaiter().GetResult();
         Task IQuery.ExecuteAsync(CancellationToken token) => Client.ExecuteAsync((IQuery)this, token);
-        void IQuery.Execute() => Task.Run(() => ((IQuery)this).ExecuteAsync()).GetAwaiter().GetResult();
         IQuery IQuery.WithBaseUri(Uri uri) => (IQuery)WithBaseUri(uri);
         IQuery IQuery.QueryString(string key, object value) => (IQuery)QueryString(key, value);
 
         public IQuery<T> Expand(string e) { expand.AddRange(e.Split(',')); return this; }
         public IQuery<T> Select(string s) { select.AddRange(s.Split(',')); return this; }
-        public IQuery<T> Expand(IEnumerable<string> e) { expand.AddRange(e); return this; }
         public IQuery<T> Select(IEnumerable<string> s) { select.AddRange(s); return this; }
         public IQuery<T> Filter(IFilter f) { filter = f.ToString(); return this; }
         public IQuery<T> Top(int n) { top = n; return this; }
@@ -160,10 +156,9 @@ namespace MeldaRix.Api.Client.Requests
     {
         public QueryBase QueryBase { get; set; }
         public string HttpMethod { get; set; }
-        public object Body { get; set; }
 
         public static ApiRequest FromQuery(QueryBase query, string requestId = null) =>
-            query == null ? null : new ApiRequest { QueryBase = query, HttpMethod = query.HttpMethod, Body = query.Body };
+            query == null ? null : new ApiRequest { QueryBase = query, HttpMethod = query.HttpMethod };
 
         public Uri GetComposedUri()
         {

@@ -21,7 +21,7 @@ namespace MeldaRix.Api.Client.Transfers
         public bool Complete { get; set; }
     }
 
-    public class UploadSpecification : ODataObject { public Uri ChunkUri { get; set; } }
+    public class UploadSpecification : ODataObject { }
     public class UploadedFile
     {
         public string Id { get; set; }

@@ -7,9 +7,9 @@ using System.Threading.Tasks;
 
 namespace PCLStorage
 {
-    public enum CreationCollisionOption { GenerateUniqueName, ReplaceExisting, FailIfExists, OpenIfExists }
+    public enum CreationCollisionOption { ReplaceExisting, OpenIfExists }
 
-    public enum NameCollisionOption { GenerateUniqueName, ReplaceExisting, FailIfExists }
+    public enum NameCollisionOption { ReplaceExisting }
 
     public enum ExistenceCheckResult { NotFound, FileExists, FolderExists }
 
@@ -26,7 +26,7 @@ namespace PCLStorage
         Task<Stream> OpenStreamForWriteAsync();
         Task<string> ReadAllTextAsync();
         Task WriteAllTextAsync(string contents);
-        Task RenameAsync(string newName, NameCollisionOption collisionOption = NameCollisionOption.FailIfExists);
+        Task RenameAsync(string newName, NameCollisionOption collisionOption);
         Task DeleteAsync();
     }
 
@@ -80,7 +80,7 @@ namespace PCLStorage
             return Task.FromResult(0);
         }
 
-        public Task RenameAsync(string newName, NameCollisionOption collisionOption = NameCollisionOption.FailIfExists)
+        public Task RenameAsync(string newName, NameCollisionOption collisionOption)
         {
             var target = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Path), newName);
             if (File.Exists(target) && collisionOption == NameCollisionOption.ReplaceExisting) File.Delete(target);
@@ -110,11 +110,6 @@ namespace PCLStorage
         public Task<IFile> CreateFileAsync(string desiredName, CreationCollisionOption option)
         {
             var path = System.IO.Path.Combine(Path, desiredName);
-            if (File.Exists(path))
-            {
-                if (option == CreationCollisionOption.FailIfExists) throw new IOException("File already exists: " + path);
-                if (option == CreationCollisionOption.GenerateUniqueName) path = System.IO.Path.Combine(Path, System.IO.Path.GetFileNameWithoutExtension(desiredName) + " (" + Guid.NewGuid().ToString("N") + ")" + System.IO.Path.GetExtension(desiredName));
-            }
             if (!File.Exists(path) || option == CreationCollisionOption.ReplaceExisting) File.Create(path).Dispose();
             return Task.FromResult<IFile>(new FileSystemFile(path));
         }
@@ -131,12 +126,7 @@ namespace PCLStorage
         public Task<IFolder> CreateFolderAsync(string desiredName, CreationCollisionOption option)
         {
             var path = System.IO.Path.Combine(Path, desiredName);
-            if (Directory.Exists(path))
-            {
-                if (option == CreationCollisionOption.FailIfExists) throw new IOException("Folder already exists: " + path);
-                if (option == CreationCollisionOption.ReplaceExisting) Directory.Delete(path, true);
-                if (option == CreationCollisionOption.GenerateUniqueName) path += " (" + Guid.NewGuid().ToString("N") + ")";
-            }
+            if (Directory.Exists(path) && option == CreationCollisionOption.ReplaceExisting) Directory.Delete(path, true);
             return Task.FromResult<IFolder>(new FileSystemFolder(path, true));
         }
 

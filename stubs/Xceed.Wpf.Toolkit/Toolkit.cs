@@ -10,15 +10,6 @@ namespace Xceed.Wpf.Toolkit
 {
     public class ChildWindow : ContentControl
     {
-        public static readonly DependencyProperty CaptionProperty =
-            DependencyProperty.Register("Caption", typeof(string), typeof(ChildWindow));
-
-        public string Caption
-        {
-            get { return (string)GetValue(CaptionProperty); }
-            set { SetValue(CaptionProperty, value); }
-        }
-
         public ChildWindow()
         {
             Visibility = Visibility.Collapsed;
@@ -50,7 +41,5 @@ namespace Xceed.Wpf.Toolkit
             get { return (bool)GetValue(IsBusyProperty); }
             set { SetValue(IsBusyProperty, value); }
         }
-
-        public object BusyContent { get; set; }
     }
 }

@@ -47,6 +47,11 @@ namespace MeldaRix.Lorroro
                 if (m.GoToDashboard && App.CurrentDomainState != null)
                     App.DashboardCommand.Execute(null);
             }));
+            Messenger.Current.Register<RulesListChangedMessage>(this, m => DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            {
+                App.RulesCommand.RaiseCanExecuteChanged();
+                App.SearchCommand.RaiseCanExecuteChanged();
+            }));
             Messenger.Current.Register<ConnectDomainStartMessage>(this, m => DispatcherHelper.CheckBeginInvokeOnUI(ShowDomainConnect));
             Messenger.Current.Register<LocalADLinkResetModeChangedMessage>(this, m => DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {

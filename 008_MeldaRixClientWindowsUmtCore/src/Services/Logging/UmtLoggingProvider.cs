@@ -39,8 +39,8 @@ namespace MeldaRix.Client.Windows.Umt.Core.Services.Logging
             {
                 case ErrorLogEntry e: Report(e.Error, e.Message, e.IsFatal); break;
                 case MessageLogEntry m: Report(m.Message, m.LogLevel); break;
-                case IConfigChangeLogEntry c: log.Write(c.LogLevel, "CONFIG: {Short} | {Detail}", c.ShortMessage, c.DetailMessage); break;
-                case IMeldaRixActionLogEntry a: log.Write(a.LogLevel, "ACTION: {Short} | {Detail}", a.ShortDescription, a.DetailedDescription); break;
+                case IConfigChangeLogEntry c: log.Write(c.LogLevel, "CONFIG: {Short:l} | {Detail:l}", c.ShortMessage, c.DetailMessage); break;
+                case IMeldaRixActionLogEntry a: log.Write(a.LogLevel, "ACTION: {Short:l} | {Detail:l}", a.ShortDescription, a.DetailedDescription); break;
                 default: log.Write(entry.LogLevel, "{Entry}", entry); break;
             }
         }
