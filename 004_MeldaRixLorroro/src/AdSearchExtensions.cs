@@ -103,9 +103,11 @@ namespace MeldaRix.Lorroro
 				TimeSpan? clientTimeout = null,
 				bool? isAsync = null,
 				SortOption sort = null,
-				string[] properties = null)
+				string[] properties = null,
+				bool referralChasingAll = false)
 		{
 			if (ds == null) return;
+			if (referralChasingAll) ds.ReferralChasing = ReferralChasingOption.All;
 			ds.SearchScope = scope;
 			ds.PageSize = pageSize;
 			if (clientTimeout != null) ds.ClientTimeout = clientTimeout.Value;
@@ -123,11 +125,12 @@ namespace MeldaRix.Lorroro
 				int pageSize,
 				TimeSpan? clientTimeout = null,
 				bool? isAsync = null,
-				SortOption sort = null)
+				SortOption sort = null,
+				bool referralChasingAll = false)
 		{
 			if (ps == null) return;
 			var ds = ps.GetUnderlyingSearcher() as DirectorySearcher;
-			ds.Configure(scope, pageSize, clientTimeout, isAsync, sort);
+			ds.Configure(scope, pageSize, clientTimeout, isAsync, sort, referralChasingAll: referralChasingAll);
 		}
 	}
 }

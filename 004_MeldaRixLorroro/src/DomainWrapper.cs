@@ -199,7 +199,7 @@ namespace MeldaRix.Lorroro
                                 ds.Configure(SearchScope.OneLevel,
                             ActiveDirectoryConstants.LdapPageSizeAsync,
                                     ActiveDirectoryConstants.ClientSearchTimeOut,
-                            isAsync: true, 
+                            referralChasingAll: true, 
                                     sort: new SortOption(ActiveDirectoryConstants.NameProperty, SortDirection.Ascending));
 
                                 if (_hasProfiler) Profiler.AddEvent("Searcher configured");
@@ -387,7 +387,7 @@ namespace MeldaRix.Lorroro
                                     ds.Configure(SearchScope.OneLevel,
                                 ActiveDirectoryConstants.LdapPageSizeAsync,
                                         ActiveDirectoryConstants.ClientSearchTimeOut,
-                                        isAsync: true,
+                                        referralChasingAll: true,
                                         sort: new SortOption(ActiveDirectoryConstants.NameProperty, SortDirection.Ascending));
 
                                     if (_hasProfiler) Profiler.AddEvent("PrincipalSearcher Configured");
@@ -670,7 +670,7 @@ namespace MeldaRix.Lorroro
                                 ds.Configure(SearchScope.Subtree,
                                     50,
                                     ActiveDirectoryConstants.ClientSearchTimeOut,
-                                    isAsync: true,
+                                    referralChasingAll: true,
                                     properties: ActiveDirectoryConstants.GroupPropertiesToLoad);
                                 ds.ReferralChasing = ReferralChasingOption.All;
 
