@@ -347,7 +347,7 @@ namespace MeldaRixServer
             var a = State.Account;
             return J(new
             {
-                Id = u.Id, Email = u.Email, Username = u.Email, FirstName = u.FirstName, LastName = u.LastName, FullName = (u.FirstName + " " + u.LastName).Trim(), Company = u.Company, Roles = u.Roles,
+                Id = u.Id, Email = u.Email, Username = u.Email, Domain = a.Subdomain, FirstName = u.FirstName, LastName = u.LastName, FullName = (u.FirstName + " " + u.LastName).Trim(), Company = u.Company, Roles = u.Roles,
                 Account = new { Id = a.Id, Subdomain = a.Subdomain, Preferences = a.Preferences, url = Url("Accounts", a.Id) },
                 url = Url("Users", u.Id)
             });

@@ -1,75 +1,67 @@
 using System;
-using System.Collections.Generic;
-using GalaSoft.MvvmLight.Ioc;
+using System.Threading.Tasks;
+using MeldaRix.Api.Client;
 using MeldaRix.Api.Client.Security.Authentication.OAuth2;
 using MeldaRix.Client.Commands;
+using MeldaRix.Client.Core;
 using MeldaRix.Client.Core.Actions;
 using MeldaRix.Client.Core.Services;
-using MeldaRix.Client.Core.Services.Connection;
 using MeldaRix.Client.Services;
+using MeldaRix.Client.Sync;
 using MeldaRix.Client.Sync.Services;
 using MeldaRix.Client.ViewModels;
-using MeldaRix.Client.ViewModels.Services;
+using MeldaRix.Client.Windows.Umt.Core;
+using MeldaRix.Client.Windows.Umt.Ui.Services;
+using MeldaRix.Client.Windows.WPF;
+using MeldaRix.Client.Windows.WPF.ViewModels;
+using MeldaRix.Lorroro;
+using MeldaRixServer;
 using Xunit;
+using Globals = MeldaRix.Client.Windows.Umt.Core.Globals;
 
 namespace MeldaRix.Tests
 {
-    /// <summary>A service register as the programs write theirs, over the client framework's own services.</summary>
-    public class TestServiceRegister : BaseServiceRegister
+    /// <summary>
+    /// The GUI's services, set up once for the test run as App's InitApp does: the program's service
+    /// register, the registered AppService with its sync config, and the UmtApp over it.
+    /// </summary>
+    public static class GuiStart
     {
-        public override event EventHandler<EventArgs> NavigationServiceRegistered;
-        protected override string GetVersionNumber() => "1.0";
-        protected override string GetToolName() => "UMT";
-        protected override string GetDefaultApiControlPlane() => "localhost";
-        protected override void RegisterUIDispatcher(SimpleIoc ioc) => ioc.Register<IUIDispatcherService, DefaultUIDispatcherService>();
-        protected override void RegisterConnectionService(SimpleIoc ioc) => ioc.Register<IConnectionService, ConnectionServiceStub>();
-        protected override void RegisterClipboardService(SimpleIoc ioc) { }
-        protected override void RegisterLoggingService(SimpleIoc ioc) => ioc.Register<Api.Client.Logging.ILogger, LoggerStub>();
-        protected override void RegisterDownloadService(SimpleIoc ioc) { }
-        protected override void RegisterAnalyticsService(SimpleIoc ioc) { }
-        protected override void RegisterErrorReportingService(SimpleIoc ioc) { }
-        protected override void RegisterReportingService(SimpleIoc ioc) => ioc.Register<IReportingService, ReportingServiceStub>();
-        protected override void RegisterCoreAppService(SimpleIoc ioc)
+        private sealed class Notifier : IMobileAppEventNotifer
         {
-            ioc.Register<IAppService, AppService>();
-            ioc.Register<ISettingsProvider, MemorySettings>();
-            ioc.Register<ICryptoService, CryptoServiceStub>();
-            ioc.Register<IEncryptionProvider, EncryptionProvider>();
-            ioc.Register<ICredentialStorageProvider, CredentialStorageProvider>();
+            public event EventHandler ApplicationLaunching, ApplicationActivated, ApplicationDeactivated, ApplicationClosing;
+            public event EventHandler<ExceptionEventArgs> ApplicationUnhandledException;
         }
 
-        public static ViewModelLocator Install()
+        private static readonly Lazy<UmtApp> app = new Lazy<UmtApp>(() =>
         {
-            var locator = new ViewModelLocator(new TestServiceRegister());
+            var locator = new ViewModelLocator(new UmtUiServiceRegister(), new WindowsClientViewModelProvider());
             ViewModelLocator.SetLocatorProvider(() => locator);
-            return locator;
-        }
-    }
+            var appService = ServiceLocator.Current.GetInstance<IAppService>();
+            appService.SyncConfig = new SyncConfig(1);
+            return new UmtApp(appService, new Notifier(), new WPFAppConfig(Globals.MeldaRixOAuthClientId, Globals.MeldaRixOAuthClientSecret,
+                ConnectorGroups.KnownConnectors, false, "umt.exe", "UMT", "MeldaRix UMT - GUI", true));
+        });
 
-    public class MemorySettings : Dictionary<string, object>, ISettingsProvider
-    {
-        public IEnumerable<string> Keys => base.Keys;
-        public bool TryGetValue<T>(string key, out T value)
+        public static UmtApp App => app.Value;
+
+        /// <summary>Signs in to the stand-in as App does: password grant, then the API session id handed to the REST wrapper.</summary>
+        public static async Task SignIn(MeldaRixServiceStandIn server, string password = "Passw0rd!")
         {
-            var found = base.TryGetValue(key, out object raw) && raw is T;
-            value = found ? (T)raw : default(T);
-            return found;
+            Assert.True(await App.Login(SFEnvironment.Environments[0], "acme", "admin@acme.test", password));
+            var session = ((IMeldaRixClient)App.AppService.MeldaRixClient).Sessions.Get().Execute();
+            ServiceLocator.Current.GetInstance<IMeldaRixApiWrapper>().Login(new Uri(server.BaseUrl).Authority, session.Id);
         }
-        public void Add<T>(string key, T value) => this[key] = value;
-        public new bool Remove(string key) => base.Remove(key);
-        public void Save() { }
-        public bool PauseTransfers { get; set; }
-        public string LocalStorageRootDirectoryPath => System.IO.Path.GetTempPath();
     }
 
     [Collection("ServiceLocator")]
     public class ClientFrameworkTests
     {
         [Fact]
-        public void LocatorBuiltFromServiceRegisterResolvesItsServices()
+        public void GuiStartRegistersTheProgramsServices()
         {
-            TestServiceRegister.Install();
-            Assert.IsType<AppService>(ServiceLocator.Current.GetInstance<IAppService>());
+            Assert.IsType<AppService>(GuiStart.App.AppService);
+            Assert.Same(GuiStart.App.AppService, ServiceLocator.Current.GetInstance<IAppService>());
             Assert.IsType<LocalUserService>(ServiceLocator.Current.GetInstance<ILocalUserService>());
             Assert.NotNull(ServiceLocator.Current.GetInstance<IActionService>());
             Assert.NotNull(Messenger.Current);
@@ -78,7 +70,7 @@ namespace MeldaRix.Tests
         [Fact]
         public void CredentialsStoredAreReadBack()
         {
-            TestServiceRegister.Install();
+            _ = GuiStart.App;
             var store = ServiceLocator.Current.GetInstance<ICredentialStorageProvider>();
             var id = store.StoreOAuthToken(new OAuthToken { AccessToken = "abc", Subdomain = "acme" });
             Assert.Equal("abc", store.GetOAuthToken(id).AccessToken);

@@ -29,79 +29,35 @@ using Xunit;
 using UmtConfiguration = MeldaRix.Client.Windows.Umt.Core.Configuration;
 using Globals = MeldaRix.Client.Windows.Umt.Core.Globals;
 using IMeldaRixDataProvider = MeldaRix.Client.Windows.Umt.Core.Services.IMeldaRixDataProvider;
+using MeldaRixUserOptions = MeldaRix.Client.Windows.Umt.Core.MeldaRixUserOptions;
 
 // The tests share process-wide state (service locator, registry, environment, default proxy).
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace MeldaRix.Tests
 {
-    /// <summary>The core's services registered as the GUI's service register does.</summary>
-    public class CoreTestServiceRegister : TestServiceRegister
-    {
-        public static readonly AppService App = new AppService();
-        public static readonly string LogRoot = Path.Combine(Path.GetTempPath(), "umt-core-tests-" + Guid.NewGuid().ToString("N"));
-        protected override void RegisterCoreAppService(SimpleIoc ioc)
-        {
-            ioc.Register<ISettingsProvider, MemorySettings>();
-            ioc.Register<ICryptoService, CryptoServiceStub>();
-            ioc.Register<IEncryptionProvider, EncryptionProvider>();
-            ioc.Register<ICredentialStorageProvider, CredentialStorageProvider>();
-            ioc.Register<ICapabilityCacheService, CapabilityCacheService>();
-            ioc.Register<IAppService>(() => App);
-            var client = new MeldaRixDataClient("https://meldarix.com/", Api.Client.Configuration.Default(), ioc.GetInstance<IConnectionService>()) { IsOnline = true };
-            ioc.Register<IMeldaRixDataClient>(() => client);
-            ioc.Register<IMeldaRixClient>(() => client);
-            var logger = new UmtLoggingProvider(LogRoot);
-            ioc.Register<IUmtLoggingProvider>(() => logger);
-            ioc.Register<IMeldaRixApiWrapper, MeldaRixRestApiWrapper>();
-            ioc.Register<IMeldaRixDataService>(() => new MeldaRixDataService(ioc.GetInstance<IAppService>(), ioc.GetInstance<IUmtLoggingProvider>()));
-            ioc.Register<IMeldaRixDataProvider>(() => new MeldaRixDataProvider(ioc.GetInstance<IMeldaRixApiWrapper>(), ioc.GetInstance<IUmtLoggingProvider>()));
-            ioc.Register<IProxyService>(() => new ProxyService(ioc.GetInstance<IAppService>(), () => client.Configuration));
-        }
-    }
-
     [Collection("MeldaRix service stand-in")]
     public class CoreServicesTests : IDisposable
     {
-        private sealed class Notifier : IMobileAppEventNotifer
-        {
-            public event EventHandler ApplicationLaunching, ApplicationActivated, ApplicationDeactivated, ApplicationClosing;
-            public event EventHandler<ExceptionEventArgs> ApplicationUnhandledException;
-        }
-
         private readonly MeldaRixServiceStandIn server;
-        private readonly string host;
 
         public CoreServicesTests()
         {
-            var port = LocalListener.FreePort();
-            host = "127.0.0.1:" + port;
-            server = new MeldaRixServiceStandIn(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json"));
+            server = new MeldaRixServiceStandIn(LocalListener.FreePort(), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json"));
             server.Start();
             Environment.SetEnvironmentVariable("MELDARIX_SERVICE_URL", server.BaseUrl);
-            var locator = new ViewModelLocator(new CoreTestServiceRegister());
-            ViewModelLocator.SetLocatorProvider(() => locator);
         }
 
         public void Dispose()
         {
-            CoreTestServiceRegister.App.CurrentUser = null;
+            GuiStart.App.LogoutCurrentUserAsync();
             Environment.SetEnvironmentVariable("MELDARIX_SERVICE_URL", null);
             server.Dispose();
-            if (Directory.Exists(CoreTestServiceRegister.LogRoot))
-                Directory.Delete(CoreTestServiceRegister.LogRoot, true);
         }
 
         private static T Get<T>() => ServiceLocator.Current.GetInstance<T>();
 
-        /// <summary>Signs in as App.xaml.cs does: password grant, then the API session id handed to the REST wrapper.</summary>
-        private async Task SignIn(string password = "Passw0rd!")
-        {
-            var app = new UmtApp(Get<IAppService>(), new Notifier(), new WPFAppConfig(Globals.MeldaRixOAuthClientId, Globals.MeldaRixOAuthClientSecret, null, false, "umt.exe", "UMT", "MeldaRix UMT - GUI", true));
-            Assert.True(await app.Login(SFEnvironment.Environments[0], "acme", "admin@acme.test", password));
-            var session = ((IMeldaRixClient)app.AppService.MeldaRixClient).Sessions.Get().Execute();
-            Get<IMeldaRixApiWrapper>().Login(host, session.Id);
-        }
+        private Task SignIn(string password = "Passw0rd!") => GuiStart.SignIn(server, password);
 
         [Fact]
         public async Task SignInFillsCurrentUserInfoAndLogsInTheRestWrapper()
@@ -114,6 +70,17 @@ namespace MeldaRix.Tests
             Assert.True(CurrentUserInfo.CanManagePolicies);
             Assert.True(Get<IMeldaRixApiWrapper>().IsLoggedIn);
             Assert.True(await Get<IMeldaRixDataService>().GetIsPbaEnabledAsync());
+        }
+
+        [Fact]
+        public async Task DefaultUserOptionsTakeTheSignedInAccountsSubdomainAsCompanyName()
+        {
+            await SignIn();
+            Assert.Equal("acme", CurrentUserInfo.Subdomain);
+            // Mono has no System.DirectoryServices.AccountManagement, which the company-name default
+            // names for its fallback, so the options themselves are built only on .NET Framework.
+            if (Type.GetType("Mono.Runtime") == null)
+                Assert.Equal("acme", (await MeldaRixUserOptions.DefaultUserOptions(false)).CompanyNameDefault);
         }
 
         [Fact]
@@ -174,7 +141,7 @@ namespace MeldaRix.Tests
             logger.Report("hello log");
             logger.Report(new GenericConfigChangeLogEntry("Rule added", "Rule Sales added"));
             logger.Report(new InvalidOperationException("boom"), "while testing");
-            Assert.StartsWith(CoreTestServiceRegister.LogRoot, logger.CurrentLogFolderPath);
+            Assert.StartsWith(UmtConfiguration.LogsPath, logger.CurrentLogFolderPath);
             var text = File.ReadAllText(Path.Combine(logger.CurrentLogFolderPath, "umt.log"));
             Assert.Contains("hello log", text);
             Assert.Contains("Rule Sales added", text);

@@ -106,25 +106,12 @@ namespace MeldaRix.Tests
                 var e = new Env { Server = new MeldaRixServiceStandIn(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json")) };
                 e.Server.Start();
                 Environment.SetEnvironmentVariable("MELDARIX_SERVICE_URL", e.Server.BaseUrl);
-                TestServiceRegister.Install();
+                await GuiStart.SignIn(e.Server);
                 var ioc = ServiceLocator.Current;
-                ioc.Register<ICapabilityCacheService>(() => new CapabilityCacheService(ioc.GetInstance<ISettingsProvider>()));
-                var client = new MeldaRixDataClient("https://acme.sf-api.meldarix.com/sf/v3/", null, ioc.GetInstance<IConnectionService>()) { IsOnline = true };
-                client.AddOAuthCredentials(client.BaseUri, "token-seed");
-                ioc.Register<IMeldaRixDataClient>(() => client);
-                var app = ioc.GetInstance<IAppService>();
-                app.CurrentUser = await client.Users.Get().ExecuteAsync();
                 e.Log = new TestLog { LogsRootFolderPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "umt-" + Guid.NewGuid().ToString("N"))).FullName };
-                ioc.Register<IUmtLoggingProvider>(() => e.Log);
-                var data = new MeldaRixDataService(app, e.Log);
-                ioc.Register<IMeldaRixDataService>(() => data);
-                var api = new MeldaRixRestApiWrapper();
-                var pw = new SecureString();
-                foreach (var c in "Passw0rd!") pw.AppendChar(c);
-                api.Login("127.0.0.1:" + port, "admin@acme.test", pw);
-                e.Provider = new MeldaRixDataProvider(api, e.Log);
+                e.Provider = (MeldaRixDataProvider)ioc.GetInstance<Client.Windows.Umt.Core.Services.IMeldaRixDataProvider>();
                 await e.Provider.RefreshAllAsync();
-                e.Factory = new UserManagementActionFactory(new UserManagementActionService(app, e.Log, data, e.Provider));
+                e.Factory = new UserManagementActionFactory(new UserManagementActionService(ioc.GetInstance<IAppService>(), e.Log, ioc.GetInstance<IMeldaRixDataService>(), e.Provider));
                 return e;
             }
 
@@ -136,6 +123,7 @@ namespace MeldaRix.Tests
 
             public void Dispose()
             {
+                GuiStart.App.LogoutCurrentUserAsync();
                 Environment.SetEnvironmentVariable("MELDARIX_SERVICE_URL", null);
                 Server.Dispose();
                 Directory.Delete(Log.LogsRootFolderPath, true);
@@ -256,8 +244,10 @@ namespace MeldaRix.Tests
                 await Commit(again);
                 Assert.Equal(new[] { "bob@acme.test", "erin@acme.test" }, env.Members("Sales"));
 
-                result.SaveJson(Path.Combine(env.Log.CurrentLogFolderPath, result.ResultsFileName));
-                var loaded = Configuration.LoadResults().Keys.Single();
+                var file = Path.Combine(ServiceLocator.Current.GetInstance<IUmtLoggingProvider>().CurrentLogFolderPath, result.ResultsFileName);
+                result.SaveJson(file);
+                var loaded = Configuration.LoadResults().Keys.Single(r => r.ID == result.ID);
+                File.Delete(file);
                 Assert.Equal((true, 1, 2, 1, 1, "admin@acme.test"), (loaded.Success, loaded.UsersCreated, loaded.UsersUpdated, loaded.GroupsCreated, loaded.GroupsUpdated, loaded.MeldaRixUserName));
             }
         }

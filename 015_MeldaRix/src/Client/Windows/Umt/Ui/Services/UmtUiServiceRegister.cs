@@ -56,6 +56,7 @@ namespace MeldaRix.Client.Windows.Umt.Ui.Services
 
         protected override void RegisterCoreAppService(SimpleIoc ioc)
         {
+            SettingsProvider.SubFolderPath = GetToolName();
             ioc.TryRegister<ISettingsProvider, SettingsProvider>();
             ioc.TryRegister<ICryptoService, CryptoServiceStub>();
             ioc.TryRegister<IEncryptionProvider, EncryptionProvider>();
