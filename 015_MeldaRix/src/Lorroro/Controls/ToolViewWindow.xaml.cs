@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 
 namespace MeldaRix.Lorroro.Controls
@@ -17,6 +18,12 @@ namespace MeldaRix.Lorroro.Controls
             {
                 vm.CloseRequested += delegate { Close(); };
                 this.DataContext = vm;
+                foreach (var item in vm.ContentActions ?? new List<ActionItem>())
+                {
+                    var control = App.GetActionControl(item);
+                    if (control != null)
+                        commandsStack.Children.Add(control);
+                }
             }
         }
 
