@@ -89,16 +89,18 @@ namespace MeldaRix.Lorroro
 
         private void HandleUsageRequirementsNotMet(UsageRequirementsNotMetMessage m)
         {
-            var vm = new WarningViewModel();
             if (m.MissingAccountSetting)
             {
+                var vm = new WarningViewModel();
                 vm.WarningText = "This MeldaRix account does not have the settings the User Management Tool needs. Contact MeldaRix support to enable them.";
                 App.RequestView(vm);
             }
             else if (m.MissingRole)
             {
-                vm.WarningText = "Your MeldaRix user cannot manage policies, so policy settings in rules cannot be changed.";
-                App.RequestPopupView(this, vm);
+                App.RequestPopupView(this, new ConflictWarningViewModel
+                {
+                    WarningText = "Your MeldaRix user cannot manage policies, so policy settings in rules cannot be changed."
+                });
             }
         }
 
