@@ -338,9 +338,10 @@ namespace MeldaRix.Lorroro.ViewModels
                     return;
                 }
 
-                // Raises Completed only through AcceptChanges side effects; success handling in
-                // the view model depends on the base command reporting completion.
+                // Success is reported once the changes are saved; a failure reaches Completed
+                // through ErrorHandler below. The view model closes or reports on Completed.
                 viewModel.AcceptChanges();
+                OnCompleted(null, true);
             }
             catch (Exception ex)
             {
