@@ -269,6 +269,9 @@ namespace MeldaRix.Lorroro.ViewModels
                         // 2 June 08:00, picked time 14:30 gives 2 June 14:30.
                         JobSettings.Trigger.Start = JobSettings.Trigger.Start.Value.Date + value.Value.TimeOfDay;
                     }
+
+                    // A weekly job runs on the weekday of the start date.
+                    JobSettings.Trigger.ScheduleDays = new[] { JobSettings.Trigger.Start.Value.ToSchedulerDay() };
                 }
 
                 OnPropertyChanged(nameof(StartTime));
