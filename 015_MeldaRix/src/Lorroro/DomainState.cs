@@ -29,8 +29,12 @@ namespace MeldaRix.Lorroro
 
     public sealed class DomainState
     {
+        /// <summary>
+        /// The app's current config, which a refresh replaces; rules are read from and written to
+        /// the same object that App.SaveConfig sends.
+        /// </summary>
         [NotNull]
-        private readonly UmtConfig umtConfig;
+        private UmtConfig umtConfig => App.UmtConfig;
 
         [NotNull]
         private readonly IUmtLoggingProvider logger;
@@ -63,7 +67,6 @@ namespace MeldaRix.Lorroro
             this.rules = new ConcurrentDictionary<string, IRule>();
             this.Domain = domain;
             this.CredentialProvider = creds;
-            this.umtConfig = cfg;
             this.logger = loggingProvider;
 
             if (App.EnableADDiagnostics && App.ADProfiler != null)
