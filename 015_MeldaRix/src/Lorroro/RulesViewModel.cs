@@ -5,14 +5,17 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using GalaSoft.MvvmLight.Threading;
+using MeldaRix.Client.Commands;
 using MeldaRix.Client.ViewModels;
 using MeldaRix.Client.Windows.Umt.Core;
 using MeldaRix.Client.Windows.Umt.Core.Analytics;
+using MeldaRix.Client.Windows.Umt.Core.Helpers;
 using MeldaRix.Client.Windows.Umt.Core.Interfaces;
 using MeldaRix.Client.Windows.Umt.Core.Messages;
 using MeldaRix.Client.Windows.Umt.Core.Rules;
 using MeldaRix.Client.Windows.Umt.Messages;
 using MeldaRix.Client.Windows.Umt.Ui.Commands;
+using MeldaRix.Client.Windows.WPF;
 using MeldaRix.Lorroro.Controls;
 
 namespace MeldaRix.Lorroro
@@ -51,6 +54,7 @@ namespace MeldaRix.Lorroro
             };
             foreach (var c in new UmtCommand[] { EditCommand, DeleteCommand, DeleteAllCommand, ScheduleCommand })
                 c.Completed += (s, e) => { if (e.Error != null) App.ErrorHandler(e.Error); };
+            ChangeRuleOrderCommand = new RelayCommand<RuleOrderChangeType>(ExecuteChangeRuleOrderCommand, CanExecuteChangeRuleOrderCommand);
 
             navActions = new List<ActionItem>
             {
@@ -86,6 +90,7 @@ namespace MeldaRix.Lorroro
         public RuleProcessAllCommand ProcessCommand { get; } = new RuleProcessAllCommand();
         public RuleCommitNowCommand CommitCommand { get; } = new RuleCommitNowCommand();
         public RuleScheduleActiveCommand ScheduleCommand { get; } = new RuleScheduleActiveCommand();
+        public RelayCommand<RuleOrderChangeType> ChangeRuleOrderCommand { get; }
 
         public ObservableCollection<IRule> AllRules
         {
@@ -179,6 +184,38 @@ namespace MeldaRix.Lorroro
         {
             foreach (var c in new UmtCommand[] { EditCommand, DeleteCommand, DeleteAllCommand, ProcessCommand, CommitCommand, ScheduleCommand })
                 c.RaiseCanExecuteChanged();
+            ChangeRuleOrderCommand.RaiseCanExecuteChanged();
+        }
+
+        /// <summary>
+        /// Moves the selected users rule one place up or down; allowed when the reset mode permits
+        /// rule changes.
+        /// </summary>
+        private bool CanExecuteChangeRuleOrderCommand(RuleOrderChangeType changeType)
+        {
+            return !IsLocked &&
+                   SelectedRule is IUsersRule &&
+                   AdLinkResetModeHelper.CanModifyRules(((UmtApp)ServiceLocator.Current.GetInstance<WindowsApp>()).LocalAdLinkResetMode);
+        }
+
+        private void ExecuteChangeRuleOrderCommand(RuleOrderChangeType changeType)
+        {
+            try
+            {
+                var rule = (IUsersRule)SelectedRule;
+                if (changeType == RuleOrderChangeType.UpOne)
+                    App.CurrentDomainState.MoveRuleUpOne(rule);
+                else
+                    App.CurrentDomainState.MoveRuleDownOne(rule);
+
+                // Rules added in this session have no Changed handler in DomainState, so the new
+                // order is saved and the list reloaded here, as the rule editors do.
+                App.CurrentDomainState.SaveRule(rule);
+            }
+            catch (Exception ex)
+            {
+                App.ErrorHandler(ex);
+            }
         }
 
         protected override void OnIsLockedChanged()
