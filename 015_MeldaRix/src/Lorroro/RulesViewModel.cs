@@ -17,6 +17,7 @@ using MeldaRix.Client.Windows.Umt.Messages;
 using MeldaRix.Client.Windows.Umt.Ui.Commands;
 using MeldaRix.Client.Windows.WPF;
 using MeldaRix.Lorroro.Controls;
+using MeldaRix.Lorroro.ViewModels;
 
 namespace MeldaRix.Lorroro
 {
@@ -50,6 +51,14 @@ namespace MeldaRix.Lorroro
                     MessageBox.Show(MaybeOutOfEmployeeLicensesMessage ?? "MeldaRix may be out of employee licenses.", "Commit stopped", MessageBoxButton.OK, MessageBoxImage.Warning);
                 if (ActionsWithMessages.Any())
                     MessageBox.Show(string.Join(Environment.NewLine, ActionsWithMessages.Select(a => a.MessageForUser)), "Commit", MessageBoxButton.OK, MessageBoxImage.Information);
+                // A local link reset is complete once a commit ends with no error and no failed
+                // action; Application_Exit then clears the registry flag and the service status.
+                if (e.Error == null && !FailedActions.Any() &&
+                    ((UmtApp)ServiceLocator.Current.GetInstance<WindowsApp>()).LocalAdLinkResetMode == AdLinkResetMode.OnLocalMaster)
+                {
+                    App.HasADLinkResetBeenCompleted = true;
+                    App.RequestPopupView(this, new ADLinkResetMessageViewModel(ADLinkResetModalContext.LocalExit));
+                }
                 EndRun(e.Error);
             };
             foreach (var c in new UmtCommand[] { EditCommand, DeleteCommand, DeleteAllCommand, ScheduleCommand })
