@@ -160,6 +160,7 @@ namespace MeldaRix.Lorroro
             IsBusy = false;
             IsLocked = false;
             OnPropertyChanged(nameof(ActionList));
+            OnPropertyChanged(nameof(SecondaryContentItemCount));
             if (error != null)
                 App.ErrorHandler(error);
             RefreshCommandAvailability();
@@ -258,6 +259,8 @@ namespace MeldaRix.Lorroro
         public override bool IsSecondaryContentVisible => true;
 
         public override string ContentItemCountLabelText => "Desired Objects";
+
+        public override int? SecondaryContentItemCount => Actions.Count;
 
         public override string SecondaryContentItemCountLabelText => "Actions";
     }
