@@ -186,8 +186,6 @@ namespace MeldaRix.Lorroro
             popupFrame.Content = popupVm.ContentView;
             FillActions(popupActionsStack, (popupVm.ContentActions ?? new List<ActionItem>()).Concat(popupVm.SecondaryContentActions ?? new List<ActionItem>()));
             popupOverlay.Visibility = Visibility.Visible;
-
-            LoadViewModel(popupVm);
         }
 
         private void PopupVm_CloseRequested(object sender, EventArgs e)
