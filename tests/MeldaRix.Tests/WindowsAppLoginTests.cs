@@ -15,41 +15,36 @@ namespace MeldaRix.Tests
     public class WindowsAppLoginTests
     {
         /// <summary>
-        /// Starts the service stand-in, points the API client at it and hands the GUI's UmtApp to the check.
+        /// Starts the service stand-in, points the API client at it and hands the GUI's UmtApp to the
+        /// check, with what its LoginFinished event last reported.
         /// </summary>
-        private static async Task Run(Func<UmtApp, MeldaRixServiceStandIn, Task> check)
+        private static async Task Run(Func<UmtApp, MeldaRixServiceStandIn, Func<bool?>, Task> check)
         {
+            bool? finished = null;
+            EventHandler<LoginFinishedEventArgs> handler = (s, e) => finished = e.Success;
             using (var server = new MeldaRixServiceStandIn(LocalListener.FreePort(), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json")))
             {
                 server.Start();
                 Environment.SetEnvironmentVariable("MELDARIX_SERVICE_URL", server.BaseUrl);
+                GuiStart.App.LoginFinished += handler;
                 try
                 {
-                    await check(GuiStart.App, server);
+                    await check(GuiStart.App, server, () => finished);
                 }
                 finally
                 {
+                    GuiStart.App.LoginFinished -= handler;
                     Environment.SetEnvironmentVariable("MELDARIX_SERVICE_URL", null);
                 }
             }
         }
 
         [Fact]
-        public Task RightPasswordSignsInAndSetsCurrentUserAndLogoutClearsIt() => Run(async (app, server) =>
+        public Task RightPasswordSignsInAndSetsCurrentUserAndLogoutClearsIt() => Run(async (app, server, finished) =>
         {
-            bool? finished = null;
-            EventHandler<LoginFinishedEventArgs> handler = (s, e) => finished = e.Success;
-            app.LoginFinished += handler;
-            try
-            {
-                await GuiStart.SignIn(server);
-            }
-            finally
-            {
-                app.LoginFinished -= handler;
-            }
+            await GuiStart.SignIn(server);
 
-            Assert.True(finished);
+            Assert.True(finished());
             var user = Assert.IsAssignableFrom<ILocalUser>(app.AppService.CurrentUser);
             Assert.Equal("usr0001", app.AppService.CurrentUser.Id);
             Assert.Equal("admin@acme.test", app.AppService.CurrentUser.Email);
@@ -64,21 +59,11 @@ namespace MeldaRix.Tests
         });
 
         [Fact]
-        public Task RejectedTokenRaisesLoginFinishedFalseAndLeavesNoCurrentUser() => Run(async (app, server) =>
+        public Task RejectedTokenRaisesLoginFinishedFalseAndLeavesNoCurrentUser() => Run(async (app, server, finished) =>
         {
-            bool? finished = null;
-            EventHandler<LoginFinishedEventArgs> handler = (s, e) => finished = e.Success;
-            app.LoginFinished += handler;
-            try
-            {
-                await Assert.ThrowsAnyAsync<Exception>(() => app.LoginAsync(new OAuthToken { AccessToken = "no-such-token", Subdomain = "acme", ApiControlPlane = "meldarix.com" }));
-            }
-            finally
-            {
-                app.LoginFinished -= handler;
-            }
+            await Assert.ThrowsAnyAsync<Exception>(() => app.LoginAsync(new OAuthToken { AccessToken = "no-such-token", Subdomain = "acme", ApiControlPlane = "meldarix.com" }));
 
-            Assert.False(finished);
+            Assert.False(finished());
             Assert.Null(app.AppService.CurrentUser);
         });
     }
