@@ -1,6 +1,7 @@
 using System;
 using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
+using System.Security.Principal;
 using System.Text.RegularExpressions;
 
 
@@ -28,10 +29,10 @@ namespace MeldaRix.Lorroro
 		public static string GetLdapPathFromDn(this string dn, string domain = null)
 		{
 			if (string.IsNullOrWhiteSpace(dn)) return null;
-			// Slashes inside the DN are escaped before the LDAP check so a server prefix and the
-			// DN stay separable.
+			// A value that is already an LDAP path is returned as is; otherwise slashes inside the
+			// DN are escaped so a server prefix and the DN stay separable.
+			if (IsLdapPath(dn)) return dn;
 			string escaped = dn.Replace("/", "\\/");
-			if (IsLdapPath(escaped)) return escaped;
 			if (! string.IsNullOrWhiteSpace(domain)) return string.Format("LDAP://{0}/{1}", domain, escaped);
 			return string.Format("LDAP://{0}", escaped);
 		}
@@ -72,7 +73,8 @@ namespace MeldaRix.Lorroro
 
 		public static bool GetIsHiddenLocation(this SearchResult res)
 		{
-			return (bool)res.Properties["showInAdvancedViewOnly"][0];
+			ResultPropertyValueCollection hidden = res.Properties["showInAdvancedViewOnly"];
+			return hidden != null && hidden.Count > 0 && (bool)hidden[0];
 		}
 
 		public static string GetGuid(this SearchResult res)
@@ -89,7 +91,7 @@ namespace MeldaRix.Lorroro
 
 		public static string GetSID(this SearchResult res)
 		{
-			return (string)res.Properties["objectSid"][0];
+			return new SecurityIdentifier((byte[])res.Properties["objectSid"][0], 0).ToString();
 		}
 
 		public static string GetName(this SearchResult res)
