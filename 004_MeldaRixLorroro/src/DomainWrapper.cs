@@ -623,14 +623,14 @@ namespace MeldaRix.Lorroro
                                 }, cancelToken);
                                 try
                                 {
-                                    cancelToken.ThrowIfCancellationRequested();
                                     groupLoadTasks.Add(task);
+                                    cancelToken.ThrowIfCancellationRequested();
                                     await task;
                                 }
-                                catch (TaskCanceledException) { }
-                                catch (OperationCanceledException)
+                                catch (OperationCanceledException) { }
+                                catch (Exception)
                                 {
-                                    throw;
+                                    // The task is in groupLoadTasks, so Task.WhenAll below reports this failure.
                                 }
                                 return;
                             };
