@@ -20,6 +20,10 @@ namespace MeldaRix.Lorroro {
 
 		private readonly List<User> _users = new List<User>();
 
+		// Groups on the current thread's nested load path, used to stop indirect nesting cycles.
+		[ThreadStatic]
+		private static HashSet<Guid> _groupLoadPath;
+
 		public IEnumerable<IUser> Users { get { return _users; } }
 
 		public bool AreUsersLoaded { get; set; }
@@ -223,12 +227,21 @@ namespace MeldaRix.Lorroro {
 								case "group":
 									// Some groups will reference themselves in the AD object structure (typically, the Administrators Group);
 									// attempting to load the referenced member would cause a stack overflow.
-									if (de.Guid.Equals(groupde.Guid) == false) {
+									if (de.Guid.Equals(groupde.Guid) == false && (_groupLoadPath == null || _groupLoadPath.Contains(de.Guid) == false)) {
 										if (useProfiler) {
 											profiler.AddEvent("* Loading Nested group members ...");
 										}
 										bool nestedLoadError;
-										result.AddRange(LoadGroupMembersByDe(de, referralChasing, rangeSize, credProvider, cancellationToken, out nestedLoadError, profiler));
+										bool isOuterGroup = _groupLoadPath == null;
+										if (isOuterGroup) _groupLoadPath = new HashSet<Guid>();
+										bool addedSelf = _groupLoadPath.Add(groupde.Guid);
+										try {
+											result.AddRange(LoadGroupMembersByDe(de, referralChasing, rangeSize, credProvider, cancellationToken, out nestedLoadError, profiler));
+										}
+										finally {
+											if (addedSelf) _groupLoadPath.Remove(groupde.Guid);
+											if (isOuterGroup) _groupLoadPath = null;
+										}
 										// Nested errors are propagated upward without stopping
 										// this group's load.
 										if (nestedLoadError) hasInternalLoadError = true;
