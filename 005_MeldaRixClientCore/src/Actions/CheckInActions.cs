@@ -81,9 +81,9 @@ namespace MeldaRix.Client.Core.Actions
             {
                 return ActionResult.Create((Tuple<File, CheckInMode>)null, new NotSupportedException());
             }
-            // Lock info that is already present is trusted as is and no GET is sent. Only a file
-            // without it is refetched with FileLockInfo expanded.
-            if (file.FileLockInfo != null)
+            // Lock info that is already present is only trusted as is when modify requests cannot
+            // be sent. Otherwise the file is refetched with FileLockInfo expanded.
+            if (file.FileLockInfo != null && !this.AppService.ConnectionService.ConnectionCapabilities.HasFlag(ConnectionCapability.ExecuteModifyRequests))
             {
                 return ActionResult.Create(new Tuple<File, CheckInMode>(file, mode), null);
             }
