@@ -97,7 +97,7 @@ namespace MeldaRix.Client.Core.AppModel
                     return string.Compare(x.Name, y.Name);
                 case CollectionSort.Size:
                     // A missing size counts as zero bytes.
-                    return (x.FileSizeBytes.GetValueOrDefault() < y.FileSizeBytes.GetValueOrDefault()) ? -1 : 1;
+                    return x.FileSizeBytes.GetValueOrDefault().CompareTo(y.FileSizeBytes.GetValueOrDefault());
                 case CollectionSort.Creator:
                     return string.Compare(x.CreatorNameShort, y.CreatorNameShort, StringComparison.CurrentCulture);
             }
