@@ -313,7 +313,7 @@ namespace MeldaRix.Client.Core
 
       if (IsValidName(itemName, parentFolder, false)) return itemName;
 
-      var chars = (MeldaRixClient.GetProvider(parentFolder.url).ToLowerInvariant() == "sp") ? InvalidSharePointCharacterSet : InvalidCIFSCharacterSet;
+      var chars = (GetProvider(parentFolder).ToLowerInvariant() == "sp") ? InvalidSharePointCharacterSet : InvalidCIFSCharacterSet;
 
       var results = itemName.ToCharArray();
       for (int i = 0; i < results.Length; i++)
