@@ -50,10 +50,13 @@ namespace MeldaRix.Client.Core
             // Cancel comes before replacing the source so the pending wait, which holds the old
             // token, skips its action. The fresh source keeps later runs from starting already
             // cancelled. Clearing isRunning lets the next Run begin a new wait.
-            this.tokenSource.Cancel();
-            this.tokenSource.Dispose();
-            this.tokenSource = new CancellationTokenSource();
-            this.isRunning = false;
+            lock (this.lockObject)
+            {
+                this.tokenSource.Cancel();
+                this.tokenSource.Dispose();
+                this.tokenSource = new CancellationTokenSource();
+                this.isRunning = false;
+            }
         }
 
         /// <summary>
@@ -76,6 +79,8 @@ namespace MeldaRix.Client.Core
         /// </summary>
         public void Run()
         {
+            Action actionToRun;
+            CancellationToken token;
             lock (this.lockObject)
             {
                 // A null action clears any pending run, but only when cancelExisting is set.
@@ -99,10 +104,12 @@ namespace MeldaRix.Client.Core
 
                 this.isRunning = true;
                 this.stopWatch.Restart();
+                actionToRun = this.Action;
+                token = this.tokenSource.Token;
             }
 
-            // Action and token are read after the lock is released.
-            InnerRunAsync(this.Action, this.tokenSource.Token);
+            // Action and token are read while the lock is held.
+            InnerRunAsync(actionToRun, token);
         }
 
         private void InnerRunAsync(Action action, CancellationToken token)
@@ -118,9 +125,15 @@ namespace MeldaRix.Client.Core
                     } while (this.stopWatch.ElapsedMilliseconds < this.delay);
 
                     // Cleared before invoking, so a Run made from inside the action starts a new
-                    // cycle.
-                    this.isRunning = false;
-                    this.stopWatch.Reset();
+                    // cycle. A cancelled wait leaves both to the wait that replaced it.
+                    lock (this.lockObject)
+                    {
+                        if (!token.IsCancellationRequested)
+                        {
+                            this.isRunning = false;
+                            this.stopWatch.Reset();
+                        }
+                    }
 
                     // A cancelled token skips the action even though the wait has finished.
                     if (!token.IsCancellationRequested)
