@@ -38,7 +38,7 @@ namespace MeldaRix.Client.Core.Models
         ///     <para>Expiration expressed as a number of days.</para>
         ///     <para>A negative number indicates infinite time.</para>
         /// </summary>
-        public int ExpirationDays { get; }
+        public int ExpirationDays { get; set; }
 
         /// <summary>
         /// Returns the choices allowed under the account limit and the default choice. -1 allows
