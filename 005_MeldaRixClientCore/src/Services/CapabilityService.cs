@@ -90,8 +90,8 @@ namespace MeldaRix.Client.Core.Services
                 if (feed.Feed != null)
                 {
                     // Capabilities whose name is not a known enum value are dropped; a duplicate
-                    // known name would make ToDictionary throw, which the catch below turns into
-                    // an empty cache.
+                    // known name would make ToDictionary throw, which the catch below reports
+                    // without touching other providers' entries.
                     AddCapabilities(SourceObject,
                         feed.Feed.Where(x => x.Name.Enum.HasValue).ToDictionary(x => x.Name.Enum.Value));
                 }
@@ -100,10 +100,14 @@ namespace MeldaRix.Client.Core.Services
                     Capabilities = new Dictionary<string, Dictionary<CapabilityName, Capability>>();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 // a rest request failed for some reason; fallback to empty results return to the consumer
-                Capabilities = new Dictionary<string, Dictionary<CapabilityName, Capability>>();
+                appService.ReportingService.HandledException(ex, false, null);
+                if (Capabilities == null)
+                {
+                    Capabilities = new Dictionary<string, Dictionary<CapabilityName, Capability>>();
+                }
             }
         }
 
