@@ -27,22 +27,22 @@ namespace MeldaRix.Client.Core.Services
 
             if (mode == DateTimeFormatterMode.DateTime)
             {
-                return date.ToString(culture.DateTimeFormat.ShortDatePattern + " " + culture.DateTimeFormat.ShortTimePattern);
+                return date.ToString(culture.DateTimeFormat.ShortDatePattern + " " + culture.DateTimeFormat.ShortTimePattern, culture);
             }
 
             if (mode == DateTimeFormatterMode.Date)
             {
-                return date.ToString(culture.DateTimeFormat.ShortDatePattern);
+                return date.ToString(culture.DateTimeFormat.ShortDatePattern, culture);
             }
 
             // Without an explicit mode, a date from today shows only its time and any other date
             // only its date; the comparison uses local time.
             if (DateTime.Now.Date == date.Date || mode == DateTimeFormatterMode.Time)
             {
-                return date.ToString(culture.DateTimeFormat.ShortTimePattern);
+                return date.ToString(culture.DateTimeFormat.ShortTimePattern, culture);
             }
 
-            return date.ToString(culture.DateTimeFormat.ShortDatePattern);
+            return date.ToString(culture.DateTimeFormat.ShortDatePattern, culture);
         }
     }
 }
