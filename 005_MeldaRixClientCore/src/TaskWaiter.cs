@@ -3,6 +3,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Runtime.ExceptionServices;
 using NullGuardEx;
 
 #endregion
@@ -20,14 +21,26 @@ namespace MeldaRix.Client.Core
       if (task == null) throw new ArgumentNullException("task", "[NullGuardEx] task is null.");
 
 			var resetEvent = new ManualResetEvent(false);
+      ExceptionDispatchInfo error = null;
       Task.Factory.StartNew(async () =>
       {
-        // If task() throws, Set is never reached and WaitOne below blocks forever.
-        await task();
-        resetEvent.Set();
+        // If task() throws, the exception is captured and rethrown after WaitOne below.
+        try
+        {
+          await task();
+        }
+        catch (Exception e)
+        {
+          error = ExceptionDispatchInfo.Capture(e);
+        }
+        finally
+        {
+          resetEvent.Set();
+        }
       }).ConfigureAwait(false);
       resetEvent.WaitOne();
       resetEvent.Dispose();
+      if (error != null) error.Throw();
 
     }
 
@@ -37,13 +50,25 @@ namespace MeldaRix.Client.Core
 
 			var resetEvent = new ManualResetEvent(false);
       T result = default(T);
+      ExceptionDispatchInfo error = null;
       Task.Factory.StartNew(async () =>
       {
-        result = await task();
-        resetEvent.Set();
+        try
+        {
+          result = await task();
+        }
+        catch (Exception e)
+        {
+          error = ExceptionDispatchInfo.Capture(e);
+        }
+        finally
+        {
+          resetEvent.Set();
+        }
       }).ConfigureAwait(false);
       resetEvent.WaitOne();
       resetEvent.Dispose();
+      if (error != null) error.Throw();
       return result;
     }
   }
