@@ -194,7 +194,7 @@ namespace MeldaRix.Client.Services
                 }
                 else if (actionName.Equals("GetAllAsync", System.StringComparison.OrdinalIgnoreCase))
                 {
-                    return this.TransferQueueService.GetAllAsync();
+                    return await this.TransferQueueService.GetAllAsync().ConfigureAwait(continueOnCapturedContext: AppConfig.ContinueOnCapturedContext);
                 }
             }
             if (httpMethod.Equals("delete", System.StringComparison.OrdinalIgnoreCase))
@@ -289,14 +289,14 @@ namespace MeldaRix.Client.Services
             if (httpMethod.Equals("post", System.StringComparison.OrdinalIgnoreCase))
             {
                     var insertItem = query.Body;
-                    // The insert and update tasks are returned without await, so the caller's
-                    // result is the Task object itself, not its value.
-                    return this.ItemsService.InsertAsync(ids, insertItem as Item);
+                    // The insert and update tasks are awaited, so the caller's result is the
+                    // task's value.
+                    return await this.ItemsService.InsertAsync(ids, insertItem as Item).ConfigureAwait(continueOnCapturedContext: AppConfig.ContinueOnCapturedContext);
             }
             if (httpMethod.Equals("put", System.StringComparison.OrdinalIgnoreCase))
             {
                     var updateItem = query.Body;
-                    return this.ItemsService.UpdateAsync(ids, updateItem as Item);
+                    return await this.ItemsService.UpdateAsync(ids, updateItem as Item).ConfigureAwait(continueOnCapturedContext: AppConfig.ContinueOnCapturedContext);
             }
             if (httpMethod.Equals("delete", System.StringComparison.OrdinalIgnoreCase))
             {
