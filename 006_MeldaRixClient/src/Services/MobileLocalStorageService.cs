@@ -338,7 +338,7 @@ namespace MeldaRix.Client.Services
                 {
                 }
             }
-            return await GetStorageFile(path, createIfNecessary).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
+            return await GetStorageFile(path, createIfNecessary, overrideExisting).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
         }
 
         public async Task<IFile> DecryptFileAsync(LocalFile file, string outputName = null)
@@ -433,9 +433,9 @@ namespace MeldaRix.Client.Services
         public async Task<IFolder> GetOrCreateFolderAsync(LocalFile file, User user = null)
         {
             // This builds the regular (non-part, non-sandbox) path and resolves its containing
-            // folder without creating it.
+            // folder, creating it if needed.
             var localFilePath = await BuildPathAsync(file, user, false, false).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
-            return await GetStorageFolder(localFilePath).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
+            return await GetStorageFolder(localFilePath, true).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
         }
 
         public Task<IFolder> GetOrCreateFolderAsync(string path)
@@ -553,9 +553,9 @@ namespace MeldaRix.Client.Services
                 }
 
                 // This reuses the last segment of the stored path, taken after the final
-                // backslash. If the path has no backslash, LastIndexOf gives -1, the start index
-                // is 0, and the whole stored path is returned.
-                return localParentFolder.LocalFilePath.Substring(localParentFolder.LocalFilePath.LastIndexOf(@"\", StringComparison.Ordinal) + 1);
+                // backslash or forward slash. If the path has neither, LastIndexOfAny gives -1, the
+                // start index is 0, and the whole stored path is returned.
+                return localParentFolder.LocalFilePath.Substring(localParentFolder.LocalFilePath.LastIndexOfAny(new[] { '\\', '/' }) + 1);
             }
 
             return
@@ -577,7 +577,8 @@ namespace MeldaRix.Client.Services
             var folder = await GetStorageFolder(path, createIfNecessary).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
             try
             {
-                return await folder.GetFileAsync(Path.GetFileName(path)).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
+                if (!(createIfNecessary && overrideExisting))
+                    return await folder.GetFileAsync(Path.GetFileName(path)).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
             }
             catch (Exception)
             {
