@@ -214,7 +214,7 @@ namespace MeldaRix.Client.Sync
                     if (!localCacheExists)
                     {
                         localFile.LocalFilePath = null; 
-                        await client.EntityQueryProvider.ItemsService.UpdateAsync(localFile.Id, localFile).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
+                        await client.EntityQueryProvider.ItemsService.UpdateAsync(localFile.StreamID, localFile).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
                     }
                 }
 
