@@ -341,7 +341,7 @@ namespace MeldaRix.Client.Sync
             // skipped without a hidden-attribute lookup.
             var folders =
                 (await folder.GetFoldersAsync().ConfigureAwait(AppConfig.ContinueOnCapturedContext)).Where(
-                    i => !i.Name.ToUpper().Contains("$RECYCLE.BIN"));
+                    i => i != null && i.Name != null && i.Path != null && !i.Name.ToUpper().Contains("$RECYCLE.BIN"));
 
             //filter out hidden files and folders
             var visibleItems = new List<object>();
