@@ -373,7 +373,11 @@ namespace MeldaRix.Client.Sync
                     fileStream = null;
                 }
 
-                this.OnTransferFinished(localFile, downloadSyncQueueItem);
+                if (downloadSyncQueueItem.Status == TransferStatus.Complete)
+                {
+                    this.OnTransferFinished(localFile, downloadSyncQueueItem);
+                }
+
                 downloaderSdk = null;
             }
             catch (TaskCanceledException ex) when (cancellationToken.IsCancelOrStopRequested)
