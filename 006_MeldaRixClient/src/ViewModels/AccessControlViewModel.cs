@@ -128,6 +128,7 @@ namespace MeldaRix.Client.ViewModels
             defaultsApplied = false; 
             this.ApplyDefaults(); 
             HasChanged = false; 
+            this.Added = null; 
             Message = null; 
         } 
  
@@ -356,8 +357,7 @@ namespace MeldaRix.Client.ViewModels
  
             if (result.Success) 
             { 
-                // This view model is unregistered after a successful notify, as after a delete.
-                ServiceLocator.Current.Unregister<AccessControlViewModel>(this); 
+                // This view model stays registered after a successful notify; only a delete removes it.
                 this.MessengerInstance.Send<AccessControlNotifyUsersMessage>(new AccessControlNotifyUsersMessage(userIds, folder, this.Message)); 
             } 
         } 
