@@ -120,12 +120,18 @@ namespace MeldaRix.Client.ViewModels
             // Setting IsBusy disables this command until both steps finish, which blocks a second
             // select from starting while a switch is in progress.
             this.IsBusy = true;
-            // The current user is logged out before the login starts, so at no point are two
-            // sessions open together.
-            await ServiceLocator.Current.GetInstance<ILoginService>().LogoutCurrentUserAsync(true).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
+            try
+            {
+                // The current user is logged out before the login starts, so at no point are two
+                // sessions open together.
+                await ServiceLocator.Current.GetInstance<ILoginService>().LogoutCurrentUserAsync(true).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
 
-            await ServiceLocator.Current.GetInstance<ILoginService>().LoginAsync(this.User).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
-            this.IsBusy = false;
+                await ServiceLocator.Current.GetInstance<ILoginService>().LoginAsync(this.User).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
+            }
+            finally
+            {
+                this.IsBusy = false;
+            }
         }
 
         protected virtual bool CanExecuteSelectAccountCommand()
