@@ -175,7 +175,7 @@ namespace MeldaRix.Client.Core.AppModel
 
         public int GetHashCode(Item obj)
         {
-            return obj.GetHashCode();
+            return obj?.Id?.GetHashCode() ?? 0;
         }
     }
 }

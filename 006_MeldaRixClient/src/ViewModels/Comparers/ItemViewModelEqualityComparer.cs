@@ -17,11 +17,11 @@ namespace MeldaRix.Client.ViewModels.Comparers
 		}
 
 		/// <summary>
-		/// The hash comes from the view model itself, not from its item.
+		/// The hash comes from the wrapped item, not from the view model itself.
 		/// </summary>
 		public int GetHashCode(ItemViewModel obj)
 		{
-			return obj.GetHashCode();
+			return ItemEqualityComparer.Default.GetHashCode(obj.Item);
 		}
 	}
 }
