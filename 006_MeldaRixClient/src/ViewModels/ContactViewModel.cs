@@ -315,6 +315,7 @@ namespace MeldaRix.Client.ViewModels
                 if (this.contact != value)
                 {
                     this.contact = value;
+                    this.contactDisplayName = null;
                     this.OnPropertyChanged(nameof(this.FormattedEmail));
                     this.OnPropertyChanged(nameof(this.ContactDisplayName));
                     this.OnPropertyChanged();
