@@ -1762,6 +1762,7 @@ namespace MeldaRix.Client.ViewModels
             DownloadCommand?.RaiseCanExecuteChanged();
             ToggleFavoriteSelectedCommand?.RaiseCanExecuteChanged();
             CheckOutCommand?.RaiseCanExecuteChanged();
+            DiscardCheckOutCommand?.RaiseCanExecuteChanged();
             UnlinkAccountCommand?.RaiseCanExecuteChanged();
             StartUnlinkAccountCommand?.RaiseCanExecuteChanged();
         }
@@ -1860,7 +1861,7 @@ namespace MeldaRix.Client.ViewModels
                 Children.Lock(() =>
                 {
                     Children.Remove(oldItem);
-                    Children.InsertSorted(oldItem, CurrentComparer);
+                    Children.InsertSorted(child, CurrentComparer);
                 });
             }
 
