@@ -223,7 +223,7 @@ namespace MeldaRix.Client.ViewModels
         {
             // The limit is counted in UTF-8 bytes, not characters: 1000 four-byte characters
             // already reach 4000.
-            if(Encoding.UTF8.GetByteCount(Description) > 4000)
+            if(Encoding.UTF8.GetByteCount(Description ?? string.Empty) > 4000)
             {
                 MessengerInstance.Send(new ErrorMessage(new UserDisplayableException(ViewModelResources.Current.NotesTooLongError),
                                                         ItemBreadcrumb.EditNote.Breadcrumb));
