@@ -1214,7 +1214,8 @@ namespace MeldaRix.Client.ViewModels
             IsBusy = true;
 
             // Capabilities are loaded before the item. SupportedCheckInMode is worked out from the
-            // Item at this point, which may still be null on the first load.
+            // Item at this point, which may still be null on the first load, and again once the
+            // item has been fetched.
             await LoadCapabilities().ConfigureAwait(AppConfig.ContinueOnCapturedContext);
 
             // The item is fetched only when it was never loaded, or after a reset cleared it. An
@@ -1231,6 +1232,7 @@ namespace MeldaRix.Client.ViewModels
                     .ConfigureAwait(AppConfig.ContinueOnCapturedContext);
 
                 Item = item;
+                SupportedCheckInMode = ActionService.CheckInActions.GetSupportedCheckInMode(Capabilities, Item);
             }
 
             if (IsOnline == true)
