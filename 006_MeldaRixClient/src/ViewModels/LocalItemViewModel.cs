@@ -201,6 +201,8 @@ namespace MeldaRix.Client.ViewModels
 
             IsBusy = true;
             var localStorageService = AppService.LocalStorageService;
+            try
+            {
             // HasLocalData alone is not trusted; the file must also exist in storage before
             // decryption is attempted.
             if (localFile.HasLocalData && await localStorageService.FileExistsAsync(localFile, null).ConfigureAwait(AppConfig.ContinueOnCapturedContext))
@@ -220,6 +222,11 @@ namespace MeldaRix.Client.ViewModels
                     IsBusy = false;
                     return null;
                 }
+            }
+            }
+            finally
+            {
+                IsBusy = false;
             }
 
             IsBusy = false;
