@@ -16,7 +16,7 @@ namespace MeldaRix.Api.Client.Models
     public enum AddressListType { AccountDefault, All, DistributionGroup, PersonalContacts, SharedContacts }
     public enum ShareActionType { Email, SendEmailAndShare }
     public enum ShareAccessRightType { Download, RequestFiles, View, ViewOnly }
-    public enum ShareType { Send }
+    public enum ShareType { Send, Request }
     public enum BundleType { ApprovalDocumentBundle, ApprovalDocumentReadOnlyBundle, DocumentBundle, ImageBundle }
     public enum IntegrationProvider { BelbeTix, Esignature, Office365Filters, Office365Validation }
     [Flags] public enum ItemOperations { AllowSendForBelbeTix = 1, AllowSendForESignature = 2 }

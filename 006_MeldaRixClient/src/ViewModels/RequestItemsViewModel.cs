@@ -337,11 +337,11 @@ namespace MeldaRix.Client.ViewModels
             // The expiration is derived from the selected option's day count.
             DateTime? expiration = GetExpirationDate(MessageOptions.SelectedExpirationOption.ExpirationDays);
 
-            // The share has type Send, and recipients see the RequireRecipientLogin option as
+            // The share has type Request, and recipients see the RequireRecipientLogin option as
             // RequireUserInfo, while RequireLogin is always false here.
             var share = new Share()
             {
-                ShareType = ObjectExtensions.ToSafeEnum<ShareType>(ShareType.Send),
+                ShareType = ObjectExtensions.ToSafeEnum<ShareType>(ShareType.Request),
                 Recipients = aliases,
                 Parent = new Item(){ Id = Parent.Id},
                 ExpirationDate = expiration,
