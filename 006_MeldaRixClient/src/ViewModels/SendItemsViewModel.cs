@@ -365,7 +365,7 @@ namespace MeldaRix.Client.ViewModels
 			{
 				// The clipboard service may be absent on some platforms; the completion message is
 				// sent either way.
-				if (AppService.ClipboardService != null)
+				if (UseClipboardService && AppService.ClipboardService != null)
 				{
 					AppService.ClipboardService.SetUri(result.Uri);
 					AppService.ClipboardService.SetText(result.Uri.ToString());
