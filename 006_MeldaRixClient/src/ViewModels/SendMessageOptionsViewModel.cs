@@ -165,6 +165,14 @@ namespace MeldaRix.Client.ViewModels
 						.ConfigureAwait(AppConfig.ContinueOnCapturedContext);
 				}
 			}, SendItemsBreadcrumb.Load).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
+
+			OnPropertyChanged(nameof(EnableViewOnly));
+			OnPropertyChanged(nameof(RequireLoginOnDownload));
+			OnPropertyChanged(nameof(RequireLoginOnUpload));
+			OnPropertyChanged(nameof(EffectiveViewOnly));
+			OnPropertyChanged(nameof(EnableLinkToLatest));
+			OnPropertyChanged(nameof(EffectiveLinkToLatest));
+			OnPropertyChanged(nameof(EnableEncryptedEmail));
 		}
 
 		private async Task LoadAccessRightOptionsAsync()
@@ -186,7 +194,7 @@ namespace MeldaRix.Client.ViewModels
 
 				// shareActionType may be set before loading finishes, so the visible list follows
 				// it here. Later changes go through UpdateAccessRights.
-				AccessRights.SyncWith(shareActionType == ShareActionType.SendEmailAndShare
+				AccessRights.SyncWith(HasAccessRightsCapability && shareActionType == ShareActionType.SendEmailAndShare
 					? emailAccessRights
 					: linkAccessRights);
 			}, SendItemsBreadcrumb.LoadIrm).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
