@@ -313,34 +313,39 @@ namespace MeldaRix.Client.ViewModels
         public async Task LoadAsync(Folder? parentFolder)
         {
             this.IsBusy = true;
-            this.IsLoaded = false;
-            // Reset runs first so contacts, items and the message left from an earlier share are
-            // cleared before new state loads.
-            this.Reset();
-
-            // MessageOptions must be assigned and loaded before UpdateExpirationOptions and the
-            // Parent setter run, because both skip the expiry work while it is null.
-            this.MessageOptions = ViewModelLocator.Current.SendMessageOptions;
-            await this.MessageOptions.LoadAsync();
-
-            // Check expiration options that will show on message page
-            this.UpdateExpirationOptions();
-
-            this.Parent = parentFolder;
-            if (this.Parent != null)
+            try
             {
-                // The Parent setter starts a capabilities load without waiting for it. Here a new
-                // instance is awaited so InternalLoadAsync sees fully loaded capabilities.
-                this.Capabilities = CapabilityFactory.GetInstance(this.AppService, this.Parent);
-                await this.Capabilities.LoadAsync().ConfigureAwait(AppConfig.ContinueOnCapturedContext);
+                this.IsLoaded = false;
+                // Reset runs first so contacts, items and the message left from an earlier share are
+                // cleared before new state loads.
+                this.Reset();
+
+                // MessageOptions must be assigned and loaded before UpdateExpirationOptions and the
+                // Parent setter run, because both skip the expiry work while it is null.
+                this.MessageOptions = ViewModelLocator.Current.SendMessageOptions;
+                await this.MessageOptions.LoadAsync();
+
+                // Check expiration options that will show on message page
+                this.UpdateExpirationOptions();
+
+                this.Parent = parentFolder;
+                if (this.Parent != null)
+                {
+                    // The Parent setter starts a capabilities load without waiting for it. Here a new
+                    // instance is awaited so InternalLoadAsync sees fully loaded capabilities.
+                    this.Capabilities = CapabilityFactory.GetInstance(this.AppService, this.Parent);
+                    await this.Capabilities.LoadAsync().ConfigureAwait(AppConfig.ContinueOnCapturedContext);
+                }
+
+                await this.InternalLoadAsync().ConfigureAwait(AppConfig.ContinueOnCapturedContext);
+
+                // IsLoaded is set only on success. IsBusy is always cleared below.
+                this.IsLoaded = true;
             }
-
-            await this.InternalLoadAsync().ConfigureAwait(AppConfig.ContinueOnCapturedContext);
-
-            // IsBusy is cleared only on success. An exception above leaves the view busy and not
-            // loaded.
-            this.IsBusy = false;
-            this.IsLoaded = true;
+            finally
+            {
+                this.IsBusy = false;
+            }
         }
 
         /// <summary>
