@@ -164,8 +164,11 @@ namespace MeldaRix.Client.ViewModels
         [NotNull]
         public IEnumerable<TransferStatusMessage> GetChildren()
         {
-            // Returns the dictionary's live value collection, not a copy.
-            return children.Values;
+            // Returns a copy of the dictionary's values, taken under the lock.
+            lock (children)
+            {
+                return children.Values.ToList();
+            }
         }
 
         [NotifyProperty]
