@@ -144,7 +144,7 @@ namespace MeldaRix.Client.ViewModels
 
         bool Contains(IEnumerable<string> list, string value, StringComparison comparison)
         {
-            return list.Any(i => i.IndexOf(value, comparison) != -1);
+            return list.Any(i => string.Equals(i, value, comparison));
         }
 
         [Interceptor]
@@ -306,7 +306,7 @@ namespace MeldaRix.Client.ViewModels
                             BatchId = batchId,
                             Method = UploadMethod.Threaded,
                             Details = Details,
-                            Overwrite = true,
+                            Overwrite = Overwrite,
                             ForceUnique = MakeUploadsUnique
                         };
 
@@ -398,7 +398,7 @@ namespace MeldaRix.Client.ViewModels
                 if (await CheckParentForOverwriteSupport().ConfigureAwait(AppConfig.ContinueOnCapturedContext))
                 {
 
-                    // Queued items carry the user's Overwrite choice rather than a fixed true,
+                    // Queued items carry the user's Overwrite choice, as the direct upload does,
                     // because the queue performs the actual upload.
                     var itemsToUpload =
                         Files.Select(
