@@ -47,6 +47,7 @@ namespace MeldaRix.Client.ViewModels
                 if (workflow == value)
                     return;
                 workflow = value;
+                participantSummary = null;
                 // Every display property reads straight from Workflow, so each one must be raised
                 // here; a new display property needs its own line or bindings keep the old value.
                 OnPropertyChanged("FileName");
@@ -61,7 +62,7 @@ namespace MeldaRix.Client.ViewModels
             }
         }
         /// <summary>
-        /// Cached on first read of ParticipantSummary and never reset, not even when Workflow
+        /// Cached on first read of ParticipantSummary and reset when Workflow
         /// changes.
         /// </summary>
         private string participantSummary;
@@ -142,9 +143,8 @@ namespace MeldaRix.Client.ViewModels
                     case WorkflowType.Approval:
                         return string.Format(ViewModelResources.Current.Workflows_OneApproved, approvers[0].Contact.GetDisplayName());
                     case WorkflowType.Feedback:
-                        // Names the first reviewer, not the one who completed, so with several
-                        // reviewers and one completed this can name someone else.
-                        return string.Format(ViewModelResources.Current.Workflows_OneSubmittedFeedback, reviwers[0].Contact.GetDisplayName());
+                        // Names the one reviewer who completed.
+                        return string.Format(ViewModelResources.Current.Workflows_OneSubmittedFeedback, approvers[0].Contact.GetDisplayName());
                     default:
                         break;
                 }
