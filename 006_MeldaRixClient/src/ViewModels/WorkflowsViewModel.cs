@@ -185,6 +185,9 @@ namespace MeldaRix.Client.ViewModels
                 this.Workflows.Clear();
                 this.SelectedWorkflows.Clear();
                 this.loadedPages.Clear();
+                tokenSource.Cancel();
+                tokenSource.Dispose();
+                tokenSource = new CancellationTokenSource();
             }
 
             await this.GetNextPage();
@@ -234,6 +237,14 @@ namespace MeldaRix.Client.ViewModels
             // loaded.
             if (result.Result == null)
             {
+                lock (this.loadLockObject)
+                {
+                    if (!cancelToken.IsCancellationRequested && this.currentLoadingPage == pageToLoad)
+                    {
+                        this.currentLoadingPage = 0;
+                    }
+                }
+
                 return new LoadResultCount(0, this.TotalCount);
             }
 
@@ -244,6 +255,11 @@ namespace MeldaRix.Client.ViewModels
 
             lock (this.loadLockObject)
             {
+                if (cancelToken.IsCancellationRequested)
+                {
+                    return new LoadResultCount(0, this.TotalCount);
+                }
+
                 this.TotalCount = result.Result.count;
                 // Rounds up so a partial last page counts: 51 workflows give 3 pages.
                 this.maxPage = (int)Math.Ceiling(result.Result.count / 25d);
