@@ -847,8 +847,12 @@ namespace MeldaRix.Client.Windows.AD
                                                         groupLoadTasks.Add(loadTask);
                                                         await loadTask;
                                                     }
-                                                    catch (TaskCanceledException)
+                                                    catch (OperationCanceledException)
                                                     {
+                                                    }
+                                                    catch (Exception ex)
+                                                    {
+                                                        _ErrorHandler(ex);
                                                     }
                                                 }
 
@@ -1005,8 +1009,12 @@ namespace MeldaRix.Client.Windows.AD
                                                         loadTasks.Add(loadTask);
                                                         await loadTask;
                                                     }
-                                                    catch (TaskCanceledException)
+                                                    catch (OperationCanceledException)
                                                     {
+                                                    }
+                                                    catch (Exception ex)
+                                                    {
+                                                        _ErrorHandler(ex);
                                                     }
                                                 }
 
