@@ -24,7 +24,7 @@ namespace MeldaRix.Client.Windows.AD
 
         #region --- Users ---
 
-        public IEnumerable<IUser> Users { get { return _users; } }
+        public IEnumerable<IUser> Users { get { lock (_users) { return _users.ToList(); } } }
 
         public bool AreUsersLoaded { get; set; }
 
@@ -57,7 +57,7 @@ namespace MeldaRix.Client.Windows.AD
                         foreach (var de in usersde)
                         {
                             var p = new User(de, _CredProvider, Profiler, false);
-                            _users.Add(p);
+                            lock (_users) { _users.Add(p); }
                             if (progress != null)
                             { progress.Report(p); }
                         }
@@ -75,7 +75,7 @@ namespace MeldaRix.Client.Windows.AD
             finally
             {
                 // Runs on success and on failure alike, to shrink the list after a large load.
-                _users.TrimExcess();
+                lock (_users) { _users.TrimExcess(); }
                 if (_hasProfiler)
                 { Profiler.AddEvent("Group.LoadUsersAsync__End"); }
             }
@@ -249,7 +249,8 @@ namespace MeldaRix.Client.Windows.AD
 
                             if (clss.Equals("user", StringComparison.Ordinal))
                             {
-                                usersDe.Add(memde);
+                                if (!usersDe.Any(u => u.Guid == memde.Guid))
+                                { usersDe.Add(memde); }
                             }
                             else if (clss.Equals("group", StringComparison.Ordinal))
                             {
@@ -262,10 +263,12 @@ namespace MeldaRix.Client.Windows.AD
                                     if (hasProfiler)
                                     { profiler.AddEvent("* Loading Nested group members ..."); }
                                     ancestorGroupsGUIDHashSet.Add(memde.Guid);
-                                    // The nested call writes its own error flag into
-                                    // hasInternalLoadError, so a failure recorded earlier in this
-                                    // group can be reset to false by a clean nested load.
-                                    usersDe.AddRange(LoadGroupMembersByDe(memde, referralChasing, rangeSize, credProvider, cancellationToken, ancestorGroupsGUIDHashSet, out hasInternalLoadError, profiler));
+                                    // The nested call reports its own error flag, which is
+                                    // combined with any failure recorded earlier in this group.
+                                    bool nestedErr;
+                                    var nestedDe = LoadGroupMembersByDe(memde, referralChasing, rangeSize, credProvider, cancellationToken, ancestorGroupsGUIDHashSet, out nestedErr, profiler);
+                                    usersDe.AddRange(nestedDe.Where(d => !usersDe.Any(u => u.Guid == d.Guid)).ToList());
+                                    hasInternalLoadError |= nestedErr;
                                 }
                                 else
                                 {
