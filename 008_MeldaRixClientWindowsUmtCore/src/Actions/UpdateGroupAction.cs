@@ -39,11 +39,11 @@ namespace MeldaRix.Client.Windows.Umt.Core.Actions
                     var befores = string.Join(", ", changes.AddMemberEmails).TrimEnd(',',' ');
                     this.changeDescriptons.Add(AppResources.ChangeDescription_AddMembers + ": [ " + befores + " ]");
                 }
-                // Removed members are listed under the same AddMembers label as added members.
+                // Removed members are listed under their own RemoveMembers label.
                 if (changes.MembersRemoved)
                 {
                     var befores = string.Join(", ", changes.RemoveMemberEmails).TrimEnd(',');
-                    this.changeDescriptons.Add(AppResources.ChangeDescription_AddMembers + ": [ " + befores + " ]");
+                    this.changeDescriptons.Add(AppResources.ChangeDescription_RemoveMembers + ": [ " + befores + " ]");
                 }
             }
         }

@@ -30,6 +30,7 @@ namespace MeldaRix.Client.Windows.Umt.Core.Resources
         public static string ChangeDescription_PoliciesChanged => ResourceManager.GetString("ChangeDescription_PoliciesChanged", Culture);
         public static string ChangeDescription_PrimaryEmailChanged => ResourceManager.GetString("ChangeDescription_PrimaryEmailChanged", Culture);
         public static string ChangeDescription_Promote => ResourceManager.GetString("ChangeDescription_Promote", Culture);
+        public static string ChangeDescription_RemoveMembers => ResourceManager.GetString("ChangeDescription_RemoveMembers", Culture);
         public static string MaxCompanyNameLengthErrorMessage => ResourceManager.GetString("MaxCompanyNameLengthErrorMessage", Culture);
         public static string GroupMemberCountHardLimitErrorMessage => ResourceManager.GetString("GroupMemberCountHardLimitErrorMessage", Culture);
         public static string Members => ResourceManager.GetString("Members", Culture);
