@@ -101,9 +101,9 @@ namespace MeldaRix.Client.Windows.Umt.Core
                     Profiler?.AddEvent(msg);
                     var rawUsers = await rule.GetSourceObjectsAsync(cancellationToken);
 
-                    // Starts from the source object's own load-error flag, then any unloaded or
+                    // Raised by the source object's own load-error flag, then any unloaded or
                     // failed entry below raises it; it is never lowered inside the loop.
-                    HasUserRuleProcessingError = (rule.SourceObject as ICanHaveUsers)?.HasInternalUserLoadError ?? false;
+                    HasUserRuleProcessingError |= (rule.SourceObject as ICanHaveUsers)?.HasInternalUserLoadError ?? false;
                     foreach (var adu in rawUsers)
                     {
                         cancellationToken.ThrowIfCancellationRequested();
@@ -167,14 +167,14 @@ namespace MeldaRix.Client.Windows.Umt.Core
                         continue;
                     }
                     var action = UserManagementActionFactory.GetResetUserLinkAction(sfadUser, desiredGuid);
-                    // The action is queued before the duplicate check, so on a duplicate it stays
-                    // in the queue while the user is recorded as a failure and gets no map
+                    // The action is queued after the duplicate check, so on a duplicate it is
+                    // not queued while the user is recorded as a failure and gets no map
                     // entries.
-                    Actions.Enqueue(action);
                     if (usersToActions.ContainsKey(sfadUser))
                     {
                         throw new Exception($"Action already queued for user with email address: {sfadUser}.  Only one action allowed per user when in AD Link reset mode.");
                     }
+                    Actions.Enqueue(action);
                     actionsToUsers.Add(action, sfadUser);
                     usersToActions.Add(sfadUser, new List<IUserManagementAction>() { action });
                 }
