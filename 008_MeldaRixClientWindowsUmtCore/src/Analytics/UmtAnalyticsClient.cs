@@ -124,7 +124,10 @@ namespace MeldaRix.Client.Windows.Umt.Core.Analytics
             req.Timeout = this.SendTimeout;
 
             /* This is the same as the client's base method, but setting the timeout. */
-            using (WebResponse resp = await req.GetResponseAsync())
+            Task<WebResponse> respTask = req.GetResponseAsync();
+            if (await Task.WhenAny(respTask, Task.Delay(this.SendTimeout)) != respTask)
+                req.Abort();
+            using (WebResponse resp = await respTask)
             {
                 HttpWebResponse httpResp = resp as HttpWebResponse;
                 if (httpResp != null)
