@@ -335,9 +335,8 @@ namespace MeldaRix.Client.Windows.Umt.Core
             string uninstallKeyPath = Path.Combine(UninstallRegKey, GetProductCodeFromReg());
             if (RegistryHelpers.RegKeyExists(uninstallKeyPath))
             {
-                // Uses the process's current directory, not AppExeDir. The value is only correct
-                // when the process is started from the install folder.
-                var assemblyDir = Environment.CurrentDirectory;
+                // Uses AppExeDir, so the value does not depend on the process's current directory.
+                var assemblyDir = AppExeDir;
                 RegistryHelpers.SetRegValue(uninstallKeyPath, InstallLocationValueName, assemblyDir, RegistryValueKind.String);
             }
         }
