@@ -70,10 +70,9 @@ namespace MeldaRix.Client.Windows.Umt.Core
             var dict = new Dictionary<string, DomainConfig>();
             foreach (var dconfig in domains)
             {
-                // ContainsKey is checked against the raw DomainName while Add uses the
-                // null-coalesced key, so a null DomainName throws ArgumentNullException here
-                // instead of being stored under the empty string.
-                if (!dict.ContainsKey(dconfig.DomainName))
+                // ContainsKey and Add both use the null-coalesced key, so a null DomainName
+                // is stored under the empty string.
+                if (!dict.ContainsKey(dconfig.DomainName ?? String.Empty))
                 {
                     // On duplicate domain names the first config wins and later ones are dropped
                     // without notice.
@@ -94,7 +93,7 @@ namespace MeldaRix.Client.Windows.Umt.Core
             var dict = new Dictionary<string, string>();
             foreach (var dconfig in domains)
             {
-                if (!dict.ContainsKey(dconfig.DomainName))
+                if (!dict.ContainsKey(dconfig.DomainName ?? String.Empty))
                 {
                     // Maps domain name to the user name for that domain; a null user name is
                     // stored as the empty string, and duplicates keep the first entry.
