@@ -174,8 +174,8 @@ namespace MeldaRix.Client.Windows.Umt.Core
                 this.DesiredUsers.Clear();
             }
 
-            // DesiredGroups is created only when null; otherwise only the backing set is cleared
-            // and the view itself is kept.
+            // DesiredGroups is created when null; otherwise the backing set is cleared and the
+            // view is replaced with an empty one.
             if (this.DesiredGroups == null)
             {
                 this.DesiredGroups =
@@ -184,6 +184,8 @@ namespace MeldaRix.Client.Windows.Umt.Core
             else
             {
                 this.desiredGroups.Clear();
+                this.DesiredGroups =
+                    new ReadOnlyCollection<IMeldaRixActiveDirectoryGroup>(new List<IMeldaRixActiveDirectoryGroup>());
             }
 
             this.Actions.Clear();
