@@ -41,11 +41,11 @@ namespace MeldaRix.Client.Windows.Umt.Core.Services
         private readonly List<IMeldaRixActiveDirectoryUser> clients = new List<IMeldaRixActiveDirectoryUser>();
 
         /// <summary>
-        /// These maps are static, so every instance shares them. Creating a new provider replaces
-        /// them, and clearing employees empties them for all instances.
+        /// Each instance has its own maps, created in the constructor. Clearing employees empties
+        /// only this instance's maps.
         /// </summary>
-        private static Dictionary<string, IMeldaRixActiveDirectoryUser> userIdMap;
-        private static Dictionary<string, IMeldaRixActiveDirectoryUser> userEmailMap;
+        private Dictionary<string, IMeldaRixActiveDirectoryUser> userIdMap;
+        private Dictionary<string, IMeldaRixActiveDirectoryUser> userEmailMap;
 
         [NotNull]
         private readonly List<IMeldaRixActiveDirectoryGroup> groups = new List<IMeldaRixActiveDirectoryGroup>();
