@@ -58,15 +58,15 @@ namespace MeldaRix.Client.Windows.Umt.Core
             // Adds are desired minus current, limited to allowed e-mails. Example: desired
             // {a,b,c}, current {b}, allowed {a} gives adds {a}.
             this.AddMemberEmails = dMemberEmails
-                .Except(cMemberEmails)
-                .Intersect(allowedMemberEmails)
+                .Except(cMemberEmails, StringComparer.OrdinalIgnoreCase)
+                .Intersect(allowedMemberEmails, StringComparer.OrdinalIgnoreCase)
                 .ToArray();
             this.MembersAdded = this.AddMemberEmails != null && this.AddMemberEmails.Length != 0;
 
             // Removals are not filtered by the allow list; any current member absent from desired
             // is removed.
             this.RemoveMemberEmails = cMemberEmails
-                .Except(dMemberEmails)
+                .Except(dMemberEmails, StringComparer.OrdinalIgnoreCase)
                 .ToArray();
             this.MembersRemoved = this.RemoveMemberEmails != null && this.RemoveMemberEmails.Length != 0;
         }
