@@ -11,8 +11,10 @@ namespace MeldaRix.Client.Windows.Umt.Core
     [Serializable]
     public struct SimulatedActionEntry : ISimulationEntry
     {
+        [JsonProperty]
         public readonly string Action;
 
+        [JsonProperty]
         public readonly string TargetName;
 
         public SimulatedActionEntry(IUserManagementAction action)
