@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using MeldaRix.Client.Windows.Umt.Core.Interfaces;
 
 namespace MeldaRix.Client.Windows.Umt.Core
@@ -26,6 +27,12 @@ namespace MeldaRix.Client.Windows.Umt.Core
                 this.Name = string.Empty;
                 this.MemberEmails = new string[0];
             }
+        }
+
+        private SimulatedGroupEntry(string name, string[] memberEmails)
+        {
+            this.Name = name;
+            this.MemberEmails = memberEmails;
         }
 
         #region ISimulationEntry Members
@@ -67,9 +74,24 @@ namespace MeldaRix.Client.Windows.Umt.Core
 
         public static SimulatedGroupEntry FromJson(string json)
         {
-            // Reads back a JSON array for MemberEmails; the ";"-joined string written by WriteJson
-            // is not split here.
-            return JsonConvert.DeserializeObject<SimulatedGroupEntry>(json);
+            // Reads back MemberEmails either as the ";"-joined string written by WriteJson or as a
+            // JSON array.
+            JObject obj = JObject.Parse(json);
+            JToken nameToken = obj["Name"];
+            string name = (nameToken == null || nameToken.Type == JTokenType.Null) ? null : (string)nameToken;
+            JToken membersToken = obj["MemberEmails"];
+            string[] members = null;
+            if (membersToken != null && membersToken.Type == JTokenType.Array)
+            {
+                members = membersToken.ToObject<string[]>();
+            }
+            else if (membersToken != null && membersToken.Type != JTokenType.Null)
+            {
+                string joined = (string)membersToken;
+                members = joined.Length == 0 ? new string[0] : joined.Split(';');
+            }
+
+            return new SimulatedGroupEntry(name, members);
         }
 
         #endregion
