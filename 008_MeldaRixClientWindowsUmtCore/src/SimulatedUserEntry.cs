@@ -14,14 +14,14 @@ namespace MeldaRix.Client.Windows.Umt.Core
 	[Serializable]
 	public struct SimulatedUserEntry : ISimulationEntry
 	{
-		public readonly string PrimaryEmail;
-		public readonly string LastName;
-		public readonly string FirstName;
-		public readonly string CompanyName;
-		public readonly string AdGuid;
-		public readonly bool? IsEmployee;
-		public readonly bool? IsDisabled;
-		public readonly bool? NotifyOnCreate;
+		[JsonProperty] public readonly string PrimaryEmail;
+		[JsonProperty] public readonly string LastName;
+		[JsonProperty] public readonly string FirstName;
+		[JsonProperty] public readonly string CompanyName;
+		[JsonProperty] public readonly string AdGuid;
+		[JsonProperty] public readonly bool? IsEmployee;
+		[JsonProperty] public readonly bool? IsDisabled;
+		[JsonProperty] public readonly bool? NotifyOnCreate;
 
 		public SimulatedUserEntry(IMeldaRixActiveDirectoryUser user)
 		{
