@@ -48,7 +48,7 @@ namespace MeldaRix.Client.Windows.Umt.Core
 					var dir = Path.GetDirectoryName(this.logFilePath);
 					// A bare file name has no directory part; the file then goes to the working
 					// directory.
-					if (dir == null || Directory.Exists(dir))
+					if (string.IsNullOrEmpty(dir) || Directory.Exists(dir))
 					{
 						return;
 					}
