@@ -51,6 +51,7 @@ namespace MeldaRix.Client.Windows.WPF.DragDrop
 		private bool getDataStarted;
 
 		private byte[] descriptorBytes;
+		private bool descriptorsPopulated;
 		private bool inOp;
 
 		public bool IsAsync { get; private set; }
@@ -125,7 +126,10 @@ namespace MeldaRix.Client.Windows.WPF.DragDrop
 					}
 				}
 
-				Messenger.Current.Send(new ErrorMessage(new Exceptions.UserDisplayableException(string.Join(Environment.NewLine, errorMessages)), "Drag & Drop Download"));
+				if (errorMessages.Count > 0)
+				{
+					Messenger.Current.Send(new ErrorMessage(new Exceptions.UserDisplayableException(string.Join(Environment.NewLine, errorMessages)), "Drag & Drop Download"));
+				}
 			}
 		}
 
@@ -209,12 +213,9 @@ namespace MeldaRix.Client.Windows.WPF.DragDrop
 		{
 			this.inOp = true;
 
-			// Descriptors are built only here, so before StartOperation runs the descriptor group
-			// is empty and FILECONTENTS requests are out of range.
-			foreach (var item in this.items)
-			{
-				this.PopulateFileDescriptors(item, string.Empty, item);
-			}
+			// Descriptors are built once, here or on the first file group descriptor request,
+			// whichever comes first.
+			this.EnsureFileDescriptors();
 
 			// Queue notification goes through the UI dispatcher because StartOperation can be
 			// called off the UI thread.
@@ -302,6 +303,7 @@ namespace MeldaRix.Client.Windows.WPF.DragDrop
 			// descriptors change afterwards.
 			if (this.descriptorBytes.IsNullOrEmpty())
 			{
+				this.EnsureFileDescriptors();
 				this.descriptorBytes = this.GetFileGroupDescriptorBytes();
 			}
 
@@ -311,6 +313,22 @@ namespace MeldaRix.Client.Windows.WPF.DragDrop
 			Marshal.Copy(this.descriptorBytes, 0, memHandle, this.descriptorBytes.Length);
 			
 			return new STGMEDIUM { tymed = TYMED.TYMED_HGLOBAL, unionmember = memHandle };
+		}
+
+		private void EnsureFileDescriptors()
+		{
+			lock (this.itemDescriptors)
+			{
+				if (this.descriptorsPopulated)
+				{
+					return;
+				}
+				this.descriptorsPopulated = true;
+				foreach (var item in this.items)
+				{
+					this.PopulateFileDescriptors(item, string.Empty, item);
+				}
+			}
 		}
 
 		private byte[] GetFileGroupDescriptorBytes()
