@@ -87,7 +87,7 @@ namespace MeldaRix.Client.Windows.WPF.DragDrop
                 OnDownloadStarted();
             }
 
-            // Read failures are raised through DownloadFailed instead of being thrown back to the
+            // Read failures are raised through DownloadFailed and then thrown back to the
             // COM caller.
             try
             {
@@ -122,6 +122,7 @@ namespace MeldaRix.Client.Windows.WPF.DragDrop
             {
                 // Fire download failed event
                 OnDownloadFailed(ex);
+                throw;
             }
         }
 
