@@ -181,7 +181,7 @@ namespace MeldaRix.Client.Windows.WPF.Services
 		private FileStream GetSettingsFile(bool readOnly)
 		{
 			var fileInfo = new FileInfo(Path.Combine(LocalStorageRootDirectoryPath, settingsFile));
-			FileMode openMode = FileMode.OpenOrCreate;
+			FileMode openMode = readOnly ? FileMode.OpenOrCreate : FileMode.Create;
 			FileAccess accessMode = readOnly ? FileAccess.Read : FileAccess.ReadWrite;
 			return fileInfo.Open(openMode , accessMode);
 		}
