@@ -35,8 +35,12 @@ namespace MeldaRix.Client.Windows.WPF.Services
 
             var dispatcherOperation = DispatcherHelper.UIDispatcher.BeginInvoke(action);
 			var waiter = new TaskCompletionSource<bool>();
-			dispatcherOperation.Aborted += (s, e) => waiter.SetResult(false);
-			dispatcherOperation.Completed += (s, e) => waiter.SetResult(true);
+			dispatcherOperation.Aborted += (s, e) => waiter.TrySetResult(false);
+			dispatcherOperation.Completed += (s, e) => waiter.TrySetResult(true);
+			if (dispatcherOperation.Status == System.Windows.Threading.DispatcherOperationStatus.Completed)
+				waiter.TrySetResult(true);
+			else if (dispatcherOperation.Status == System.Windows.Threading.DispatcherOperationStatus.Aborted)
+				waiter.TrySetResult(false);
 			return waiter.Task;
 		}
 
