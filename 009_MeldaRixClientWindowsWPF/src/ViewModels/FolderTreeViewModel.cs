@@ -680,25 +680,31 @@ namespace MeldaRix.Client.Windows.WPF.ViewModels
         {
             this.IsBusy = true;
 
-            await this.LoadAsync();
-
-            if (this.CanExpand)
+            try
             {
-                if (this.Data.IsStale || this.Data.Children.IsNullOrEmpty())
+                await this.LoadAsync();
+                this.IsBusy = true;
+
+                if (this.CanExpand)
                 {
-                    await this.Data.LoadAsync().ConfigureAwait(AppConfig.ContinueOnCapturedContext);
-                    this.UpdateSubFolders();
-                    this.CanExpand = this.Children.Any();
+                    if (this.Data.IsStale || this.Data.Children.IsNullOrEmpty())
+                    {
+                        await this.Data.LoadAsync().ConfigureAwait(AppConfig.ContinueOnCapturedContext);
+                        this.UpdateSubFolders();
+                        this.CanExpand = this.Children.Any();
+                    }
                 }
+
+                // Children are snapshotted so that a rebuild during the awaits does not break
+                // enumeration; each child loads only its capabilities, not its own children.
+                var childLoaders = this.Children.Snapshot().Select((child) => child.LoadAsync());
+
+                await Task.WhenAll(childLoaders);
             }
-
-            // Children are snapshotted so that a rebuild during the awaits does not break
-            // enumeration; each child loads only its capabilities, not its own children.
-            var childLoaders = this.Children.Snapshot().Select((child) => child.LoadAsync());
-
-            await Task.WhenAll(childLoaders);
-
-            this.IsBusy = false;
+            finally
+            {
+                this.IsBusy = false;
+            }
         }
 
         /// <summary>
