@@ -139,11 +139,11 @@ namespace MeldaRix
       }
 
     /// <summary>
-    /// "N0" uses the current culture's group separator, so 1234 becomes "1,234" under en-US.
+    /// Integers are formatted with the invariant culture and no group separators, so 1234 becomes "1234".
     /// </summary>
     protected void SetParamValue(string paramname, int value)
       {
-      SetParamValue(paramname, value.ToString("N0"), false);
+      SetParamValue(paramname, value.ToString(System.Globalization.CultureInfo.InvariantCulture), false);
       }
 
     protected void _SetParamValue(string paramname, string value, bool isHeaderParam = true)
@@ -163,7 +163,7 @@ namespace MeldaRix
 
     protected void _SetParamValue(string paramname, int value, bool isHeaderParam = false)
       {
-      SetParamValue(paramname, value.ToString("N0"), isHeaderParam);
+      SetParamValue(paramname, value.ToString(System.Globalization.CultureInfo.InvariantCulture), isHeaderParam);
       }
 
     protected void SetParamValue(string paramname, SecureString value, bool isHeaderParam = true)
