@@ -22,8 +22,8 @@ using Newtonsoft.Json;
 
         public int GetHashCode(SfadiGroup obj)
         {
-        // Hash is case-sensitive although Equals ignores case.
-        if (obj.ADGuid != null) { return obj.ADGuid.GetHashCode(); }
+        // Hash ignores case, matching Equals.
+        if (obj.ADGuid != null) { return StringComparer.OrdinalIgnoreCase.GetHashCode(obj.ADGuid); }
         return 0;
         }
     }
