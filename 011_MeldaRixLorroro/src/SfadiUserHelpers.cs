@@ -102,9 +102,8 @@ Expecting:
         /// </summary>
         public int GetHashCode(SfadiUser obj)
         {
-        // Hash is case-sensitive while Equals ignores case, so "AB" and "ab" equal but may land in
-        // different buckets.
-        if (obj.ADGuid != null) { return obj.ADGuid.GetHashCode(); }
+        // Hash ignores case, matching Equals.
+        if (obj.ADGuid != null) { return StringComparer.OrdinalIgnoreCase.GetHashCode(obj.ADGuid); }
         return 0;
         }
     }
@@ -134,9 +133,9 @@ Expecting:
         /// </summary>
         public int GetHashCode(SfadiUser obj)
         {
-        // Hashes the list object itself, so overlapping users generally get different hashes;
-        // hashed collections will not treat them as equal.
-        return obj.EmailAddressList.GetHashCode();
+        // Overlap equality cannot be hashed by content, so all users share one hash and
+        // hashed collections fall back to Equals.
+        return 0;
         }
     }
 
@@ -169,9 +168,9 @@ Expecting:
             int guidHash = obj.ADGuid == null ? 0 : obj.ADGuid.GetHashCode();
         int emailHash = obj.PrimaryEmail == null ? 0 : obj.PrimaryEmail.GetHashCode();
 
-            // Hash combines id and primary email while equality needs only one, so hash-based
-            // lookups can miss matches.
-            return guidHash + emailHash;
+            // Equality needs only one of id or email overlap, so all users share one hash and
+            // hash-based lookups fall back to Equals.
+            return 0;
         }
     }
 }
