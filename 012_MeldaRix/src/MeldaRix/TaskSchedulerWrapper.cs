@@ -134,7 +134,7 @@ namespace MeldaRix
                 {
                     // Blocking here means the getter always returns a filled collection. The cache
                     // is reused until LoadTasks, LoadTasksAsync or CreateTask rebuild it.
-                    LoadTasksAsync().Wait();
+                    LoadTasks();
                 }
 
                 return _roTasks;
@@ -366,11 +366,12 @@ namespace MeldaRix
             // reset the tasks
             if (_tasks == null)
             {
-                // Adding here keeps the cache current without a reload of the service.
-                _tasks = new List<ScheduledTaskWrapper>();
+                // With no cache yet, the service is loaded so existing tasks are kept.
+                LoadTasks();
             }
             
-            // add the task to the cached collection
+            // add the task to the cached collection, replacing any entry of the same name
+            _tasks.RemoveAll(t => t.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
             _tasks.Add(stw);
 
             // update the ReadOnly Nd_tasks collectioni
@@ -395,6 +396,11 @@ namespace MeldaRix
 
             _ServiceCheck();
 
+            if (_tasks == null)
+            {
+                LoadTasks();
+            }
+
             var searchname = taskName.ToLowerInvariant();
             // This is a case-insensitive substring match over the cached list. It runs lazily when
             // the result is enumerated and never reloads.
@@ -415,6 +421,11 @@ namespace MeldaRix
             }
 
             _ServiceCheck();
+
+            if (_tasks == null)
+            {
+                LoadTasks();
+            }
 
             var searchname = taskName.ToLowerInvariant();
             // This is an exact match ignoring case. The first match in load order is returned.
