@@ -56,9 +56,8 @@ namespace MeldaRix.Lorroro
                     Profiler?.AddEvent(msg);
 
                     var userResults = await rule.GetSourceObjectsAsync(cancellationToken);
-                    // Overwritten per rule, so an earlier rule's load error flag can be cleared by
-                    // a later rule.
-                    HasUserRuleProcessingError = (rule.SourceObject as ICanHaveUsers)?.HasInternalUserLoadError ?? false;
+                    // Accumulated across rules, so an earlier rule's load error flag is kept.
+                    HasUserRuleProcessingError |= (rule.SourceObject as ICanHaveUsers)?.HasInternalUserLoadError ?? false;
 
                     foreach (var u in userResults)
                     {
@@ -132,7 +131,6 @@ namespace MeldaRix.Lorroro
                     }
 
                     var action = desiredUser.GetResetUserLinkAction(desiredGuid);
-                    Actions.Enqueue(action);
 
                     // NOTE - different parts of UMT assume only 1 action per user, in reset mode, we can safely expect
                     //        just a single action, else something not communicated properly.
@@ -143,6 +141,7 @@ namespace MeldaRix.Lorroro
                     }
                     _actionsToUsers.Add(action, desiredUser);
                     _usersToActions.Add(desiredUser, new List<LorroroSyncAction> { action });
+                    Actions.Enqueue(action);
                 }
                 catch (Exception e) when (!(e is OperationCanceledException))
                 {
