@@ -46,6 +46,8 @@ namespace MeldaRix.Lorroro
         internal static string InstallLocationValueName;
 
         private static Analytics.UmtAnalyticsClient _analyticsConnector;
+        private static string _pendingWindowSize;
+        private static readonly object _analyticsLock = new object();
         private const string AnalyticsIDValueName = "ClientID";
 
         /// <summary>
@@ -167,7 +169,15 @@ namespace MeldaRix.Lorroro
             try
             {
                 var id = LoadAnalyticsIDFromReg();
-                _analyticsConnector = new Analytics.UmtAnalyticsClient(appName, appVersion, id.ToString());
+                var connector = new Analytics.UmtAnalyticsClient(appName, appVersion, id.ToString());
+                lock (_analyticsLock)
+                {
+                    if (_pendingWindowSize != null)
+                    {
+                        connector.WindowSize = _pendingWindowSize;
+                    }
+                    _analyticsConnector = connector;
+                }
 
                 // Subscribes to a static event; calling Initialize twice adds the handler twice
                 // and every hit would be sent twice.
@@ -488,17 +498,25 @@ namespace MeldaRix.Lorroro
         }
 
         /// <summary>
-        /// Throws NullReferenceException if analytics has not yet been initialized.
+        /// If analytics has not yet been initialized, the size is kept and applied once the
+        /// connector is built.
         /// </summary>
         public static void SetAnalyticsMainWindowSize(System.Windows.Size windowSize)
         {
             // Example: 1024 by 768 gives "1024x768".
-            _analyticsConnector.WindowSize = string.Format(@"{0}x{1}", windowSize.Width, windowSize.Height);
+            string size = string.Format(@"{0}x{1}", windowSize.Width, windowSize.Height);
+            lock (_analyticsLock)
+            {
+                _pendingWindowSize = size;
+                if (_analyticsConnector != null)
+                {
+                    _analyticsConnector.WindowSize = size;
+                }
+            }
         }
 
         /// <summary>
-        /// Unlike the window size setter, a null connector here is caught and disables analytics
-        /// instead of throwing.
+        /// A null connector here is caught and disables analytics instead of throwing.
         /// </summary>
         public static async void SendLoginEventAsync(MeldaRixRestApiWrapper api = null)
         {
