@@ -134,7 +134,7 @@ namespace MeldaRix.Lorroro
 
             // Create and update user actions are queued before any group action. A group create or
             // update is queued after the user actions that its members may depend on.
-            ProcessUserActions(cancellationToken, false);
+            ProcessUserActions(cancellationToken, excludeConflicts);
 
             foreach (IGroupRule grule in groupRules)
             {
@@ -220,9 +220,8 @@ namespace MeldaRix.Lorroro
             }
 
             IEnumerable<IUser> users = await rule.GetSourceObjectsAsync(cancellationToken);
-            // This assignment overwrites the flag, so a failure from an earlier rule can be
-            // cleared here. Only the later finally-block check sets it again.
-            HasUserRuleProcessingError = rule.SourceObject is ICanHaveUsers ? ((ICanHaveUsers)rule.SourceObject).HasInternalUserLoadError : false;
+            // This assignment only adds to the flag, so a failure from an earlier rule is kept.
+            HasUserRuleProcessingError |= rule.SourceObject is ICanHaveUsers ? ((ICanHaveUsers)rule.SourceObject).HasInternalUserLoadError : false;
             foreach (IUser u in users)
             {
                 if (!u.IsLoaded || u.LastError != null) HasUserRuleProcessingError = true;
@@ -375,8 +374,8 @@ namespace MeldaRix.Lorroro
                 Configuration.LogInformationAsync(string.Format("    {0}", "Processing User Actions ..."));
             }
 
-            // The caller passes false, so users with conflicts are included in this run. The
-            // excludeConflicts parameter of ProcessRulesAsync is not forwarded.
+            // The caller forwards the excludeConflicts parameter of ProcessRulesAsync, so users
+            // with conflicts are included only when it is false.
             IEnumerable<SfadiUser> suers = !excludeConflicts
                 ? (IEnumerable<SfadiUser>)DesiredUsers.Values
                 : DesiredUsers.Values.Where(u => !u.HasConflicts);
