@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace MeldaRix.Lorroro
 {
@@ -11,10 +12,10 @@ namespace MeldaRix.Lorroro
     [Serializable]
     public struct SimulatedUserEntry : ISimulationEntry
     {
-        public readonly string PrimaryEmail, LastName, FirstName, CompanyName, AdGuid, UserPrincipalName, SamAccountName;
-        public readonly bool? IsEmployee, IsDisabled, ConfirmUser;
-        public readonly string ZoneId, QuotaSetting;
-        public readonly bool? NotifyOnCreate, CanCreateRootFolders, CanUseFileBox, CanManageUsers, CanSeeMySettings, AddToSharedAddressBook, CanAdminSharedAddressBook;
+        [JsonProperty] public readonly string PrimaryEmail, LastName, FirstName, CompanyName, AdGuid, UserPrincipalName, SamAccountName;
+        [JsonProperty] public readonly bool? IsEmployee, IsDisabled, ConfirmUser;
+        [JsonProperty] public readonly string ZoneId, QuotaSetting;
+        [JsonProperty] public readonly bool? NotifyOnCreate, CanCreateRootFolders, CanUseFileBox, CanManageUsers, CanSeeMySettings, AddToSharedAddressBook, CanAdminSharedAddressBook;
 
         /// <summary>
         /// Wraps a user for the dry-run report. A null user gives an entry whose strings are all
@@ -127,9 +128,8 @@ namespace MeldaRix.Lorroro
         }
 
         /// <summary>
-        /// Reads JSON back with Newtonsoft's default binding. The fields are readonly and the
-        /// struct has no parameterless constructor defined, so how they are filled is left to the
-        /// library.
+        /// Reads JSON back with Newtonsoft; the [JsonProperty] attributes let it set the readonly
+        /// fields by name.
         /// </summary>
         public static SimulatedUserEntry FromJson(string json)
         {
@@ -143,8 +143,8 @@ namespace MeldaRix.Lorroro
     [Serializable]
     public struct SimulatedGroupEntry : ISimulationEntry
     {
-        public readonly string Name;
-        public readonly string[] MemberEmails;
+        [JsonProperty] public readonly string Name;
+        [JsonProperty] public readonly string[] MemberEmails;
 
         /// <summary>
         /// A null group gives an empty name and an empty member array. A non-null group copies its
@@ -182,8 +182,8 @@ namespace MeldaRix.Lorroro
                 jw.WritePropertyName("Name");
                 jw.WriteValue(this.Name);
                 jw.WritePropertyName("MemberEmails");
-                // Members are written as one semicolon-joined string, not a JSON array. Reading
-                // the output back into a string[] may therefore not round-trip.
+                // Members are written as one semicolon-joined string, not a JSON array. FromJson
+                // splits it back into the array.
                 if (MemberEmails == null) jw.WriteNull();
                 else jw.WriteValue(string.Join(";", MemberEmails));
                 jw.WriteEndObject();
@@ -192,7 +192,11 @@ namespace MeldaRix.Lorroro
 
         public static SimulatedGroupEntry FromJson(string json)
         {
-            return JsonConvert.DeserializeObject<SimulatedGroupEntry>(json);
+            var obj = JObject.Parse(json);
+            var members = obj["MemberEmails"];
+            if (members != null && members.Type == JTokenType.String)
+                obj["MemberEmails"] = new JArray(((string)members).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
+            return obj.ToObject<SimulatedGroupEntry>();
         }
     }
 
@@ -202,7 +206,7 @@ namespace MeldaRix.Lorroro
     [Serializable]
     public struct SimulatedActionEntry : ISimulationEntry
     {
-        public readonly string Action, TargetName;
+        [JsonProperty] public readonly string Action, TargetName;
 
         public SimulatedActionEntry(LorroroSyncAction action)
         {
