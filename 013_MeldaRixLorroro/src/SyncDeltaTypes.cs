@@ -133,11 +133,11 @@ namespace MeldaRix.Lorroro
             // With no allowed list nothing is added, though removals still happen.
             if (allowedMemberEmails == null) allowedMemberEmails = new string[0];
             // desired members not yet in the group, limited to the allowed emails.
-            this.AddMemberIDs = desiredMemberSet.Except(currentMemberSet).Intersect(allowedMemberEmails).ToArray();
+            this.AddMemberIDs = desiredMemberSet.Except(currentMemberSet, StringComparer.OrdinalIgnoreCase).Intersect(allowedMemberEmails, StringComparer.OrdinalIgnoreCase).ToArray();
             this.MembersAdded = this.AddMemberIDs != null && this.AddMemberIDs.Length > 0;
 
             // any current user in the group that's not in the desired user set will be removed.
-            this.RemoveMemberIDs = currentMemberSet.Except(desiredMemberSet).ToArray();
+            this.RemoveMemberIDs = currentMemberSet.Except(desiredMemberSet, StringComparer.OrdinalIgnoreCase).ToArray();
             this.MembersRemoved = this.RemoveMemberIDs != null && this.RemoveMemberIDs.Length > 0;
         }
 
