@@ -40,7 +40,7 @@ namespace MeldaRix.Lorroro
 
                     string dir = Path.GetDirectoryName(_logFilePath);
 
-                    if (dir != null && !Directory.Exists(dir))
+                    if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
                     {
                         Directory.CreateDirectory(dir);
                     }
