@@ -34,6 +34,7 @@ namespace MeldaRix.Lorroro
         public bool Success { get; set; }
         public string DomainName { get; set; }
         public string MeldaRixSubdomain { get; set; }
+        [JsonProperty("ShareUserName")]
         public string MeldaRixUserName { get; set; }
         public DateTime StartTime { get; set; }
         public DateTime EndTime { get; set; }
@@ -159,8 +160,8 @@ namespace MeldaRix.Lorroro
             jw.WriteValue(this.DomainName ?? string.Empty);
             jw.WritePropertyName("MeldaRixSubdomain");
             jw.WriteValue(this.MeldaRixSubdomain ?? string.Empty);
-            // Written as "ShareUserName", not "MeldaRixUserName", so LoadJson ignores it and this
-            // property comes back null after a load.
+            // Written as "ShareUserName", not "MeldaRixUserName"; the JsonProperty attribute on the
+            // property maps it back when LoadJson reads the file.
             jw.WritePropertyName("ShareUserName");
             jw.WriteValue(this.MeldaRixUserName ?? string.Empty);
             jw.WritePropertyName("StartTime");
