@@ -169,8 +169,8 @@ namespace MeldaRix.Client.Windows.Umt.Ui.Converters
                 return 0;
 
             // Unparseable text becomes null rather than raising a binding error; grouped text such
-            // as "1,234" does not parse here.
-            try { return System.Convert.ToInt32(v); }
+            // as "1,234" is accepted.
+            try { return Int32.Parse(v, NumberStyles.Integer | NumberStyles.AllowThousands); }
             catch { return null; }
         }
 
@@ -213,7 +213,7 @@ namespace MeldaRix.Client.Windows.Umt.Ui.Converters
             if (v == "none")
                 return 0;
 
-            try { return System.Convert.ToInt32(v); }
+            try { return Int32.Parse(v, NumberStyles.Integer | NumberStyles.AllowThousands); }
             catch { return null; }
         }
 
