@@ -180,6 +180,7 @@ namespace MeldaRix.Client.Windows.Umt.Ui.DisplayItems
                 {
                     App.ADProfiler.AddEvent(ex);
                 }
+                throw;
             }
             finally
             {
