@@ -361,11 +361,12 @@ namespace MeldaRix.Client.Windows.Umt.Ui.ViewModels
             // item that is no longer selected.
             contentLoadCancellation?.Cancel();
             UnLoadContent();
+            var loadCancellation = new CancellationTokenSource();
 
             try
             {
                 AddRuleCommand.RaiseCanExecuteChanged();
-                contentLoadCancellation = new CancellationTokenSource();
+                contentLoadCancellation = loadCancellation;
 
                 // Progress captures the UI synchronization context when created here, so
                 // AddContentItem runs on the UI thread; only DisplayUser items reach the content
@@ -401,9 +402,12 @@ namespace MeldaRix.Client.Windows.Umt.Ui.ViewModels
             {
                 // Dropping the progress reference and unloading content leaves no partial member
                 // list after cancellation.
-                contentLoadProgress = null;
+                if (loadCancellation == contentLoadCancellation)
+                {
+                    contentLoadProgress = null;
 
-                UnLoadContent();
+                    UnLoadContent();
+                }
             }
             catch (Exception ex)
             {
@@ -418,8 +422,11 @@ namespace MeldaRix.Client.Windows.Umt.Ui.ViewModels
                 // may differ from when the load began.
                 AddRuleCommand.RaiseCanExecuteChanged();
 
-                IsBusy = false;
-                BusyText = null;
+                if (loadCancellation == contentLoadCancellation)
+                {
+                    IsBusy = false;
+                    BusyText = null;
+                }
 
                 if (useProfiler)
                     App.ADProfiler.EndTransaction("SearchViewModel.LoadSelectedNavItem");
