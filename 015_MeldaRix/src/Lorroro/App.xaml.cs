@@ -215,6 +215,8 @@ namespace MeldaRix.Lorroro
             catch (Exception ex)
             {
                 ErrorHandler(ex);
+
+                Shutdown();
             }
         }
 
@@ -1096,8 +1098,8 @@ namespace MeldaRix.Lorroro
                     }
                     return button;
                 case ActionControlType.Link:
-                    // A Hyperlink is an inline text element, not a UIElement, so it is wrapped in
-                    // a ContentControl to be returned here.
+                    // A Hyperlink is an inline text element, not a UIElement, so it is hosted in
+                    // a TextBlock inside a ContentControl to be returned here.
                     var link = new Hyperlink(new Run(item.DisplayText));
                     if (item.Command != null)
                     {
@@ -1106,7 +1108,7 @@ namespace MeldaRix.Lorroro
                     }
                     return new ContentControl
                     {
-                        Content = link,
+                        Content = new TextBlock(link),
                         ToolTip = item.ToolTipText,
                     };
                 case ActionControlType.TextButton:
