@@ -63,7 +63,7 @@ namespace MeldaRix.Lorroro.Controls
             }
             set
             {
-                this._link.TextDecorations = value ? TextDecorations.Underline : TextDecorations.Strikethrough;
+                this._link.TextDecorations = value ? TextDecorations.Underline : null;
                 SetValue(IsTextUnderlinedProperty, value);
             }
         }
@@ -101,6 +101,7 @@ namespace MeldaRix.Lorroro.Controls
                 RemoveCommand(oldCommand);
             }
             AddCommand(newCommand);
+            Command_CanExecuteChanged(this, EventArgs.Empty);
         }
 
         void RemoveCommand(ICommand oldCommand)
