@@ -77,8 +77,8 @@ namespace MeldaRix.Lorroro.Controls
         }
 
         /// <summary>
-        /// Mouse-over is tested before pressed, so the pressed brush shows only while the button is
-        /// pressed with the pointer outside. A missing hover or pressed brush falls back to the
+        /// Pressed is tested before mouse-over, so the pressed brush shows whenever the button is
+        /// pressed. A missing hover or pressed brush falls back to the
         /// normal brush.
         /// </summary>
         private void RefreshSkin()
@@ -86,13 +86,13 @@ namespace MeldaRix.Lorroro.Controls
             if (this.skinControl != null)
             {
                 Brush skinBrush = this.NormalSkinBrush;
-                if (this.IsMouseOver)
-                {
-                    skinBrush = this.MouseOverSkinBrush ?? this.NormalSkinBrush;
-                }
-                else if (this.IsPressed)
+                if (this.IsPressed)
                 {
                     skinBrush = this.PressedSkinBrush ?? this.NormalSkinBrush;
+                }
+                else if (this.IsMouseOver)
+                {
+                    skinBrush = this.MouseOverSkinBrush ?? this.NormalSkinBrush;
                 }
                 this.skinControl.Fill = skinBrush;
             }
