@@ -65,7 +65,7 @@ namespace MeldaRix.Lorroro
                     this.ChangeDescription = "Disable User";
                     break;
                 case SfadiSyncActionType.DELETE_SFADI_USER:
-                    this.ChangeDescription = "Disable User";
+                    this.ChangeDescription = "Delete User";
                     break;
                 case SfadiSyncActionType.ENABLE_SFADI_USER:
                     this.ChangeDescription = "Enable User";
