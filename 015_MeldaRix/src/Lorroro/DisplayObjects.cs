@@ -321,7 +321,7 @@ namespace MeldaRix.Lorroro
         /// </summary>
         public override bool IsLoaded
         {
-            // Loaded means the group's users are loaded; display users added earlier are not
+            // Loaded means the group's users are loaded; display users added earlier are
             // cleared before a reload.
             get { return _obj.AreUsersLoaded; }
         }
@@ -381,6 +381,7 @@ namespace MeldaRix.Lorroro
             {
                 if (!IsLoaded)
                 {
+                    _displayUsers.Clear();
                     // Progress callbacks run on the context captured when the Progress was built,
                     // usually the UI thread, so adding to the ObservableCollection there is bound
                     // safely.
