@@ -154,10 +154,9 @@ namespace MeldaRix.Lorroro
             IDiagnosticProfiler profiler = (App.EnableADDiagnostics && App.ADProfiler != null) ? App.ADProfiler : null;
             var invalidRuleNames = new ConcurrentBag<string>();
 
-            // Parallel.ForEach does not await an async lambda, so this call can return before
-            // every rule is loaded; the invalid-name check, the final count and OnRulesChanged
-            // below may run on a partial set.
-            Parallel.ForEach(ruleDtos, async dto =>
+            // Every rule is loaded on the thread pool and waited for here, so the invalid-name
+            // check, the final count and OnRulesChanged below run on the full set.
+            Task.WhenAll(ruleDtos.Select(dto => Task.Run(async () =>
             {
                 var rule = await LoadRuleAsync(dto, profiler);
                 if (rule == null)
@@ -180,7 +179,7 @@ namespace MeldaRix.Lorroro
                 {
                     App.ErrorHandler(new Exception(string.Format(Resources.AppResources.Error_FailedToAddRuleInternal_Format, rule.Name)), null, false, false);
                 }
-            });
+            }))).GetAwaiter().GetResult();
 
             if (invalidRuleNames.Any())
             {
