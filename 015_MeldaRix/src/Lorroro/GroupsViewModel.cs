@@ -374,6 +374,12 @@ namespace MeldaRix.Lorroro
         {
             Configuration.LogInformationAsync("Done searching groups.");
 
+            // A search cancelled because a newer one was entered leaves the newer search untouched.
+            if (e.Cancelled && this.SearchCancellationSource != null && !this.SearchCancellationSource.IsCancellationRequested)
+            {
+                return;
+            }
+
             // The "no results" item is shown only for a search that finished normally; a cancelled
             // search with nothing found shows only the cancelled item.
             if ((this._groups.Count == 0) && (e.Cancelled == false))
@@ -465,11 +471,13 @@ namespace MeldaRix.Lorroro
             }
             this.UnLoadContent();
 
+            CancellationTokenSource loadCancellation = null;
             try
             {
                 this._addrule.RaiseCanExecuteChanged();
 
                 this._contentLoadCancellation = new CancellationTokenSource();
+                loadCancellation = this._contentLoadCancellation;
                 // Progress captures the UI synchronization context when created here, so member
                 // callbacks run on the UI thread; only DisplayUser items reach the content list.
                 this._contentLoadProgress = new Progress<IDisplayItem>(item =>
@@ -500,8 +508,11 @@ namespace MeldaRix.Lorroro
             {
                 // Dropping the progress reference and clearing content leaves nothing from a
                 // cancelled load on screen.
-                this._contentLoadProgress = null;
-                this.UnLoadContent();
+                if (this._contentLoadCancellation == loadCancellation)
+                {
+                    this._contentLoadProgress = null;
+                    this.UnLoadContent();
+                }
             }
             catch (Exception e)
             {
@@ -516,8 +527,11 @@ namespace MeldaRix.Lorroro
                 // Raised again after loading because whether Add Rule can run may depend on the
                 // selected item and its load state.
                 this._addrule.RaiseCanExecuteChanged();
-                this.IsBusy = false;
-                this.BusyText = null;
+                if (this._contentLoadCancellation == loadCancellation)
+                {
+                    this.IsBusy = false;
+                    this.BusyText = null;
+                }
 
                 if (userProfiler)
                 {
