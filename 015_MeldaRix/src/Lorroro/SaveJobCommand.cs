@@ -56,11 +56,11 @@ namespace MeldaRix.Lorroro
                 }
                 if (createNewJobFile)
                 {
-                    // With no rules no file is written, yet execution continues to the task step
-                    // and a second OnCompleted.
+                    // With no rules no file is written and the save stops here.
                     if (null == jobSettings.Rules || false == jobSettings.Rules.Any())
                     {
                         OnCompleted("No Active rules to schedule.", false);
+                        return;
                     }
                     else
                     {
