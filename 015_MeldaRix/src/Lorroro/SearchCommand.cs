@@ -42,7 +42,7 @@ namespace MeldaRix.Lorroro
                 if (null != searchCriteria)
                 {
                     await App._CurrentDomainState.Domain.SearchGroupsAsync(searchCriteria.CancellationToken, searchCriteria.Progress, searchCriteria.FilterText, searchCriteria.ComparisonMethod);
-                    OnCompleted();
+                    OnCompleted(null, true);
                 }
                 else
                     OnCompleted(null, false);
