@@ -238,8 +238,11 @@ namespace MeldaRix.Lorroro
             }
             catch (OperationCanceledException)
             {
-                _contentLoadProgress = null;
-                UnLoadContent();
+                if (_contentLoadCancellation == null || _contentLoadCancellation.IsCancellationRequested)
+                {
+                    _contentLoadProgress = null;
+                    UnLoadContent();
+                }
             }
             catch (Exception e)
             {
