@@ -151,9 +151,9 @@ namespace MeldaRix.Lorroro
 
             System.Collections.ObjectModel.ReadOnlyCollection<System.Windows.Controls.ValidationError> valErrors = value as System.Collections.ObjectModel.ReadOnlyCollection<System.Windows.Controls.ValidationError>;
             if (valErrors == null || valErrors.Count < 1) return "";
-            // The collection case returns a lazy sequence of messages, not a single string.
-            return valErrors.Select(GetErrorMessage)
-                .Where(m => m != null);
+            // The collection case joins the messages into a single string, one per line.
+            return string.Join(System.Environment.NewLine, valErrors.Select(GetErrorMessage)
+                .Where(m => m != null));
         }
 
         /// <summary>
