@@ -291,6 +291,7 @@ namespace MeldaRix.Lorroro.ViewModels
         /// </summary>
         protected override async void LoadSelectedNavItem()
         {
+            CancellationTokenSource loadCancellation = null;
             try
             {
                 BusyText = "Loading selected AD object ...";
@@ -310,13 +311,16 @@ namespace MeldaRix.Lorroro.ViewModels
 
                 // In case we need create a Task for the loader, define a new CancellationTokenSource...
                 _contentLoadCancellation = new CancellationTokenSource();
+                loadCancellation = _contentLoadCancellation;
+                CancellationToken loadToken = loadCancellation.Token;
 
                 // Progress reports on the UI thread, so adding to DisplayUsers here is allowed.
                 _contentLoadProgress = new Progress<IDisplayItem>(async item =>
                 {
+                    if (loadToken.IsCancellationRequested) return;
                     // Get a MeldaRix user according to this AD user
                     DisplaySfadiUserWithZone zoneUser = await GetZoneDisplayUser(item as DisplayUser);
-                    if(zoneUser != null)
+                    if(zoneUser != null && !loadToken.IsCancellationRequested)
                     {
                         AddDisplayUser(zoneUser);  // This user should (eventually) become part of the changed list.
                         zoneUser.NewZoneId = newZoneId;
@@ -371,9 +375,12 @@ namespace MeldaRix.Lorroro.ViewModels
             catch (OperationCanceledException)
             {
                 // Cancellation is expected
-                _contentLoadProgress = null;
-                // The cancelled load's partial users are discarded.
-                UnLoadContent();
+                if (loadCancellation == _contentLoadCancellation)
+                {
+                    _contentLoadProgress = null;
+                    // The cancelled load's partial users are discarded.
+                    UnLoadContent();
+                }
             }
             catch (Exception e)
             {
@@ -385,8 +392,11 @@ namespace MeldaRix.Lorroro.ViewModels
             }
             finally
             {
-                IsBusy = false;
-                BusyText = null;
+                if (loadCancellation == null || loadCancellation == _contentLoadCancellation)
+                {
+                    IsBusy = false;
+                    BusyText = null;
+                }
                 ApplyZone.RaiseCanExecuteChanged();
                 UnSelectZoneUsers.RaiseCanExecuteChanged();
             }
@@ -401,6 +411,7 @@ namespace MeldaRix.Lorroro.ViewModels
         /// </summary>
         private async Task RefreshDisplayUsers()
         {
+            CancellationTokenSource loadCancellation = _contentLoadCancellation;
             if (SelectedNavItem != null)
             {
                 IDisplayUsers<DisplayUser> disp = SelectedNavItem as IDisplayUsers<DisplayUser>;
@@ -410,6 +421,7 @@ namespace MeldaRix.Lorroro.ViewModels
                     {
                         // Get a MeldaRix user according to this AD user
                         DisplaySfadiUserWithZone zoneUser = await GetZoneDisplayUser(item as DisplayUser);
+                        if (loadCancellation != null && loadCancellation.IsCancellationRequested) return;
                         if (zoneUser != null)
                         {
                             AddDisplayUser(zoneUser);
