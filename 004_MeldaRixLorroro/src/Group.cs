@@ -137,7 +137,7 @@ namespace MeldaRix.Lorroro {
 
 		/// <summary>
 		/// Returns user entries from all nested groups, flattened; a user reachable through two
-		/// groups appears twice. Errors on individual members are swallowed and reported through
+		/// groups appears once. Errors on individual members are swallowed and reported through
 		/// hasInternalLoadError.
 		/// </summary>
 		public static IList<DirectoryEntry> LoadGroupMembersByDe(DirectoryEntry groupde,
@@ -152,6 +152,7 @@ namespace MeldaRix.Lorroro {
 			if (credProvider == null) throw new ArgumentNullException("credProvider");
 			bool useProfiler = (profiler != null);
 			var result = new List<DirectoryEntry>();
+			var resultGuids = new HashSet<Guid>();
 			hasInternalLoadError = false;
 
 			using (var ds = new DirectorySearcher(groupde, @"(objectCategory=*)")) {
@@ -222,7 +223,7 @@ namespace MeldaRix.Lorroro {
 							memberClass = de.SchemaClassName.ToLowerInvariant();
 							switch (memberClass) {
 								case "user":
-									result.Add(de);
+									if (resultGuids.Add(de.Guid)) result.Add(de);
 									break;
 								case "group":
 									// Some groups will reference themselves in the AD object structure (typically, the Administrators Group);
@@ -236,7 +237,9 @@ namespace MeldaRix.Lorroro {
 										if (isOuterGroup) _groupLoadPath = new HashSet<Guid>();
 										bool addedSelf = _groupLoadPath.Add(groupde.Guid);
 										try {
-											result.AddRange(LoadGroupMembersByDe(de, referralChasing, rangeSize, credProvider, cancellationToken, out nestedLoadError, profiler));
+											foreach (var nestedDe in LoadGroupMembersByDe(de, referralChasing, rangeSize, credProvider, cancellationToken, out nestedLoadError, profiler)) {
+												if (resultGuids.Add(nestedDe.Guid)) result.Add(nestedDe);
+											}
 										}
 										finally {
 											if (addedSelf) _groupLoadPath.Remove(groupde.Guid);
