@@ -1,6 +1,7 @@
 using System;
 using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
+using System.Security.Principal;
 using System.Text.RegularExpressions;
 
 namespace MeldaRix.Client.Windows.AD
@@ -37,12 +38,11 @@ namespace MeldaRix.Client.Windows.AD
             { return null; }
 
             // Slashes inside a DN are escaped for the ADsPath form, e.g. "CN=a/b" becomes
-            // "CN=a\/b". The escaping is applied before the prefix check, so an input that is
-            // already a path also has its slashes escaped.
+            // "CN=a\/b". An input that is already a path is returned as is.
+            if (IsLdapPath(dn))
+            { return dn; }
             var dndeep = dn.Replace("/", "\\/");
-            if (IsLdapPath(dndeep))
-            { return dndeep; }
-            else if (!string.IsNullOrWhiteSpace(domain))
+            if (!string.IsNullOrWhiteSpace(domain))
             { return string.Format("LDAP://{0}/{1}", domain, dndeep); }
             else
             { return string.Format("LDAP://{0}", dndeep); }
@@ -103,7 +103,8 @@ namespace MeldaRix.Client.Windows.AD
         public static bool GetIsHiddenLocation(this SearchResult res)
         {
             //  make sure to include property showInAdvancedViewOnly in PropertiesToLoad
-            return (bool)res.Properties["showInAdvancedViewOnly"][0];
+            ResultPropertyValueCollection coll = res.Properties["showInAdvancedViewOnly"];
+            return coll != null && coll.Count > 0 && (bool)coll[0];
         }
 
         public static string GetGuid(this SearchResult res)
@@ -124,7 +125,7 @@ namespace MeldaRix.Client.Windows.AD
 
         public static string GetSID(this SearchResult res)
         {
-            return (string)res.Properties["objectSid"][0];
+            return new SecurityIdentifier((byte[])res.Properties["objectSid"][0], 0).ToString();
         }
 
         public static string GetName(this SearchResult res)
