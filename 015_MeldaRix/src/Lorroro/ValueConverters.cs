@@ -86,8 +86,8 @@ namespace MeldaRix.Lorroro
             // yields null rather than an error.
             string str = ((string)value).Trim().ToLower(culture);
             if (str == "none") { return 0; }
-            // Grouped text like "12,345" fails Convert.ToInt32 and comes back null.
-            try { return System.Convert.ToInt32(str); }
+            // Grouped text like "12,345" is accepted.
+            try { return int.Parse(str, System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowThousands); }
             catch { return null; }
         }//end convertback
     }//end class IntegerToTextOrNoneConvertor
@@ -125,7 +125,7 @@ namespace MeldaRix.Lorroro
             string str = ((string)value).Trim().ToLower(culture);
             // Comparison ignores case, so the parameter text maps back to 0 whatever its casing.
             if (string.Equals(str, showDefaultFor, System.StringComparison.CurrentCultureIgnoreCase)) { return 0; }
-            try { return System.Convert.ToInt32(str); }
+            try { return int.Parse(str, System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowThousands); }
             catch { return null; }
         }//end convertback
     }//end class IntegerToTextOrDefaultConvertor
