@@ -83,8 +83,8 @@ namespace MeldaRix.Client.Windows.Umt.Ui.Converters
         #region IValueConverter Members
 
         /// <summary>
-        /// Accepts one error, returning its message, or a collection, returning a sequence of
-        /// messages; empty or other input gives an empty string.
+        /// Accepts one error, returning its message, or a collection, returning its messages
+        /// joined one per line; empty or other input gives an empty string.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -96,7 +96,7 @@ namespace MeldaRix.Client.Windows.Umt.Ui.Converters
             if (errors == null || errors.Count < 1)
                 return "";
 
-            return errors.Select(GetErrorMessage).Where(m => (m != null));
+            return string.Join(Environment.NewLine, errors.Select(GetErrorMessage).Where(m => (m != null)));
         }
 
         /// <summary>
