@@ -67,10 +67,10 @@ namespace MeldaRix.Client.Windows.Umt.Ui.DisplayItems
                 App.ADProfiler.AddEvent("DisplayGroup.LoadAsync: {0}", this.DisplayText);
             }
 
-            // Unlike the OU and domain views, the existing DisplayUsers are kept and not cleared
-            // first.
+            // Users from an earlier cancelled or failed load are cleared before loading again.
             if (!this.IsLoaded)
             {
+                this.displayUsers.Clear();
                 var userProgress = new Progress<IUser>(user => this.AddDisplayUser(user, progress));
                 try
                 {
@@ -86,6 +86,7 @@ namespace MeldaRix.Client.Windows.Umt.Ui.DisplayItems
                     {
                         App.ADProfiler.AddEvent(ex);
                     }
+                    throw;
                 }
                 finally
                 {
