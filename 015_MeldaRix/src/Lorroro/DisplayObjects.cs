@@ -402,6 +402,7 @@ namespace MeldaRix.Lorroro
                 {
                     App.ADProfiler.AddEvent(ex);
                 }
+                throw;
             }
             finally
             {
@@ -626,6 +627,7 @@ namespace MeldaRix.Lorroro
                 {
                    App.ADProfiler.AddEvent(ex);
                 }
+                throw;
             }
             finally
             {
@@ -812,6 +814,7 @@ namespace MeldaRix.Lorroro
                 {
                     App.ADProfiler.AddEvent(ex);
                 }
+                throw;
             }
             finally
             {

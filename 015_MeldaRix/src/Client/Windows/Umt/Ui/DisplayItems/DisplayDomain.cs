@@ -154,6 +154,7 @@ namespace MeldaRix.Client.Windows.Umt.Ui.DisplayItems
                 {
                     App.ADProfiler.AddEvent(ex);
                 }
+                throw;
             }
             finally
             {
