@@ -326,9 +326,8 @@ namespace MeldaRix.Lorroro
 
             if (RegistryHelpers.RegKeyExists(uninstKey))
             {
-                // Records the working directory, not the exe folder, so the result depends on how
-                // the process was started.
-                string currDir = Environment.CurrentDirectory;
+                // Records the exe folder, so the result does not depend on the working directory.
+                string currDir = AppExeDir;
 
                 RegistryHelpers.SetRegValue(uninstKey, InstallLocationValueName, currDir, RegistryValueKind.String);
             }

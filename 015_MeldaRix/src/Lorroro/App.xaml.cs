@@ -512,7 +512,7 @@ namespace MeldaRix.Lorroro
 
         public static string JobsDirectory => Configuration.JobsPath;
 
-        public static string InstallPath => Environment.CurrentDirectory;
+        public static string InstallPath => Configuration.AppExeDir;
 
         public static string ProductCode { get; private set; }
 
