@@ -27,6 +27,7 @@ using Microsoft.Win32;
 using Serilog.Events;
 using Xunit;
 using MeldaRixUserOptions = MeldaRix.Client.Windows.Umt.Core.MeldaRixUserOptions;
+using SfadiGroup = MeldaRix.Client.Windows.Umt.Core.Models.SfadiGroup;
 
 namespace MeldaRix.Tests
 {
@@ -218,6 +219,15 @@ namespace MeldaRix.Tests
         }
 
         [Fact]
+        public void GroupDeltaMatchesMemberEmailsWhateverTheirCase()
+        {
+            SfadiGroup Group(params string[] emails) { var g = new SfadiGroup { GroupId = "grp1", Name = "Sales" }; g.MemberEmails.AddRange(emails); return g; }
+            var delta = new SfadiGroupDelta(Group("Bob@Acme.test", "erin@acme.test"), Group("bob@acme.test"), new[] { "Bob@Acme.test", "Erin@Acme.test" });
+            Assert.Equal(new[] { "erin@acme.test" }, delta.AddMemberEmails);
+            Assert.Empty(delta.RemoveMemberEmails);
+        }
+
+        [Fact]
         public async Task CommitWritesTheServiceStateAndTheResultIsReadBackAsTheDashboardDoes()
         {
             using (var env = await Env.Start())
@@ -316,11 +326,14 @@ namespace MeldaRix.Tests
             using (var env = await Env.Start())
             {
                 var newBob = new FakeUser("b0b00000-0000-0000-0000-00000000b0b0", "bob@acme.test", "Bob", "Linked");
+                // A second AD account with the same email gets no second relink; it is recorded as a failure.
+                var twinBob = new FakeUser("b0b00000-0000-0000-0000-00000000b0b1", "bob@acme.test", "Bob", "Twin");
                 var rpc = new AdLinkResetRuleProcessingContext(env.Provider, env.Factory, env.Log);
-                rpc.Rules.AddRange(new IRule[] { UsersRule(new FakeGroup("0e000000-0000-0000-0000-0000000000e0", "Staff", newBob, Erin), 1), GroupRule(new FakeGroup("5a1e5000-0000-0000-0000-000000005a1e", "sales", newBob)) });
+                rpc.Rules.AddRange(new IRule[] { UsersRule(new FakeGroup("0e000000-0000-0000-0000-0000000000e0", "Staff", newBob, twinBob, Erin), 1), GroupRule(new FakeGroup("5a1e5000-0000-0000-0000-000000005a1e", "sales", newBob)) });
                 await rpc.ProcessRulesAsync(CancellationToken.None);
 
                 Assert.Equal(new[] { "ResetUserLink:bob@acme.test", "ResetUserLink:Sales" }, Plan(rpc));
+                Assert.Single(rpc.Failures);
                 Assert.True((await Commit(rpc)).Success);
                 Assert.Equal(newBob.ID, env.User("bob@acme.test").ADGuid);
                 Assert.Equal("5a1e5000-0000-0000-0000-000000005a1e", env.Group("Sales").ADGuid);
