@@ -251,6 +251,7 @@ namespace MeldaRix.Tests
                 await env.Provider.RefreshAllAsync();
                 var again = await Simulate(env, true, false, rules);
                 Assert.Equal(new[] { "carol@acme.test" }, again.Actions.OfType<UpdateGroupAction>().Single().Changes.RemoveMemberEmails);
+                Assert.Equal(new[] { "Remove members: [ carol@acme.test ]" }, again.Actions.OfType<UpdateGroupAction>().Single().ChangeDescriptions);
                 await Commit(again);
                 Assert.Equal(new[] { "bob@acme.test", "erin@acme.test" }, env.Members("Sales"));
 
