@@ -56,16 +56,15 @@ namespace MeldaRix.Client.Commands
 		
 		public override void Execute(T parameter)
 		{
-			T parameter2 = parameter;
             // Skips silently when unavailable or when the action's owner was collected, so a stale
             // binding does nothing.
-            if (!this.CanExecute(parameter2) || this.execute == null || (!this.execute.IsStatic && !this.execute.IsAlive))
+            if (!this.CanExecute(parameter) || this.execute == null || (!this.execute.IsStatic && !this.execute.IsAlive))
             {
                 return;
             }
 
             // ReSharper disable CompareNonConstrainedGenericWithNull
-            if (parameter2 == null)
+            if (parameter == null)
             {
                 if (typeof(T).GetTypeInfo().IsValueType)
                 {
@@ -73,12 +72,12 @@ namespace MeldaRix.Client.Commands
                 }
                 else
                 {
-                    this.execute.Execute(parameter2);
+                    this.execute.Execute(parameter);
                 }
             }
             else
             {
-                this.execute.Execute(parameter2);
+                this.execute.Execute(parameter);
             }
             // ReSharper restore CompareNonConstrainedGenericWithNull
 		}

@@ -48,15 +48,14 @@ namespace MeldaRix.Client.Commands
 
         public virtual Task ExecuteAsync(T parameter)
         {
-            T parameter2 = parameter;
-            if (!CanExecute(parameter2) || executeAsync == null || (!executeAsync.IsStatic && !executeAsync.IsAlive))
+            if (!CanExecute(parameter) || executeAsync == null || (!executeAsync.IsStatic && !executeAsync.IsAlive))
             {
                 // An already completed task, so awaiting callers finish at once when the command
                 // cannot run.
                 return Task.FromResult(0); // this return shouldn't really be used, this is more of a guard.
             }
 
-            return executeAsync.Execute(parameter2);
+            return executeAsync.Execute(parameter);
         }
     }
 }

@@ -39,8 +39,7 @@ namespace MeldaRix.Client.Commands
 
         void ICommand.Execute(object parameter)
         {
-            object parameter2 = parameter;
-            if (parameter2 == null)
+            if (parameter == null)
             {
                 if (typeof(T).GetTypeInfo().IsValueType)
                 {
@@ -50,11 +49,11 @@ namespace MeldaRix.Client.Commands
 
                 // Null is passed through for reference and nullable types; a non-T value here
                 // throws InvalidCastException, unlike CanExecute.
-                Execute((T)parameter2);
+                Execute((T)parameter);
             }
             else
             {
-                Execute((T)parameter2);
+                Execute((T)parameter);
             }
         }
     }

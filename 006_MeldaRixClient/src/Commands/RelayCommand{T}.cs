@@ -41,12 +41,11 @@ namespace MeldaRix.Client.Commands
 
         public override void Execute(T parameter)
         {
-            T parameter2 = parameter;
             // Runs only when allowed and the action's target is still alive; otherwise the call is
             // a silent no-op.
-            if (CanExecute(parameter2) && execute != null && (execute.IsStatic || execute.IsAlive))
+            if (CanExecute(parameter) && execute != null && (execute.IsStatic || execute.IsAlive))
             {
-                execute.Execute(parameter2);
+                execute.Execute(parameter);
             }
         }
     }
