@@ -74,31 +74,31 @@ namespace MeldaRix.Client.Services
 				return;
 			}
 
-			var capabilities = DefaultClientCapabilities["sf"];
-			var proxyserviceCapabilities = DefaultClientCapabilities["proxyservice"];
-			IEnumerable<ClientCapability> value;
-			if (Configuration.ClientCapabilities.TryGetValue("sf", out value))
+			var defaultSfCapabilities = DefaultClientCapabilities["sf"];
+			var defaultProxyServiceCapabilities = DefaultClientCapabilities["proxyservice"];
+			IEnumerable<ClientCapability> sfCapabilities;
+			if (Configuration.ClientCapabilities.TryGetValue("sf", out sfCapabilities))
 			{
 				// Configured and default capabilities are unioned into a set, so duplicates
 				// collapse. For example {UploadDirect} joined with the three defaults gives three
 				// entries.
-				value = new HashSet<ClientCapability>(value.Concat(capabilities));
+				sfCapabilities = new HashSet<ClientCapability>(sfCapabilities.Concat(defaultSfCapabilities));
 			}
 			else
 			{
-				value = capabilities;
+				sfCapabilities = defaultSfCapabilities;
 			}
-			IEnumerable<ClientCapability> value2;
-			if (Configuration.ClientCapabilities.TryGetValue("proxyservice", out value2))
+			IEnumerable<ClientCapability> proxyServiceCapabilities;
+			if (Configuration.ClientCapabilities.TryGetValue("proxyservice", out proxyServiceCapabilities))
 			{
-				value2 = new HashSet<ClientCapability>(value2.Concat(proxyserviceCapabilities));
+				proxyServiceCapabilities = new HashSet<ClientCapability>(proxyServiceCapabilities.Concat(defaultProxyServiceCapabilities));
 			}
 			else
 			{
-				value2 = proxyserviceCapabilities;
+				proxyServiceCapabilities = defaultProxyServiceCapabilities;
 			}
-			Configuration.ClientCapabilities["sf"] = value;
-			Configuration.ClientCapabilities["proxyservice"] = value2;
+			Configuration.ClientCapabilities["sf"] = sfCapabilities;
+			Configuration.ClientCapabilities["proxyservice"] = proxyServiceCapabilities;
 		}
 
 		private void ConnectionedChanged(object sender, ConnectionChangedEventArgs connectionChangedEventArgs)

@@ -196,17 +196,17 @@ namespace MeldaRix.Client.ViewModels
                         {
                             var fileNames = GetComputedFileNames();
                             // check checked out
-                            var checked1 = serverFiles.FirstOrDefault(x => 
+                            var checkedOutByOther = serverFiles.FirstOrDefault(x => 
                                     Contains(fileNames, x.FileName, StringComparison.CurrentCultureIgnoreCase) && 
                                         x.LockedBy != null && 
                                             !CoreUtils.IsCheckedOutByCurrentUser(x.LockedBy, MeldaRixClient).GetValueOrDefault(true));
                            
                             
                             
-                            if (checked1 != null)
+                            if (checkedOutByOther != null)
                             {
                                 
-                                    MessengerInstance.Send(new UploadBlockedCheckedOutByOtherUserMessage(checked1.LockedBy));
+                                    MessengerInstance.Send(new UploadBlockedCheckedOutByOtherUserMessage(checkedOutByOther.LockedBy));
                                     // Returning here leaves canContinue false, so the caller
                                     // stops. IsBusy is still cleared after the action.
                                     return;

@@ -49,29 +49,29 @@ namespace MeldaRix.Client.Sync.Messages
             }
 
             SyncQueueItem = item;
-            var syncQueueItem = item as DownloadSyncQueueItem;
-            var syncQueueItem1 = item as UploadSyncQueueItem;
+            var downloadItem = item as DownloadSyncQueueItem;
+            var uploadItem = item as UploadSyncQueueItem;
 
             Id = item.Id;
 
-            if (syncQueueItem != null)
+            if (downloadItem != null)
             {
-                Item = syncQueueItem.RemoteFile;
-                TransferType = syncQueueItem.Type;
+                Item = downloadItem.RemoteFile;
+                TransferType = downloadItem.Type;
             }
-            else if (syncQueueItem1 != null)
+            else if (uploadItem != null)
             {
-                TransferType = syncQueueItem1.Type;
-                ParentUrl = syncQueueItem1.TransferQueueItem.DestinationUri;
+                TransferType = uploadItem.Type;
+                ParentUrl = uploadItem.TransferQueueItem.DestinationUri;
 
                 // ParentUri must parse as an absolute Uri or this constructor throws, so a
                 // malformed upload queue entry fails here rather than later.
                 Item = new Item()
                 {
-                    FileName = syncQueueItem1.TransferQueueItem.FileName,
-                    Name = syncQueueItem1.TransferQueueItem.FileName,
-                    FileSizeBytes = syncQueueItem1.TransferQueueItem.FileSize,
-                    Parent = new Folder() { url = new Uri(syncQueueItem1.TransferQueueItem.ParentUri) }
+                    FileName = uploadItem.TransferQueueItem.FileName,
+                    Name = uploadItem.TransferQueueItem.FileName,
+                    FileSizeBytes = uploadItem.TransferQueueItem.FileSize,
+                    Parent = new Folder() { url = new Uri(uploadItem.TransferQueueItem.ParentUri) }
                 };
             }
 
