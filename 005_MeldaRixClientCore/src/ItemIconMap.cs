@@ -422,9 +422,9 @@ namespace MeldaRix.Client.Core
             {
                 // The key for "dropbox" is "c-dropbox". An empty provider gives "c-", which is not
                 // a key, so the folder falls through to the plain Folder icon.
-                var score = "c-" + provider;
+                var specialIdKey = "c-" + provider;
 
-                if (SpecialIds.TryGetValue(score, out id))
+                if (SpecialIds.TryGetValue(specialIdKey, out id))
                 {
                     return id;
                 }

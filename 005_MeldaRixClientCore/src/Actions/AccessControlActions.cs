@@ -329,14 +329,14 @@ namespace MeldaRix.Client.Core.Actions
             // reaches this call directly.
             var folderUrl = folder.GetObjectUri();
 
-            async Task GetResult()
+            async Task NotifyAsync()
             {
                 await AppService.MeldaRixClient.AccessControls.NotifyUsers(folderUrl, notifyUsersParams).ExecuteAsync().ConfigureAwait(AppConfig.ContinueOnCapturedContext);
             }
 
             // Awaiting the SafeAction runs the notify request, and a failure comes back inside res
             // instead of being thrown, so the finish timing and event below are always sent.
-            var res = await new SafeAction(GetResult);
+            var res = await new SafeAction(NotifyAsync);
             AppService.ReportingService.StopAndSendTiming(EventTiming.GetNotifyUsersTiming(res.EventResult));
             AppService.ReportingService.SendEvent(EventAction.GetNotifyUsersFinish(res.EventResult));
             return res;

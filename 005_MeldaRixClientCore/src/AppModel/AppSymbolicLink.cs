@@ -82,13 +82,13 @@ namespace MeldaRix.Client.Core.AppModel
         /// </summary>
         public virtual bool Equals(Item other)
         {
-            var other2 = other as AppSymbolicLink;
-            if (other2 == null) return false;
+            var otherLink = other as AppSymbolicLink;
+            if (otherLink == null) return false;
 
             return ItemComparerHelper.Equals(this, other)
-                && IsEmpty == other2.IsEmpty
-                && IsTop == other2.IsTop
-                && IsAllShared == other2.IsAllShared;
+                && IsEmpty == otherLink.IsEmpty
+                && IsTop == otherLink.IsTop
+                && IsAllShared == otherLink.IsAllShared;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

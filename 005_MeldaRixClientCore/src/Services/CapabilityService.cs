@@ -227,10 +227,10 @@ namespace MeldaRix.Client.Core.Services
                         case "Folder":
                             // A symbolic link is a Folder, so "Folder" must exclude it explicitly;
                             // it matches only under "SymbolicLink".
-                            var target1 = target as Folder;
-                            if (target1 != null)
+                            var targetFolder = target as Folder;
+                            if (targetFolder != null)
                             {
-                                return !(target1 is SymbolicLink);
+                                return !(targetFolder is SymbolicLink);
                             }
                             break;
 
@@ -405,15 +405,15 @@ namespace MeldaRix.Client.Core.Services
                 // replaces the provider parsed from the URI.
                 destinationProvider = destinationId.Substring(2);
 
-                foreach (var hasp in hostsAndProviders)
+                foreach (var hostOrProvider in hostsAndProviders)
                 {
                     // MeldaRix is not a connector group provider, so "sf" cannot match here.
-                    if (hasp == "sf")
+                    if (hostOrProvider == "sf")
                     {
                         continue;
                     }
 
-                    if (hasp == "self")
+                    if (hostOrProvider == "self")
                     {
                         if (!EqualsIgnoreCase(sourceProvider, destinationProvider)) continue;
                         return true;
@@ -421,7 +421,7 @@ namespace MeldaRix.Client.Core.Services
                     else
                     {
                         Uri uri;
-                        if (!Uri.TryCreate(hasp, UriKind.Absolute, out uri)) continue;
+                        if (!Uri.TryCreate(hostOrProvider, UriKind.Absolute, out uri)) continue;
                         if (!EqualsIgnoreCase(MeldaRixClient.GetProvider(uri), destinationProvider)) continue;
                         return true;
                     }
@@ -432,21 +432,21 @@ namespace MeldaRix.Client.Core.Services
 
             var destinationKey = $"{destination.Scheme}://{destination.Host}/{destinationProvider}";
 
-            foreach (var has in hostsAndProviders)
+            foreach (var hostOrProvider in hostsAndProviders)
             {
-                if (has == "self" && sourceKey == destinationKey)
+                if (hostOrProvider == "self" && sourceKey == destinationKey)
                 {
                     return true;
                 }
 
-                if (has == "sf" && EqualsIgnoreCase(destinationProvider, "sf"))
+                if (hostOrProvider == "sf" && EqualsIgnoreCase(destinationProvider, "sf"))
                 {
                     return true;
                 }
 
                 // A plain entry is a URI prefix; the comparison is case-sensitive and
                 // culture-sensitive.
-                if (destination.ToString().StartsWith(has))
+                if (destination.ToString().StartsWith(hostOrProvider))
                 {
                     return true;
                 }

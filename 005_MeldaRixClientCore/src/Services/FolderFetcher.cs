@@ -87,11 +87,11 @@ namespace MeldaRix.Client.Core.Services
         {
             // A null argument means a first load; a non-null argument means a refresh of that
             // folder. Each gets its own breadcrumb and timing.
-            var folderTiming = originalFolder == null ? FolderBreadcrumb.Load : FolderBreadcrumb.Refresh;
+            var folderBreadcrumb = originalFolder == null ? FolderBreadcrumb.Load : FolderBreadcrumb.Refresh;
             var folder = originalFolder;
-            using (var folderTiming2 = Timing.Start(this.appService.LoggingService, folderTiming.Breadcrumb))
+            using (var timing = Timing.Start(this.appService.LoggingService, folderBreadcrumb.Breadcrumb))
             {
-                this.appService.ReportingService.LeaveBreadcrumb(folderTiming.Breadcrumb);
+                this.appService.ReportingService.LeaveBreadcrumb(folderBreadcrumb.Breadcrumb);
                 EventTiming folderNavTiming = EventTiming.GetFolderNavTiming(null);
                 this.appService.ReportingService.StartTiming(folderNavTiming);
 
