@@ -85,32 +85,32 @@ namespace MeldaRix.Client.Windows.Umt.Core.Services
             SendDiagnosticLoggingMessageAsync($".. Execute Action:  {action.Type}");
 
             // create the new MeldaRix user record.
-            var actionResult = await new SafeAction<MeldaRix.Api.Client.Models.User>(async () =>
+            var createUserResult = await new SafeAction<MeldaRix.Api.Client.Models.User>(async () =>
                 await this.appService.MeldaRixClient.Users.CreateAccountUser(action.DesiredUser.ToAccountUser(), false, action.DesiredUser.AddToSharedAddressBook.GetValueOrDefault(), action.DesiredUser.NotifyOnCreate.GetValueOrDefault(), false, false).ExecuteAsync().ConfigureAwait(AppConfig.ContinueOnCapturedContext));
 
-            if (!actionResult.Success)
+            if (!createUserResult.Success)
             {
                 SendDiagnosticLoggingMessageAsync("Failed to create MeldaRix user.");
-                this.HandleActionFailure(action, actionResult.Exception);
+                this.HandleActionFailure(action, createUserResult.Exception);
                 return;
             }
 
             // Safe to read only after the success check above; on failure the method has already
             // returned.
-            string id = actionResult.Result.Id;
+            string id = createUserResult.Result.Id;
             ActiveDirectoryUser desiredUser = action.DesiredUser.ToActiveDirectoryUser();
 
             // set AD GUID.
-            var actionResult2 = await new SafeAction(async () => await this.appService.MeldaRixClient.ActiveDirectory.CreateUser(id, desiredUser).ExecuteAsync().ConfigureAwait(AppConfig.ContinueOnCapturedContext));            
-            if (!actionResult2.Success)
+            var linkAdResult = await new SafeAction(async () => await this.appService.MeldaRixClient.ActiveDirectory.CreateUser(id, desiredUser).ExecuteAsync().ConfigureAwait(AppConfig.ContinueOnCapturedContext));            
+            if (!linkAdResult.Success)
             {
                 SendDiagnosticLoggingMessageAsync("Failed to create AD Link for new MeldaRix user.");
-                this.HandleActionFailure(action, actionResult2.Exception);
+                this.HandleActionFailure(action, linkAdResult.Exception);
                 return;
             }
 
             // save the result.
-            action.Result = actionResult2;
+            action.Result = linkAdResult;
             action.HasBeenCommitted = true;
 
             // Report the action log entry.
@@ -320,29 +320,29 @@ namespace MeldaRix.Client.Windows.Umt.Core.Services
             }
 
             // Create the new MeldaRix group record.
-            var actionResult = await new SafeAction<Group>(async () => await appService.MeldaRixClient.Groups.Create(group).ExecuteAsync().ConfigureAwait(AppConfig.ContinueOnCapturedContext));
-            if (!actionResult.Success)
+            var createGroupResult = await new SafeAction<Group>(async () => await appService.MeldaRixClient.Groups.Create(group).ExecuteAsync().ConfigureAwait(AppConfig.ContinueOnCapturedContext));
+            if (!createGroupResult.Success)
             {
                 SendDiagnosticLoggingMessageAsync("Failed to create MeldaRix distribution group.");
-                this.HandleActionFailure(action, actionResult.Exception);
+                this.HandleActionFailure(action, createGroupResult.Exception);
                 return;
             }
 
             // Now that we have created the MeldaRix Group we can continue setting up the AD Link.
-            string groupId = actionResult.Result.Id;
+            string groupId = createGroupResult.Result.Id;
             ActiveDirectoryGroup desiredGroup = action.DesiredGroup.ToActiveDirectoryGroup();
 
             // Update the new MeldaRix group with the AD GUID link details :: creates ActiveDirectoryAssociation record.
-            var actionResult2 = await new SafeAction(async () => await appService.MeldaRixClient.ActiveDirectory.CreateGroup(groupId, desiredGroup).ExecuteAsync().ConfigureAwait(AppConfig.ContinueOnCapturedContext));
-            if (!actionResult2.Success)
+            var linkAdResult = await new SafeAction(async () => await appService.MeldaRixClient.ActiveDirectory.CreateGroup(groupId, desiredGroup).ExecuteAsync().ConfigureAwait(AppConfig.ContinueOnCapturedContext));
+            if (!linkAdResult.Success)
             {
                 SendDiagnosticLoggingMessageAsync("Failed to create AD Link for new MeldaRix Distribution Group.");
-                this.HandleActionFailure(action, actionResult2.Exception);
+                this.HandleActionFailure(action, linkAdResult.Exception);
                 return;
             }
 
             // save the result.
-            action.Result = actionResult2;
+            action.Result = linkAdResult;
             action.HasBeenCommitted = true;
             this.logger.Report(new UserManagementActionLogEntry(action));
         }
