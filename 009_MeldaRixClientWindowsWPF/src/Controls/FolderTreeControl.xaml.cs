@@ -25,15 +25,15 @@ namespace MeldaRix.Client.Windows.WPF.Controls
         {
             if (sender is FolderTreeViewItem)
             {
-                var thing = (FolderTreeViewItem) sender;
+                var treeItem = (FolderTreeViewItem) sender;
 
                 // The event is raised on each ancestor row as well, so only the row under the
                 // pointer acts on it.
-                if (thing.CorrectIsMouseOver)
+                if (treeItem.CorrectIsMouseOver)
                 {
-                    if (thing.Header != null && thing.Header.CanExpand)
+                    if (treeItem.Header != null && treeItem.Header.CanExpand)
                     {
-                        thing.IsExpandedOverride = !thing.IsExpandedOverride;
+                        treeItem.IsExpandedOverride = !treeItem.IsExpandedOverride;
                     }
                     // Marking it handled stops the parent rows from toggling too, even when the
                     // row cannot expand.

@@ -35,7 +35,7 @@ namespace MeldaRix.Client.Windows.WPF.Converters
             }
             // A block line height equal to the font size keeps the initials vertically centred in
             // the circle.
-            var shareholder = new TextBlock()
+            var initialsText = new TextBlock()
             {
                 Text = new FormattedDisplayNameHelper(contact.Contact).GetInitials(),
                 Foreground = (SolidColorBrush)new BrushConverter().ConvertFrom("#4d4d4d"),
@@ -57,7 +57,7 @@ namespace MeldaRix.Client.Windows.WPF.Converters
                 Children =
                 {
                     circle,
-                    shareholder,
+                    initialsText,
                 },
             };
         }
