@@ -684,10 +684,9 @@ namespace MeldaRix.Lorroro
                         if (heightValue != null)
                             height = double.Parse((string)heightValue);
 
-                        heightValue = null;
-                        heightValue = key.GetValue("WindowWidth", null);
-                        if (heightValue != null)
-                            width = double.Parse((string)heightValue);
+                        var widthValue = key.GetValue("WindowWidth", null);
+                        if (widthValue != null)
+                            width = double.Parse((string)widthValue);
 
                         size = new Size(width, height);
                     }
