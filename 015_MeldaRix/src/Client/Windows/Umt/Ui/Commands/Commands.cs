@@ -79,21 +79,21 @@ namespace MeldaRix.Client.Windows.Umt.Ui.Commands
         {
             try
             {
-                var drawerok = false;
+                var canClose = false;
 
-                var re = parameter as Lorroro.ViewModels.IRuleEditViewModel;
-                if (re != null)
+                var ruleEditor = parameter as Lorroro.ViewModels.IRuleEditViewModel;
+                if (ruleEditor != null)
                 {
-                    if (!re.IsChanged)
+                    if (!ruleEditor.IsChanged)
                     {
-                        drawerok = true;
+                        canClose = true;
                     }
                     else
                     {
                         MessageBoxResult answer = MessageBoxResult.None;
                         // Valid edits offer Save, Discard or Cancel; invalid edits can only be
                         // discarded or kept open, since they cannot be saved.
-                        if (re.IsValid)
+                        if (ruleEditor.IsValid)
                         {
                             answer = System.Windows.MessageBox.Show
                             (
@@ -106,17 +106,17 @@ namespace MeldaRix.Client.Windows.Umt.Ui.Commands
                             switch (answer)
                             {
                                 case MessageBoxResult.Yes: //Save Button
-                                    re.AcceptChanges();
-                                    drawerok = true;
+                                    ruleEditor.AcceptChanges();
+                                    canClose = true;
                                     break;
 
                                 case MessageBoxResult.No: // Discard Button
-                                    re.RejectChanges();
-                                    drawerok = true;
+                                    ruleEditor.RejectChanges();
+                                    canClose = true;
                                     break;
 
                                 default: //Cancel Button-does nothing (just returns)
-                                    drawerok = false;
+                                    canClose = false;
                                     break;
                             }
                         }
@@ -134,18 +134,18 @@ namespace MeldaRix.Client.Windows.Umt.Ui.Commands
 
                             if (answer == MessageBoxResult.OK)
                             {
-                                re.RejectChanges();
-                                drawerok = true;
+                                ruleEditor.RejectChanges();
+                                canClose = true;
                             }
                             else
                             {
-                                drawerok = false;
+                                canClose = false;
                             }
                         }
                     }
                 }
 
-                if (drawerok)
+                if (canClose)
                 {
                     var vm = parameter as UmtViewModelBase;
                     if(vm != null)
