@@ -44,7 +44,7 @@ using MeldaRix.Client.Windows.WPF.Windows;
 
 using MeldaRix.Lorroro.ViewModels;
 
-using ViewModelLocator = MeldaRix.Client.ViewModels.ServiceLocator;
+using ClientServiceLocator = MeldaRix.Client.ViewModels.ServiceLocator;
 
 namespace MeldaRix.Lorroro.Windows
 {
@@ -57,7 +57,7 @@ public partial class PasswordLoginWindow : BaseWindow, IPrimaryWindow
 /// Resolves the app from the service locator on every access and casts it to UmtApp; the cast
 /// throws if the registered WindowsApp is some other type.
 /// </summary>
-private UmtApp CurrentApp => (UmtApp)ViewModelLocator.Current.GetInstance<WindowsApp>();
+private UmtApp CurrentApp => (UmtApp)ClientServiceLocator.Current.GetInstance<WindowsApp>();
 
 [NotNull]
 protected readonly IUmtLoggingProvider logger;
@@ -75,7 +75,7 @@ set => DataContext = value;
 public PasswordLoginWindow()
 {
 InitializeComponent();
-logger = ViewModelLocator.Current.GetInstance<IUmtLoggingProvider>();
+logger = ClientServiceLocator.Current.GetInstance<IUmtLoggingProvider>();
 
 // Init must run before the LoginFinished and window event hooks, because it creates the view model
 // that Closing and PasswordChanged later touch.
