@@ -90,7 +90,7 @@ namespace MeldaRix.Lorroro.ViewModels
 
         #endregion
 
-        #region SharFileViewModelBase Members
+        #region UmtViewModelBase Members
         /// <summary>
         /// Only the content area is shown. Headers are empty and counts are null, so the shell
         /// shows just the message.

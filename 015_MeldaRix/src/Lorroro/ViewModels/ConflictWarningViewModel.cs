@@ -53,7 +53,7 @@ namespace MeldaRix.Lorroro.ViewModels
 
         #endregion
 
-        #region SharFileViewModelBase Members
+        #region UmtViewModelBase Members
         /// <summary>
         /// Only the content area shows. Empty headers and null counts leave the warning text alone
         /// on screen.
