@@ -152,7 +152,7 @@ namespace MeldaRix.Tests
         [Fact]
         public void AnalyticsReportsArriveAtTheConfiguredEndpoint()
         {
-            const string umt = @"Software\Obrotro";
+            const string vendorRootKey = @"Software\Obrotro";
             using (var listener = new LocalListener())
             {
                 Environment.SetEnvironmentVariable("UMT_ANALYTICS_ENDPOINT", listener.Url);
@@ -172,8 +172,8 @@ namespace MeldaRix.Tests
                 finally
                 {
                     Environment.SetEnvironmentVariable("UMT_ANALYTICS_ENDPOINT", null);
-                    Registry.LocalMachine.DeleteSubKeyTree(umt, false);
-                    Registry.CurrentUser.DeleteSubKeyTree(umt, false);
+                    Registry.LocalMachine.DeleteSubKeyTree(vendorRootKey, false);
+                    Registry.CurrentUser.DeleteSubKeyTree(vendorRootKey, false);
                     foreach (var d in created.Where(Directory.Exists))
                         Directory.Delete(d, true);
                 }
