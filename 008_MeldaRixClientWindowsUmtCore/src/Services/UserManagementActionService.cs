@@ -291,7 +291,7 @@ namespace MeldaRix.Client.Windows.Umt.Core.Services
 
             // The group can initially be created with at most 250 members; the user needs to 
             // commit the group a second time in order to add additional group members.
-            if (membersToAdd.Length > 250)
+            if (membersToAdd.Length > Globals.GroupContactListSingleCallLimit)
             {
                 Trace.Indent(); //1
                 Trace.Indent(); //2
@@ -303,7 +303,7 @@ namespace MeldaRix.Client.Windows.Umt.Core.Services
                 // with an empty contact list and only the AD link is set; members are added by a
                 // later commit through the update path. At exactly 250 the members are sent with
                 // the create call.
-                Trace.WriteLine($"** GetCreateGroupAction - Initial contact list [ {membersToAdd.Length} members ] exceeds Per-Call Size Limit = {250}");
+                Trace.WriteLine($"** GetCreateGroupAction - Initial contact list [ {membersToAdd.Length} members ] exceeds Per-Call Size Limit = {Globals.GroupContactListSingleCallLimit}");
                 Trace.WriteLine("**   UMT Rules will need to be refreshed & committed a second time in order to add members to this group.");
                 Trace.Unindent(); //1
                 Trace.Unindent(); //2
@@ -312,7 +312,7 @@ namespace MeldaRix.Client.Windows.Umt.Core.Services
                 Trace.Unindent(); //5
                 Trace.Unindent(); //6
                 action.MessageForUser =
-                    "Since you are trying to add 250+ users to the group that was just created in MeldaRix, you will need to refresh and commit the UMT rules a second time.";
+                    Globals.GroupContactListSingleCallLimitExceededOnCreateMessage;
 
                 // Replaces the contacts mapped by ToGroup, so none of the desired members are sent
                 // with the create call.
