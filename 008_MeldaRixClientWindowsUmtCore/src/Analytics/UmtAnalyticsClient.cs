@@ -35,8 +35,7 @@ namespace MeldaRix.Client.Windows.Umt.Core.Analytics
             // Produces values such as "1920x1080".
             this.ScreenResolution = string.Format("{0}x{1}", screenSize.Width, screenSize.Height);
 
-            // Custom Dimension #1: OS Version
-            this.SetCustomDimension(1, Utils.GetOSVersion());
+            this.SetCustomDimension(Analytics.OsCustomDimension, Utils.GetOSVersion());
 
             // Set default seconds send timeout
             this.SendTimeout = 5000;
@@ -54,7 +53,7 @@ namespace MeldaRix.Client.Windows.Umt.Core.Analytics
                 // then returns an empty string.
                 string userType = GetUserType();
                 if (!string.IsNullOrWhiteSpace(userType))
-                    this.SetCustomDimension(7, userType);
+                    this.SetCustomDimension(Analytics.UserTypeDimension, userType);
             }
         }
 
