@@ -49,10 +49,10 @@ namespace MeldaRix.Lorroro
 
                 try
                 {
-                    var uac = de.Properties["userAccountControl"];
+                    var uac = de.Properties[ActiveDirectoryConstants.UacAttribute];
                     if (uac != null)
                     {
-                        try { if (_hasProfiler) Profiler.AddEvent("Raw value of [ {0} ] = [ {1} ]", "userAccountControl", uac.Value ?? "<NULL COALESCED>"); }
+                        try { if (_hasProfiler) Profiler.AddEvent("Raw value of [ {0} ] = [ {1} ]", ActiveDirectoryConstants.UacAttribute, uac.Value ?? "<NULL COALESCED>"); }
                         catch { }
 
                         if (uac.Value != null)
@@ -62,7 +62,7 @@ namespace MeldaRix.Lorroro
                             int value = ((int)uac.Value);
                             // Bit 0x2 of userAccountControl is the disabled flag, so 514 (512 | 2)
                             // gives false and 512 gives true.
-                            this.IsEnabled = !Convert.ToBoolean(value & 2);//http://support.microsoft.com/kb/305144
+                            this.IsEnabled = !Convert.ToBoolean(value & ActiveDirectoryConstants.UserDisabledFlag);//http://support.microsoft.com/kb/305144
                         }
                         else if (_hasProfiler)
                         {
@@ -77,7 +77,7 @@ namespace MeldaRix.Lorroro
                 catch (Exception ex)
                 {
                     if (_hasProfiler)
-                        Profiler.AddEvent(new Exception(string.Format("Error filling User property IsEnabled [ Attribute = {0} ]:  {1}", "userAccountControl", ex.Message), ex));
+                        Profiler.AddEvent(new Exception(string.Format("Error filling User property IsEnabled [ Attribute = {0} ]:  {1}", ActiveDirectoryConstants.UacAttribute, ex.Message), ex));
                 }
 
                 try { this.Email = de.Properties["mail"].Value as string; }
