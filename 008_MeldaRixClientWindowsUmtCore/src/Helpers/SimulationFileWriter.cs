@@ -13,8 +13,8 @@ namespace MeldaRix.Client.Windows.Umt.Core.Helpers
     /// </summary>
     public static class SimulationFileWriter
     {
-        private static readonly string IndentL1 = new string(' ', 3);
-        private static readonly string IndentL2 = new string(' ', 6);
+        private static readonly string IndentL1 = new string(' ', IndentSpaces);
+        private static readonly string IndentL2 = new string(' ', 2 * IndentSpaces);
         private const int IndentSpaces = 3;
 
         public static async Task WriteSimulationAsync(RuleProcessingContextBase rpc, string filePath)
