@@ -55,7 +55,7 @@ namespace MeldaRix.Client.Core.Actions
         /// <summary>
         /// fileLockHours defaults to 24.
         /// </summary>
-        Task<ActionResult> CheckOutAsync(File file, CheckInMode mode, int fileLockHours = 24);
+        Task<ActionResult> CheckOutAsync(File file, CheckInMode mode, int fileLockHours = CheckInActions.FileLockHoursDefault);
 
         /// <summary>
         /// Takes an AppFile rather than a File and returns a status text.
