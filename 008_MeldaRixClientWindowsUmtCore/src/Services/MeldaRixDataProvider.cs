@@ -149,7 +149,7 @@ namespace MeldaRix.Client.Windows.Umt.Core.Services
             IsValid = false;
             try
             {
-                var c = new GetUmtConfigApiCall(api, "umt-pba");
+                var c = new GetUmtConfigApiCall(api, Globals.UmtConfigKey);
                 
                 if (c.Send())
                 {
@@ -194,7 +194,7 @@ namespace MeldaRix.Client.Windows.Umt.Core.Services
         {
             try
             {
-                var c = new PutUmtConfigApiCall(api, configjson, "umt-pba");
+                var c = new PutUmtConfigApiCall(api, configjson, Globals.UmtConfigKey);
 
                 logger.Report("Updating sf-api with new configuration information");
 
