@@ -517,7 +517,7 @@ namespace MeldaRix.Lorroro
         public static string ProductCode { get; private set; }
 
         public static string ADLogFilePath =>
-            Path.Combine(ServiceLocator.Current.GetInstance<IUmtLoggingProvider>().CurrentLogFolderPath, "Umt_AD_Diagnostic.log");
+            Path.Combine(ServiceLocator.Current.GetInstance<IUmtLoggingProvider>().CurrentLogFolderPath, Globals.ADDiagnosticLogFileName);
 
         public static string MeldaRixSubdomain { get;  private set; }
 
