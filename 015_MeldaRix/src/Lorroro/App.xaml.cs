@@ -646,7 +646,7 @@ namespace MeldaRix.Lorroro
         {
             try
             {
-                using (var key = Registry.CurrentUser.CreateSubKey(string.Format(@"Software\Obrotro\MeldaRix\{0}", "UMT")))
+                using (var key = Registry.CurrentUser.CreateSubKey(Configuration.UmtRegKey))
                 {
                     if (key != null)
                     {
@@ -673,7 +673,7 @@ namespace MeldaRix.Lorroro
 
             try
             {
-                using (var key = Registry.CurrentUser.OpenSubKey(string.Format(@"Software\Obrotro\MeldaRix\{0}", "UMT")))
+                using (var key = Registry.CurrentUser.OpenSubKey(Configuration.UmtRegKey))
                 {
                     if (key != null)
                     {
@@ -704,7 +704,7 @@ namespace MeldaRix.Lorroro
         {
             try
             {
-                using (var key = Registry.CurrentUser.OpenSubKey(string.Format(@"Software\Obrotro\MeldaRix\{0}", "UMT")))
+                using (var key = Registry.CurrentUser.OpenSubKey(Configuration.UmtRegKey))
                 {
                     if (key == null)
                         return false;
