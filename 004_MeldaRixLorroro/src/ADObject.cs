@@ -52,11 +52,11 @@ namespace MeldaRix.Lorroro {
 		{
 			get { return _profiler; }
 			set {
-				if ((object)_profiler != (object)value) {
+				if (_profiler != value) {
 					_profiler = value;
 				}
 				// Cached so that hot loops test a bool instead of the property.
-				_hasProfiler = ((object)_profiler != null);
+				_hasProfiler = (_profiler != null);
 			}
 		}
 
