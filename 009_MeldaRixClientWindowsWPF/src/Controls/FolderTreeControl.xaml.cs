@@ -70,7 +70,7 @@ namespace MeldaRix.Client.Windows.WPF.Controls
 
         public object ItemsSource
         {
-            get { return (object) GetValue(ItemsSourceProperty); }
+            get { return GetValue(ItemsSourceProperty); }
             set { SetValue(ItemsSourceProperty, value); }
         }
 
@@ -82,7 +82,7 @@ namespace MeldaRix.Client.Windows.WPF.Controls
         /// </summary>
         public object VisibleItems
         {
-            get { return (object) GetValue(VisibleItemsProperty); }
+            get { return GetValue(VisibleItemsProperty); }
             private set { SetValue(VisibleItemsProperty, value); }
         }
 
