@@ -284,12 +284,11 @@ namespace MeldaRix.Client.ViewModels
 			{
 				// UpdateAccessRights runs after the notification, so listeners see the new action
 				// type before the list is resynced.
-				var me = this;
 				if (shareActionType.Equals(value)) return;
 
 				shareActionType = value;
-				me.OnPropertyChanged(nameof(ShareActionType));
-				me.UpdateAccessRights();
+				OnPropertyChanged(nameof(ShareActionType));
+				UpdateAccessRights();
 			}
 		}
 
@@ -425,12 +424,11 @@ namespace MeldaRix.Client.ViewModels
 			get { return hasAccessRightsCapability; }
 			set
 			{
-				var me = this;
 				if (hasAccessRightsCapability == value) return;
 
 				hasAccessRightsCapability = value;
-				me.OnPropertyChanged(nameof(HasAccessRightsCapability));
-				me.UpdateAccessRights();
+				OnPropertyChanged(nameof(HasAccessRightsCapability));
+				UpdateAccessRights();
 			}
 		}
 
