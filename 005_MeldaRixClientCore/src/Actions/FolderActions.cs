@@ -398,11 +398,10 @@ namespace MeldaRix.Client.Core.Actions {
                         }
                     };
 
-                    var favorited = item;
                     var favoritedItem = await AppService.MeldaRixClient.Favorites.CreateByUser(currentUser.GetObjectUri(), favorite)
                         .ExecuteAsync().ConfigureAwait(AppConfig.ContinueOnCapturedContext);
 
-                    favorited.Favorite = favoritedItem;
+                    item.Favorite = favoritedItem;
 
                     var notifier = item as IAutoNotifier;
                     if(notifier != null) {
