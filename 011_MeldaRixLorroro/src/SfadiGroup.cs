@@ -23,7 +23,7 @@ namespace MeldaRix.Lorroro
         {
             get
             {
-                return string.Format("{0}", this.Name ?? this.GroupId ?? string.Empty);
+                return this.Name ?? this.GroupId ?? string.Empty;
             }
 
             set

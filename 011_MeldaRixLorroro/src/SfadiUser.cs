@@ -25,7 +25,7 @@ namespace MeldaRix.Lorroro
         {
             get
             {
-                return string.Format("{0}", this.PrimaryEmail ?? this.UserID ?? string.Empty);
+                return this.PrimaryEmail ?? this.UserID ?? string.Empty;
             }
 
             set
