@@ -110,7 +110,7 @@ namespace MeldaRix.Client.Windows.Umt.Core.Services.Logging
                     // retention 7, a folder dated 10 days ago gives a difference of more than 10
                     // days and is deleted. With retention 0, anything from before today is
                     // deleted.
-                    return diff.TotalDays > numberOfDaysToRetainZip ? true : false;
+                    return diff.TotalDays > numberOfDaysToRetainZip;
                 }
                 return false;
             }
