@@ -166,6 +166,15 @@ namespace MeldaRix.Client.ViewModels
 				}
 			}, SendItemsBreadcrumb.Load).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
 
+			RaisePreferencePropertiesChanged();
+		}
+
+		/// <summary>
+		/// Re-raises every property derived from the account preferences; none of them has its own
+		/// backing field.
+		/// </summary>
+		private void RaisePreferencePropertiesChanged()
+		{
 			OnPropertyChanged(nameof(EnableViewOnly));
 			OnPropertyChanged(nameof(RequireLoginOnDownload));
 			OnPropertyChanged(nameof(RequireLoginOnUpload));
@@ -240,13 +249,7 @@ namespace MeldaRix.Client.ViewModels
 
 				user = value;
 
-				OnPropertyChanged(nameof(EnableViewOnly));
-				OnPropertyChanged(nameof(RequireLoginOnDownload));
-				OnPropertyChanged(nameof(RequireLoginOnUpload));
-				OnPropertyChanged(nameof(EffectiveViewOnly));
-				OnPropertyChanged(nameof(EnableLinkToLatest));
-				OnPropertyChanged(nameof(EffectiveLinkToLatest));
-				OnPropertyChanged(nameof(EnableEncryptedEmail));
+				RaisePreferencePropertiesChanged();
 				OnPropertyChanged(nameof(User));
 			}
 		}
