@@ -42,6 +42,7 @@ namespace MeldaRix.Client.Windows.Umt.Core
             if (current == null) { throw new ArgumentNullException("current"); }
             // Both groups must be the same group by Equals; only the name and members may differ.
             if (!desired.Equals(current)) { throw new ArgumentException("Original & Current objects do not represent the same Group."); }
+            this.GroupID = current.GroupId;
 
             // Name comparison ignores case, so a change of case alone is not a rename.
             this.NameChanged = !String.Equals(desired.Name, current.Name, StringComparison.OrdinalIgnoreCase);

@@ -127,6 +127,7 @@ namespace MeldaRix.Lorroro
             if (desired == null) throw new ArgumentNullException("desired");
             if (current == null) throw new ArgumentNullException("current");
             if (!desired.Equals(current)) throw new ArgumentException("Original & Current objects do not represent the same Group.");
+            this.GroupID = current.GroupId;
             this.NameChanged = !string.Equals(desired.Name, current.Name, StringComparison.OrdinalIgnoreCase);
             var desiredMemberSet = new HashSet<string>(desired.MemberEmails, StringComparer.OrdinalIgnoreCase);
             var currentMemberSet = new HashSet<string>(current.MemberEmails, StringComparer.OrdinalIgnoreCase);

@@ -225,6 +225,7 @@ namespace MeldaRix.Tests
             var delta = new SfadiGroupDelta(Group("Bob@Acme.test", "erin@acme.test"), Group("bob@acme.test"), new[] { "Bob@Acme.test", "Erin@Acme.test" });
             Assert.Equal(new[] { "erin@acme.test" }, delta.AddMemberEmails);
             Assert.Empty(delta.RemoveMemberEmails);
+            Assert.Equal("grp1", delta.GroupID);
         }
 
         [Fact]
