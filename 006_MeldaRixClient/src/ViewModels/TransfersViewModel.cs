@@ -425,8 +425,9 @@ namespace MeldaRix.Client.ViewModels
 
                     // A cancel notice for a group still pending becomes a Removed completion
                     // notice; one already in the completed list is just removed without any
-                    // notice.
-                    var model = this.FindPendingModelForId(msg.SyncQueueItem.GroupId);
+                    // notice. An ungrouped item is tracked under its own id, as in the progress handler.
+                    var groupId = msg.SyncQueueItem.GroupId ?? msg.SyncQueueItem.Id;
+                    var model = this.FindPendingModelForId(groupId);
                     if (model != null) {
 
                         this.PendingTransfers.Remove(model);
@@ -437,7 +438,7 @@ namespace MeldaRix.Client.ViewModels
                         ServiceLocator.Current.Unregister<TransferViewModel>(model.Key);
 
                     } else {
-                        model = this.FindCompletedModelForId(msg.SyncQueueItem.GroupId);
+                        model = this.FindCompletedModelForId(groupId);
                         if (model != null) {
 
                             // remove from complete list
