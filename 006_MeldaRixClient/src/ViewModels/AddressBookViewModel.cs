@@ -241,7 +241,12 @@ namespace MeldaRix.Client.ViewModels
 			this.AppService.ReportingService.StartTiming(EventTiming.GetAddressBookEnumTiming(this.AnalyticsCategory, AddressBook.Device));
 
 			var deviceContacts = this.DeviceContacts;
-			var viewModels = await this.GetDeviceContactsAsync(filter, cancellationToken).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
+			// A failed or cancelled load is reported and leaves the list empty, as for the MeldaRix lists.
+			IEnumerable<ContactViewModel> viewModels = Enumerable.Empty<ContactViewModel>();
+			await SafeActionExecute(async () =>
+			{
+				viewModels = await this.GetDeviceContactsAsync(filter, cancellationToken).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
+			}, AddressBookBreadcrumb.LoadDevice).ConfigureAwait(AppConfig.ContinueOnCapturedContext);
 			// The collection reference is taken before the await, so the result syncs into the
 			// list that existed when the load started.
 			deviceContacts.SyncWith(viewModels);
@@ -343,8 +348,8 @@ namespace MeldaRix.Client.ViewModels
 		[Interceptor]
 		public async Task<IEnumerable<ContactViewModel>> GetMeldaRixContacts(AddressListType listType, CancellationToken cancellationToken = new CancellationToken())
 		{
-			// Stays null if the delegate never reaches the assignment.
-			IEnumerable<ContactViewModel> viewModels = null;
+			// Stays empty if the delegate never reaches the assignment, so a failed load empties the list.
+			IEnumerable<ContactViewModel> viewModels = Enumerable.Empty<ContactViewModel>();
 
 			AddressBookBreadcrumb breadCrumb;
 			// Each list type maps to its own breadcrumb; any other AddressListType is logged as
