@@ -20,8 +20,7 @@ namespace MeldaRix.Lorroro
         }
 
         /// <summary>
-        /// Async void: only cancellation is caught here, so other exceptions are not passed to
-        /// ErrorHandler.
+        /// Async void: cancellation completes the command; any other exception goes to ErrorHandler.
         /// </summary>
         public async override void Execute(object parameter)
         {
@@ -51,6 +50,10 @@ namespace MeldaRix.Lorroro
             {
                 // This is okay, the user cancelled the operation
                 OnCompleted(true);  // true, force command manager requery
+            }
+            catch (Exception ex)
+            {
+                ErrorHandler(ex);
             }
         }
     }
