@@ -643,21 +643,20 @@ namespace MeldaRix.Client.Windows.AD
                 throw new ArgumentNullException("samAccountName");
             }
 
-            using (var pc = new PrincipalContext(ContextType.Domain, _credProvider.DomainName, DN, _credProvider.UserName, _credProvider.GetInsecurePassword()))
+            // Not disposed here: the principal returned goes on using its context.
+            var pc = new PrincipalContext(ContextType.Domain, _credProvider.DomainName, DN, _credProvider.UserName, _credProvider.GetInsecurePassword());
+            if (_hasProfiler)
             {
-                if (_hasProfiler)
-                {
-                    Profiler.AddEvent("PrincipalContext - Container:  {0}", pc.Container);
-                }
+                Profiler.AddEvent("PrincipalContext - Container:  {0}", pc.Container);
+            }
 
-                var filter = new GroupPrincipal(pc);
-                filter.SamAccountName = samAccountName; //ex: Group-12345
+            var filter = new GroupPrincipal(pc);
+            filter.SamAccountName = samAccountName; //ex: Group-12345
 
-                using (var searcher = new PrincipalSearcher(filter))
-                {
-                    // Returns the first match, or null when none exists.
-                    return searcher.FindOne();
-                }
+            using (var searcher = new PrincipalSearcher(filter))
+            {
+                // Returns the first match, or null when none exists.
+                return searcher.FindOne();
             }
         }
 
@@ -675,21 +674,20 @@ namespace MeldaRix.Client.Windows.AD
                 throw new ArgumentNullException("samAccountName");
             }
 
-            using (var pc = new PrincipalContext(ContextType.Domain, _credProvider.DomainName, DN, _credProvider.UserName, _credProvider.GetInsecurePassword()))
+            // Not disposed here: the principal returned goes on using its context.
+            var pc = new PrincipalContext(ContextType.Domain, _credProvider.DomainName, DN, _credProvider.UserName, _credProvider.GetInsecurePassword());
+            if (_hasProfiler)
             {
-                if (_hasProfiler)
-                {
-                    Profiler.AddEvent("PrincipalContext - Container:  {0}", pc.Container);
-                }
+                Profiler.AddEvent("PrincipalContext - Container:  {0}", pc.Container);
+            }
 
-                var filter = new UserPrincipal(pc);
-                filter.SamAccountName = samAccountName; //ex: User-12345
+            var filter = new UserPrincipal(pc);
+            filter.SamAccountName = samAccountName; //ex: User-12345
 
-                using (var searcher = new PrincipalSearcher(filter))
-                {
-                    // Returns the first match, or null when none exists.
-                    return searcher.FindOne();
-                }
+            using (var searcher = new PrincipalSearcher(filter))
+            {
+                // Returns the first match, or null when none exists.
+                return searcher.FindOne();
             }
         }
 
