@@ -287,9 +287,9 @@ namespace MeldaRix.Client.Windows.WPF.Controls
         }
 
         /// <summary>
-        /// Keeps Children in step with the model's child list. A Replace carries both NewItems and
-        /// OldItems, so the new items are inserted first and then the matching old items are
-        /// removed.
+        /// Keeps Children in step with the model's child list. A Replace or Move carries both
+        /// NewItems and OldItems, so the matching old items are removed first and then the new
+        /// items are inserted; removing afterwards would also drop a new item for the same folder.
         /// </summary>
         void ChildNodes_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -300,6 +300,15 @@ namespace MeldaRix.Client.Windows.WPF.Controls
                 Children.Clear();
                 return;
             }
+            if (e.OldItems != null)
+            {
+                // Removal matches on the Data.Folder reference, not on index. Every child whose
+                // folder equals any removed model's folder is dropped, so duplicates of one folder
+                // all go together.
+                var oldItems = Children.Where(i => e.OldItems.OfType<FolderTreeViewModel>().Any(j => j.Data.Folder == i.Header.Data.Folder)).ToList();
+                Children.RemoveRange(oldItems);
+            }
+
             if (e.NewItems != null)
             {
                 var newItems = e.NewItems.OfType<FolderTreeViewModel>().ToArray();
@@ -316,17 +325,6 @@ namespace MeldaRix.Client.Windows.WPF.Controls
                         Children.Insert(insertAt, new FolderTreeViewItem(newViewModel));
                     ++insertAt;
                 }
-            }
-
-
-
-            if (e.OldItems != null)
-            {
-                // Removal matches on the Data.Folder reference, not on index. Every child whose
-                // folder equals any removed model's folder is dropped, so duplicates of one folder
-                // all go together.
-                var oldItems = Children.Where(i => e.OldItems.OfType<FolderTreeViewModel>().Any(j => j.Data.Folder == i.Header.Data.Folder)).ToList();
-                Children.RemoveRange(oldItems);
             }
         }
         #endregion
