@@ -480,6 +480,8 @@ namespace MeldaRix.Client.ViewModels
             // The user is only forced to use a passcode when the admin value is set to something
             // other than Off. A missing admin value counts as Off.
             this.PinLockRequired = pinLockTypeAdmin != default(PinLockType) && pinLockTypeAdmin != Api.Client.Models.PinLockType.Off;
+            // EnablePasscode derives from the two values above, so the bound toggle is told too.
+            this.RaisePropertyChanged("EnablePasscode");
             this.CellularDataTransferEnabled = this.LocalUser.CelluarDataTransferEnabled;
             this.Alias = this.LocalUser.Alias;
             this.AdminCanCacheCredentials = this.LocalUser.AdminCanCacheCredentials;
